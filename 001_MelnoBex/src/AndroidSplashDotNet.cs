@@ -1,0 +1,17 @@
+using Android.App;
+using Android.Content;
+
+namespace MelnoBex.Droid.Activities
+{
+    [Activity(Label = "IXVANOR Movil", Theme = "@style/SplashScreenTheme", MainLauncher = true, NoHistory = true, ConfigurationChanges = global::Android.Content.PM.ConfigChanges.ScreenSize)]
+    public class SplashScreen : Activity
+    {
+        protected override void OnCreate(Android.OS.Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            var toRun = typeof(MainActivity);
+            Intent intent = new Intent(Application.Context, toRun);
+            StartActivity(intent);
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using Android.Content;
+using Android.Util;
+using AndroidX.Concurrent.Futures;
+using AndroidX.Work;
+using MelnoBex.Droid.Constants;
+using MelnoBex.Services.Common;
+using Google.Common.Util.Concurrent;
+using Xamarin.Forms;
+
+namespace MelnoBex.Droid.Services
+{
+    public class ReporteUbicacionWorker : ListenableWorker, CallbackToFutureAdapter.IResolver
+    {
+        public ReporteUbicacionWorker(Context appContext, WorkerParameters workerParams) : base(appContext, workerParams)
+        {
+        }
+
+        public Java.Lang.Object AttachCompleter(CallbackToFutureAdapter.Completer p0)
+        {
+            _ = System.Threading.Tasks.Task.Run( async () =>
+             {
+                 var geolocationService = Xamarin.Forms.DependencyService.Get<IGeolocationService>();
+                 await geolocationService.ReportarUbicacionAutomaticaAsync();
+
+                 Android.Util.Log.Debug(nameof(AndroidLogMessage.Reporte), string.Format("Se envio reporte {0}", DateTime.Now));
+                 return p0.Set(Result.InvokeRetry());
+             });
+            return nameof(ReporteUbicacionWorker);
+        }
+        public override Google.Common.Util.Concurrent.IListenableFuture StartWork()
+        {
+            return CallbackToFutureAdapter.GetFuture(this);
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using MelnoBex.Services.Common;
+using MelnoBex.Services.Dinamicos;
+using Microsoft.AppCenter.Crashes;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using System;
+using System.Collections.Generic;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MelnoBex.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DetalleGastosViajeGDPopup : PopupPage
+    {
+        private readonly ISecureStorageService _secureStorageService;
+        public DetalleGastosViajeGDPopup(string manifiesto)
+        {
+            InitializeComponent();
+            _secureStorageService = DependencyService.Get<ISecureStorageService>();
+            ConsultaDetalleGastosViaje(manifiesto);
+        }
+
+        private async void ConsultaDetalleGastosViaje(string numManifiesto)
+        {
+            Acr.UserDialogs.UserDialogs.Instance.ShowLoading("Consultando");
+            try
+            {
+                var formularioBLL = new FormularioDinamicoService();
+                var valorGirado = await _secureStorageService.GetAsync("valorGirado");
+
+                var manifiesto = await formularioBLL.SeleccionarReanticiposPorManifiesto(numManifiesto);
+
+                lblAnticipos.Text = valorGirado;
+                lblReanticipos.Text = manifiesto.ValorReanticipo.ToString();
+
+                var gastosManifiesto = new FormularioDinamicoService();
+
+                var gastos = await gastosManifiesto.SeleccionarGastosViajesAdjuntosGDPorManifiesto(numManifiesto);
+
+                if (gastos != null && gastos.Count > 0)
+                {
+                    lvGastosViaje.ItemsSource = gastos;
+                }
+                else
+                {
+                    if (gastos == null || gastos.Count == 0)
+                        lbMensaje.IsVisible = true;
+                }
+
+            }
+            catch (Exception ex)
+            {
+                var parameters = new Dictionary<string, string> {
+                                { "Usuario", GlobalSettings.UserName }
+                                };
+
+                Crashes.TrackError(ex, parameters);
+                await PopupNavigation.Instance.PushAsync(new NotificacionesApp.ErrorPopup($"Solicitud fallida por favor intenta más tarde. Mensaje: { ex.Message }"), true);
+                await PopupNavigation.Instance.PopAsync();
+            }
+            finally
+            {
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+            }
+
+        }
+
+        private async void OnClose(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.PopAsync();
+        }
+    }
+}

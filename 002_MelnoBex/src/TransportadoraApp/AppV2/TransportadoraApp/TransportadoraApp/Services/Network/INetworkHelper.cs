@@ -1,0 +1,61 @@
+using System;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace MelnoBex.Services.Network
+{
+    public class NetworkHelper : INetworkHelper
+    {
+        public async Task<float> ValidarRed()
+        {
+            DateTime dt1 = DateTime.Now;    //get the current time so that we can perform time difference calculations
+            byte[] data;        //variable to hold the downloaded data
+            float NetworkSpeed = 0;     //variable to calculate network speed
+
+            try
+            {
+                System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
+
+                data = await httpClient.GetByteArrayAsync("https://www.google.com/");
+                DateTime dt2 = DateTime.Now;        //get the time when the download of content complete
+
+                NetworkSpeed = (float)Math.Round(((data.Length / 1024) / (dt2 - dt1).TotalSeconds), 2);        //network speed in kb/sec                                                  
+            }
+            catch (Exception)
+            {
+            }
+            return NetworkSpeed;
+        }
+
+        public bool ValidarEstadoConexion()
+        {
+           if(Connectivity.NetworkAccess == NetworkAccess.Internet)
+            {
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+
+        //metodo para el guardado del evento en local
+        private static string DEFAULTPATH = System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        public async Task GuardarEventosLocalesJson(string idTipoEvento, string json)
+        {
+            string filename = idTipoEvento + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") +".json";
+            string directory = System.IO.Path.Combine(DEFAULTPATH, filename);
+            System.IO.StreamWriter sw = new System.IO.StreamWriter(directory);
+            try
+            {
+                await sw.WriteAsync(json);
+            }
+            finally
+            {
+                sw.Dispose();
+            }
+        }
+
+    }
+}

@@ -1,0 +1,32 @@
+using MelnoBex.Models.Dinamicos;
+using MelnoBex.Models.Notificaciones;
+using MelnoBex.Models.Operaciones;
+using MelnoBex.Services.Common;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace MelnoBex.Services.Operaciones
+{
+    public class NotificacionService : INotificacionService
+    {
+        private readonly IApiService _apiService;
+
+        public NotificacionService()
+        {
+            _apiService = DependencyService.Get<IApiService>();
+        }
+
+        public async Task<List<NotificacionAplicacionMovil>> ObtenerNotificacionesUsuarioActual()
+        {
+            var respuestaList = await _apiService.GetAsync<List<NotificacionAplicacionMovil>>("NotificacionApp/ObtenerNotificacionesPorUsuario");
+            return respuestaList;
+        }
+
+        public async Task<RespuestaProcesoEventoLogistico> GuardarPermisosApp(PermisosApp testPermisos)
+        {
+            var respuesta = await _apiService.PostAsync<RespuestaProcesoEventoLogistico>("AppV3/GuardarPermisosApp", testPermisos);
+            return respuesta;
+        }
+    }
+}

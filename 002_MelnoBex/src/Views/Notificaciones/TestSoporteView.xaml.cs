@@ -1,0 +1,217 @@
+using MelnoBex.Models.Notificaciones;
+using MelnoBex.Services.Common;
+using MelnoBex.Services.Operaciones;
+using MelnoBex.Views.Popups.NotificacionesApp;
+using Rg.Plugins.Popup.Extensions;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Rg.Plugins.Popup.Services;
+using Acr.UserDialogs;
+using Microsoft.AppCenter.Crashes;
+
+namespace MelnoBex.Views.Notificaciones
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TestSoporteView : ContentPage
+    {
+        PermisosApp _permisoSeleccionado;
+        readonly ISecureStorageService _secureStorageService;
+        public TestSoporteView()
+        {
+            _secureStorageService = DependencyService.Get<ISecureStorageService>();
+
+            InitializeComponent();
+        }
+
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+
+            UserDialogs.Instance.ShowLoading("Iniciando Test");
+
+            var location = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
+
+            var camara = await Permissions.CheckStatusAsync<Permissions.Camera>();
+
+            var storage = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
+
+            var connectedStatus = Connectivity.NetworkAccess;
+
+            var currentStatus = Connectivity.NetworkAccess;
+
+            var profiles = Connectivity.ConnectionProfiles;
+
+            var model = DeviceInfo.Model;
+
+            var manufacturer = DeviceInfo.Manufacturer;
+
+            var deviceName = DeviceInfo.Name;
+
+            var platform = DeviceInfo.Platform;
+
+            var version = DeviceInfo.VersionString;
+
+            var idiom = DeviceInfo.Idiom;
+
+            var deviceType = DeviceInfo.DeviceType;
+
+            if (location == PermissionStatus.Granted)
+            {
+                lbllocate.Text = location.ToString();
+                lbliconlocate.Text = "\U000F0133";
+                lbliconlocate.TextColor = Color.Green;
+            }
+            else
+            {
+                lbllocate.Text = location.ToString();
+                lbliconlocate.Text = "\U000F0159";
+                lbliconlocate.TextColor = Color.Red;
+            }
+
+            if (camara == PermissionStatus.Granted)
+            {
+                lblcam.Text = camara.ToString();
+                lbliconcam.Text = "\U000F0133";
+                lbliconcam.TextColor = Color.Green;
+            }
+            else
+            {
+                lblcam.Text = camara.ToString();
+                lbliconcam.Text = "\U000F0159";
+                lbliconcam.TextColor = Color.Red;
+            }
+
+            if (storage == PermissionStatus.Granted)
+            {
+                lblstorage.Text = storage.ToString();
+                lbliconstorage.Text = "\U000F0133";
+                lbliconstorage.TextColor = Color.Green;
+            }
+            else
+            {
+                lblstorage.Text = storage.ToString();
+                lbliconstorage.Text = "\U000F0159";
+                lbliconstorage.TextColor = Color.Red;
+            }
+
+            if (connectedStatus == NetworkAccess.Internet)
+            {
+                lblconnected.Text = "Online";
+                lbliconconne.Text = "\U000F0133";
+                lbliconconne.TextColor = Color.Green;
+            }
+            else
+            {
+                lblconnected.Text = "Offline";
+                lbliconconne.Text = "\U000F0159";
+                lbliconconne.TextColor = Color.Red;
+            }
+
+            if (currentStatus == NetworkAccess.Internet)
+            {
+                lblcurrent.Text = currentStatus.ToString();
+                lbliconcurr.Text = "\U000F0133";
+                lbliconcurr.TextColor = Color.Green;
+            }
+            else
+            {
+                lblcurrent.Text = currentStatus.ToString();
+                lbliconcurr.Text = "\U000F0159";
+                lbliconcurr.TextColor = Color.Red;
+            }
+
+            if (profiles.FirstOrDefault().ToString() == ConnectionProfile.WiFi.ToString() ||
+                profiles.FirstOrDefault().ToString() == ConnectionProfile.Cellular.ToString())
+            {
+                lblper.Text = profiles.FirstOrDefault().ToString();
+                lbliconper.Text = "\U000F0133";
+                lbliconper.TextColor = Color.Green;
+            }
+            else
+            {
+                lblper.Text = profiles.FirstOrDefault().ToString();
+                lbliconper.Text = "\U000F0159";
+                lbliconper.TextColor = Color.Red;
+            }
+
+            lblmodel.Text = model;
+            lblmanufacturer.Text = manufacturer;
+            lbldeviceName.Text = deviceName;
+            lblplatform.Text = platform.ToString();
+            lblversion.Text = version;
+            lblidiom.Text = idiom.ToString();
+            lbldeviceType.Text = deviceType.ToString();
+
+            lblversionapp.Text = "3.2.0.7";
+            lbliconversionapp.Text = "\U000F0133";
+            lbliconversionapp.TextColor = Color.Green;
+
+
+            UserDialogs.Instance.HideLoading();
+        }
+
+        async void ImageButton_Clicked_Menu_Form(object sender, EventArgs e)
+        {
+            await Navigation.PopAsync();
+        }
+
+        async private void Button_Clicked_Test(object sender, EventArgs e)
+        {
+            UserDialogs.Instance.ShowLoading("Consultando");
+
+            try
+            {
+                string userName = await _secureStorageService.GetAsync("userName");
+
+                _permisoSeleccionado = new PermisosApp();
+
+                _permisoSeleccionado.Location = lbllocate.Text;
+                _permisoSeleccionado.Camara = lblcam.Text;
+                _permisoSeleccionado.Storage = lblstorage.Text;
+                _permisoSeleccionado.User = userName.ToString();
+                _permisoSeleccionado.Model = lblmodel.Text;
+                _permisoSeleccionado.Manufacturer = lblmanufacturer.Text;
+                _permisoSeleccionado.DeviceName = lbldeviceName.Text;
+                _permisoSeleccionado.Platform = lblplatform.Text;
+                _permisoSeleccionado.Version = lblversion.Text;
+                _permisoSeleccionado.Idiom = lblidiom.Text;
+                _permisoSeleccionado.DeviceType = lbldeviceType.Text;
+                _permisoSeleccionado.Connected = lblconnected.Text;
+                _permisoSeleccionado.Current = lblcurrent.Text;
+                _permisoSeleccionado.Profiles = lblper.Text;
+
+                var notificacionviewr = new NotificacionService();
+
+                var respuestaPermisos = await notificacionviewr.GuardarPermisosApp(_permisoSeleccionado);
+
+                if (respuestaPermisos != null)
+                {
+                    await PopupNavigation.Instance.PushAsync(new SuccessPopup(respuestaPermisos.Respuesta), true);
+
+                    Application.Current.MainPage = new NavigationPage(new MasterView());
+                }
+            }
+            catch (Exception ex)
+            {
+                var diccionario = new Dictionary<string, string>
+                {
+                    {"Usuario",GlobalSettings.UserName }
+                };
+
+                Crashes.TrackError(ex, diccionario);
+
+                await PopupNavigation.Instance.PushAsync(new ErrorPopup("Solicitud fallida por favor intenta más tarde. Mensaje: " + ex.Message), true);
+
+                Application.Current.MainPage = new NavigationPage(new MasterView());
+            }
+            finally
+            {
+                UserDialogs.Instance.HideLoading();
+            }
+        }
+    }
+}
