@@ -11,5 +11,15 @@ namespace MelnoBex.Droid {
 		static Resource() {
 			Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
+        
+        public partial class Style {
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+
+            private Style() {
+            }
+        }
 	}
 }
+#pragma warning restore 1591

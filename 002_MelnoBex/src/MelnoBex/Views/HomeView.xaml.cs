@@ -25,6 +25,7 @@ namespace MelnoBex.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomeView : ContentPage
     {
+        private static readonly string DEFAULTPATH = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
         private readonly IHomeDinamicoService _dynamicHomeService;
         private readonly IUsuarioService _usuarioService;
         private readonly IAppDinamicaService _appDinamicaService;

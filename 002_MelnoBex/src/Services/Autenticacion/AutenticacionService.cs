@@ -1,7 +1,5 @@
-using MelnoBex.MiddleWares;
 using MelnoBex.Models.Autenticacion;
 using MelnoBex.Models.General;
-using MelnoBex.Models.Menus;
 using MelnoBex.Models.Usuario;
 using MelnoBex.Services.Common;
 using MelnoBex.Services.Dinamicos;
@@ -45,6 +43,7 @@ namespace MelnoBex.Services.Autenticacion
 
             await _secureStorageService.SetAsync("token", response.access_token);
             await _secureStorageService.SetAsync("userName", authRequest.NombreUsuario);
+            GlobalSettings.UserName = authRequest.NombreUsuario;
             await _secureStorageService.SetAsync("tokenExpiracion", response.expires.ToString());
             await _secureStorageService.SetAsync("password", authRequest.Password);
             return response;

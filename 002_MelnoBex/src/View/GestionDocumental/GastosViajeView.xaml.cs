@@ -7,13 +7,10 @@ using Xamarin.Forms.Xaml;
 
 namespace MelnoBex.Views.GestionDocumental
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GastosViajeView : ContentPage
     {
-        public GastosViajeView(GastosViajeViewModel viewModel)
+        public GastosViajeView(GastosViajeViewModel viewModel) : this()
         {
-            InitializeComponent();
-
             this.BindingContext = viewModel;
 
             collectionView.ItemTemplate = new DataTemplate(() =>

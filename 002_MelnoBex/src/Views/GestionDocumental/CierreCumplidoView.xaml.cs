@@ -8,8 +8,6 @@ using MelnoBex.Models.Dinamicos;
 using MelnoBex.Models.Operaciones;
 using MelnoBex.Services.Common;
 using MelnoBex.Services.Dinamicos;
-using MelnoBex.Services.Internal;
-using MelnoBex.Views.GestionDocumental.Common;
 using MelnoBex.Views.Popups.NotificacionesApp;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;

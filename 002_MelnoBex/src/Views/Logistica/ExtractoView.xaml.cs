@@ -2,7 +2,6 @@ using Xamarin.Forms;
 
 namespace MelnoBex.Views.Logistica
 {
-    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class ExtractoView : Xamarin.Forms.ContentPage {
 
         private DataTemplate CreateExtractoTemplate()

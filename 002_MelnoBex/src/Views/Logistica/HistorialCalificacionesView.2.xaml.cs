@@ -1,9 +1,4 @@
-using MelnoBex.Models.Logistica;
-using MelnoBex.ModelsAppServicios.Response;
-using MelnoBex.Services.Logistica;
-using MelnoBex.Utils;
 using MelnoBex.ViewModels;
-using MelnoBex.ViewModels.Logistica;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -12,16 +7,8 @@ namespace MelnoBex.Views.Logistica
     /// <summary>
     /// Historial calificaciones
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HistorialCalificacionesView : ContentPage
     {
-        /// <summary>
-        /// Constructor de historial calificaciones
-        /// </summary>
-        public HistorialCalificacionesView() {
-            InitializeComponent();
-        }
-
         private sealed partial class bw
         {
             internal object LoadDataTemplate()

@@ -17,6 +17,12 @@ namespace MelnoBex.Views.Logistica
             InitializeComponent();
 
             NavigationPage.SetHasNavigationBar(this, false);
+            lvCalificaciones.ItemTemplate = new DataTemplate(new bw().LoadDataTemplate);
+        }
+
+        private async void ImageButton_Clicked_Menu_Form(object sender, EventArgs e)
+        {
+            await Navigation.PopAsync();
         }
 
         private async void btnBuscar_Clicked(object sender, EventArgs e)

@@ -17,6 +17,7 @@ namespace MelnoBex.Views.Logistica
         public ReporteFallaView()
         {
             InitializeComponent();
+            searchResults.ItemTemplate = CrearPlantillaResultado();
             ArmarAdjunto();
             _databaseLocalService = DependencyService.Get<IDatabaseLocalService>();
         }

@@ -1,3 +1,5 @@
+using Xamarin.Forms;
+
 namespace MelnoBex.Views.Logistica {
     public partial class ReporteFallaView {
 

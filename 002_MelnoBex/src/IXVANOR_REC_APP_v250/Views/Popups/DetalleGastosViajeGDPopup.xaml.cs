@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelnoBex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetalleGastosViajeGDPopup : PopupPage
     {
         private readonly ISecureStorageService _secureStorageService;
@@ -64,11 +63,6 @@ namespace MelnoBex.Views.Popups
                 Acr.UserDialogs.UserDialogs.Instance.HideLoading();
             }
 
-        }
-
-        private async void OnClose(object sender, EventArgs e)
-        {
-            await PopupNavigation.Instance.PopAsync();
         }
     }
 }

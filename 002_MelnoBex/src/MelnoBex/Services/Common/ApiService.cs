@@ -7,7 +7,7 @@ namespace MelnoBex.Services.Common
     {
         private readonly IHttpService _httpService;
         private readonly ISecureStorageService _secureStorageService;
-        private readonly string apiUri = "https://www.empresa-transporte.example/api";
+        private readonly string apiUri = System.Environment.GetEnvironmentVariable("MELNOBEX_API_URL") ?? "https://www.empresa-transporte.example/api";
 
         public ApiService()
         {

@@ -7,7 +7,6 @@ using MelnoBex.Models.Usuario;
 using MelnoBex.Services.Common;
 using MelnoBex.Views.Popups.NotificacionesApp;
 using Microsoft.AppCenter.Crashes;
-using Polly;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -35,7 +34,7 @@ namespace MelnoBex.Services.Dinamicos
             {
                 home = await _apiService.GetAsync<List<AppHome>>($"AppV3/SeleccionarJornadasLaboralesApp/{codigoUsuario}");
                 if (home != null)
-                    await _secureStorageService.SetObjectAsync<List<AppHome>>("jornadaActivaJson", home);
+                    await _secureStorageService.SetObjectAsync("jornadaActivaJson", home);
                 else
                     _secureStorageService.Remove("jornadaActivaJson");
             }

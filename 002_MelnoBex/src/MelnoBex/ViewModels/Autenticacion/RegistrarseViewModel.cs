@@ -1,6 +1,15 @@
 using MelnoBex.ViewModels.Base;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using MelnoBex.Models.Autenticacion;
+using MelnoBex.Services.Autenticacion;
+using MelnoBex.Views.Popups.NotificacionesApp;
+using Microsoft.AppCenter.Crashes;
+using Rg.Plugins.Popup.Services;
 
 namespace MelnoBex.ViewModels.Autenticacion
 {
@@ -72,6 +81,34 @@ namespace MelnoBex.ViewModels.Autenticacion
         public RegistrarseViewModel()
         {
             SignupCommand = new AsyncCommand(Signup);
+        }
+
+        private async Task Signup()
+        {
+            UserDialogs.Instance.ShowLoading("Registrando...");
+            try
+            {
+                var respuesta = await DependencyService.Get<IAutenticacionService>().Registrar(new UsuarioRegistrarse
+                {
+                    CorreoUsuario = _correoUsuario,
+                    NombreUsuario = _nombreUsuario,
+                    NumeroIdentificacion = _numeroIdentificacion,
+                    ContraseñaUsuario = _contraseñaUsuario,
+                    TelefonoCelular = _telefonoCelular,
+                    Sexo = _sexo
+                });
+                await PopupNavigation.Instance.PushAsync(new SuccessPopup(respuesta));
+                await Application.Current.MainPage.Navigation.PopAsync();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex, new Dictionary<string, string> { { "Usuario", _nombreUsuario } });
+                await PopupNavigation.Instance.PushAsync(new ErrorPopup("Detalle de error: " + ex.Message));
+            }
+            finally
+            {
+                UserDialogs.Instance.HideLoading();
+            }
         }
     }
 }

@@ -1,8 +1,5 @@
-using MelnoBex.Models.Common.Request;
-using MelnoBex.Models.Entities;
 using MelnoBex.Models.Operaciones;
 using MelnoBex.Services.Common;
-using MelnoBex.Services.Eventos;
 using MelnoBex.Services.Operaciones;
 using MelnoBex.Views.Popups;
 using MelnoBex.Views.Popups.NotificacionesApp;

@@ -1,4 +1,3 @@
-using MelnoBex.Models.Common;
 using MelnoBex.Models.Dinamicos;
 using MelnoBex.Services.Common;
 using MelnoBex.Services.Dinamicos;

@@ -21,7 +21,6 @@ using MelnoBex.Services.Dinamicos;
 using MelnoBex.Views.Popups;
 using Xamarin.Essentials;
 using MelnoBex.Models.Dinamicos;
-using MelnoBex.Services.GestionDocumentalServices;
 
 namespace MelnoBex.ViewModels.GestionDocumental
 {

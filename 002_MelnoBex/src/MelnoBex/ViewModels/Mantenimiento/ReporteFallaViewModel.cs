@@ -12,7 +12,6 @@ using MelnoBex.Models.Operaciones;
 using MelnoBex.Services.Common;
 using MelnoBex.Services.Network;
 using MelnoBex.ViewModels.Base;
-using MelnoBex.ViewModels.Operaciones;
 using MelnoBex.Views.Popups.NotificacionesApp;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;

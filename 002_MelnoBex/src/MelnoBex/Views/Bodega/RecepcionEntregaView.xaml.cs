@@ -1,9 +1,19 @@
+using MelnoBex.ViewModels.Bodega;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace MelnoBex.Views.Bodega
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RecepcionEntregaView : ContentPage
     {
+        public RecepcionEntregaView()
+        {
+            InitializeComponent();
+            BindingContext = new RecepcionOperacionViewModel();
+            collectionView.ItemTemplate = CrearPlantillaEvidencia();
+        }
+
         private DataTemplate CrearPlantillaEvidencia()
         {
             return new DataTemplate(() =>

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelnoBex.Views.Logistica
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExtractoView : ContentPage
     {
         private readonly INetworkHelper _networkHelper;

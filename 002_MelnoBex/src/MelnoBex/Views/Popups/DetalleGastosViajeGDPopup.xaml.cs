@@ -1,8 +1,6 @@
 using Rg.Plugins.Popup.Pages;
 using Plugin.StoreInfo;
 using MelnoBex.Models;
-using MelnoBex.Interfaces;
-using MelnoBex.Servicios;
 using MelnoBex.ViewModels;
 using System;
 using Acr.UserDialogs;
@@ -15,7 +13,6 @@ using Xamarin.Forms.Xaml;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using MelnoBex.Services;
-using MelnoBex.Properties;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Rg.Plugins.Popup.Extensions;
@@ -120,12 +117,11 @@ namespace MelnoBex.Views.Popups
             };
             lbMensaje.SetAppThemeColor(Label.TextColorProperty, RecursoColor("DarkPrimaryColor"), RecursoColor("LightTertiaryColor"));
 
-            var plantilla = new GastoViajeTemplate { root = this };
             lvGastosViaje = new ListView
             {
                 HasUnevenRows = true,
                 SelectionMode = ListViewSelectionMode.None,
-                ItemTemplate = new DataTemplate(plantilla.LoadDataTemplate)
+                ItemTemplate = LoadDataTemplate()
             };
 
             var lista = new StackLayout

@@ -4,7 +4,6 @@ namespace MelnoBex.Views.Popups
     using Xamarin.Forms.Xaml;
     using Rg.Plugins.Popup.Pages;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetalleGastosViajeGDPopup : PopupPage
     {
         static DataTemplate LoadDataTemplate()

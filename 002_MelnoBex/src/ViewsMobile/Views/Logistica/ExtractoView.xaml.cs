@@ -1,6 +1,4 @@
 using MelnoBex.Converters;
-using MelnoBex.Helpers.Entities;
-using MelnoBex.ViewModels.Logistica;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using Xamarin.Forms;
@@ -14,12 +12,6 @@ namespace MelnoBex.Views.Logistica
         private DatePicker dtFechaInicial;
         private DatePicker dtFechaFinal;
         private ListView lvExtractos;
-
-        public ExtractoView()
-        {
-            InitializeComponent();
-            (BindingContext as ExtractoViewModel).loadExtractoRoute(dtFechaInicial,dtFechaFinal,lvExtractos);
-        }
 
         private static Color ResourceColor(string key)
         {
@@ -144,7 +136,7 @@ namespace MelnoBex.Views.Logistica
                 Source = searchIcon
             };
             searchButton.SetAppThemeColor(BackgroundColorProperty, ResourceColor("LightPrimaryColor"), ResourceColor("DarkPrimaryColor"));
-            searchButton.Clicked += btnConsultarExtracto;
+            searchButton.Clicked += btEnviar_Clicked;
 
             var searchText = new FormattedString();
             searchText.Spans.Add(new Span
@@ -205,7 +197,7 @@ namespace MelnoBex.Views.Logistica
                 Content = searchRow
             };
             var searchTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-            searchTap.Tapped += btnConsultarExtracto;
+            searchTap.Tapped += btEnviar_Clicked;
             searchFrame.GestureRecognizers.Add(searchTap);
 
             // Results
@@ -214,7 +206,7 @@ namespace MelnoBex.Views.Logistica
                 HasUnevenRows = true,
                 StyleId = "lvExtractos"
             };
-            lvExtractos.ItemTemplate = new DataTemplate(new ExtractoItemTemplate { root = this }.LoadDataTemplate);
+            lvExtractos.ItemTemplate = CreateExtractoTemplate();
 
             var resultsLayout = new StackLayout
             {

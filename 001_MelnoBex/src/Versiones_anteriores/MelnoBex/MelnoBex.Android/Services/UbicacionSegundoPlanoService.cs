@@ -6,6 +6,7 @@ using Android.OS;
 using Android.Runtime;
 using MelnoBex.Services.Common;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MelnoBex.Droid.Services.UbicacionSegundoPlanoService))]
 namespace MelnoBex.Droid.Services
 {
     [Service]

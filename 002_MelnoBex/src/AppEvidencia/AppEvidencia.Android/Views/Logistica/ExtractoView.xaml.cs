@@ -1,6 +1,4 @@
 using Acr.UserDialogs;
-using MelnoBex.CustomModelRenderer.CustomModels;
-using MelnoBex.Helpers.Network;
 using MelnoBex.Models;
 using MelnoBex.Models.Operaciones;
 using MelnoBex.Services.Operaciones;
@@ -15,14 +13,8 @@ using Xamarin.Forms.Xaml;
 
 namespace MelnoBex.Views.Logistica
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExtractoView : ContentPage
     {
-        public ExtractoView()
-        {
-            InitializeComponent();
-        }
-
         private async void btEnviar_Clicked(object sender, EventArgs e)
         {
 

@@ -17,7 +17,7 @@ namespace MelnoBex.Services.Network
             {
                 System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
 
-                data = await httpClient.GetByteArrayAsync("https://www.google.com/");
+                data = await httpClient.GetByteArrayAsync(Environment.GetEnvironmentVariable("MELNOBEX_SPEEDTEST_URL") ?? "https://www.google.com/");
                 DateTime dt2 = DateTime.Now;        //get the time when the download of content complete
 
                 NetworkSpeed = (float)Math.Round(((data.Length / 1024) / (dt2 - dt1).TotalSeconds), 2);        //network speed in kb/sec                                                  

@@ -1,0 +1,7 @@
+namespace MelnoBex.Droid.Constants
+{
+    public enum AndroidLogMessage
+    {
+        Reporte
+    }
+}

@@ -1,0 +1,19 @@
+using Android.App;
+using Android.OS;
+
+namespace MelnoBex.Droid
+{
+    [Activity(Label = "IXVANOR Movil", Theme = "@style/MainTheme")]
+    public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
+    {
+        public static MainActivity ActivityCurrent { get; private set; }
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            ActivityCurrent = this;
+            global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            LoadApplication(new App());
+        }
+    }
+}

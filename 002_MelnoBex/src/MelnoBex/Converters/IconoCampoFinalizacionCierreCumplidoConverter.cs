@@ -1,0 +1,20 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace MelnoBex.Converters
+{
+    public class IconoCampoFinalizacionCierreCumplidoConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // check-circle si el documento está finalizado, clock-outline si sigue pendiente
+            return value is bool finalizado && finalizado ? "\U000F0133" : "\U000F0150";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelnoBex
+{
+    public static class GlobalSettings
+    {
+        public static string UserName { get; set; }
+    }
+}

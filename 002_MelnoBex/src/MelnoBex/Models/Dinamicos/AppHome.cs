@@ -1,0 +1,9 @@
+using System;
+
+namespace MelnoBex.Models.Dinamicos
+{
+    public class AppHome
+    {
+        public DateTime FechaInicioJornada { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelnoBex.Models.General
+{
+    public class ValorReanticipoManifiesto
+    {
+        public decimal ValorReanticipo { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MelnoBex.Models.Notificaciones
+{
+    public class NotificacionAplicacionMovil
+    {
+    }
+}

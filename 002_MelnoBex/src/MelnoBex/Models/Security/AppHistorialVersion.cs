@@ -1,0 +1,10 @@
+using SQLite;
+
+namespace MelnoBex.Models.Security
+{
+    public class AppHistorialVersion
+    {
+        [PrimaryKey]
+        public int IdVersion { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MelnoBex.Models.Turnos
+{
+    public class Enturnamiento
+    {
+    }
+}

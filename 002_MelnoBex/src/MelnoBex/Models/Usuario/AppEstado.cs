@@ -1,0 +1,7 @@
+namespace MelnoBex.Models.Usuario
+{
+    public class AppEstado
+    {
+        public string NombreEstadoActual { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MelnoBex.Services.Common
+{
+    public interface IUbicacionSegundoPlanoService
+    {
+        void IniciarReporteUbicacionAutomatica();
+        void DetenerReporteUbicacionAutomatica();
+    }
+}

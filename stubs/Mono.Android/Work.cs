@@ -1,0 +1,120 @@
+// Stand-in for Xamarin.AndroidX.Work, Xamarin.AndroidX.Concurrent.Futures and Guava's ListenableFuture as the app
+// uses them: WorkManager runs an enqueued worker's StartWork on a background thread and, while it answers Retry,
+// runs it again after a back-off (MELNOBEX_WORK_BACKOFF_MS, default 10000 ms, doubled each time), at most 3 runs.
+using System;
+using System.Threading.Tasks;
+using Android.Content;
+using AndroidX.Concurrent.Futures;
+
+namespace Google.Common.Util.Concurrent
+{
+    public interface IListenableFuture
+    {
+    }
+}
+
+namespace AndroidX.Concurrent.Futures
+{
+    public static class CallbackToFutureAdapter
+    {
+        public interface IResolver
+        {
+            Java.Lang.Object AttachCompleter(Completer p0);
+        }
+
+        public sealed class Completer : Java.Lang.Object, Google.Common.Util.Concurrent.IListenableFuture
+        {
+            internal readonly TaskCompletionSource<Java.Lang.Object> Result =
+                new TaskCompletionSource<Java.Lang.Object>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            public bool Set(Java.Lang.Object p0) => Result.TrySetResult(p0);
+        }
+
+        public static Google.Common.Util.Concurrent.IListenableFuture GetFuture(IResolver callback)
+        {
+            var completer = new Completer();
+            callback.AttachCompleter(completer);
+            return completer;
+        }
+    }
+}
+
+namespace AndroidX.Work
+{
+    public class WorkerParameters : Java.Lang.Object
+    {
+    }
+
+    public abstract class ListenableWorker : Java.Lang.Object
+    {
+        protected ListenableWorker(Context appContext, WorkerParameters workerParams)
+        {
+        }
+
+        public abstract Google.Common.Util.Concurrent.IListenableFuture StartWork();
+
+        public class Result : Java.Lang.Object
+        {
+            readonly string name;
+
+            Result(string name) { this.name = name; }
+
+            public static Result InvokeSuccess() => new Result("Success");
+            public static Result InvokeRetry() => new Result("Retry");
+            public static Result InvokeFailure() => new Result("Failure");
+
+            public override string ToString() => name;
+        }
+    }
+
+    public abstract class WorkRequest : Java.Lang.Object
+    {
+        internal Type Worker;
+    }
+
+    public sealed class OneTimeWorkRequest : WorkRequest
+    {
+        public sealed class Builder : Java.Lang.Object
+        {
+            Type worker;
+
+            public static Builder From<TWorker>() where TWorker : ListenableWorker => new Builder { worker = typeof(TWorker) };
+
+            public OneTimeWorkRequest Build() => new OneTimeWorkRequest { Worker = worker };
+        }
+    }
+
+    public class WorkManager : Java.Lang.Object
+    {
+        const int MaxRuns = 3;
+        static int generation;
+
+        readonly Context context;
+
+        WorkManager(Context context) { this.context = context; }
+
+        public static WorkManager GetInstance(Context context) => new WorkManager(context);
+
+        public void Enqueue(WorkRequest workRequest)
+        {
+            int started = generation;
+            Task.Run(() => Run(workRequest.Worker, started));
+        }
+
+        async Task Run(Type workerType, int started)
+        {
+            var backoff = int.TryParse(System.Environment.GetEnvironmentVariable("MELNOBEX_WORK_BACKOFF_MS"), out var ms) ? ms : 10000;
+            for (int run = 1; run <= MaxRuns && started == generation; run++)
+            {
+                var worker = (ListenableWorker)Activator.CreateInstance(workerType, context, new WorkerParameters());
+                var future = (CallbackToFutureAdapter.Completer)worker.StartWork();
+                var result = await future.Result.Task;
+                if (result?.ToString() != "Retry" || run == MaxRuns) return;
+                await Task.Delay(backoff);
+                backoff *= 2;
+            }
+        }
+
+        internal static void Reset() => generation++;
+    }
+}
