@@ -14,8 +14,6 @@ namespace Acr.UserDialogs
         // Text of the loading indicator; null when none is shown. Read by the screen.
         public static string LoadingMessage { get; private set; }
 
-        public static void Init(object activity) { }
-
         public void ShowLoading(string message = null) => LoadingMessage = message ?? "";
 
         public void HideLoading() => LoadingMessage = null;

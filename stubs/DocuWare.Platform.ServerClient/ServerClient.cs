@@ -156,7 +156,6 @@ namespace DocuWare.Services.Http
         public DeserializedHttpResponse(T content, HttpContentHeaders contentHeaders) { Content = content; ContentHeaders = contentHeaders; }
         public T Content { get; }
         public HttpContentHeaders ContentHeaders { get; }
-        public string GetFileName() => ContentHeaders.ContentDisposition?.FileName?.Trim('"');
     }
 }
 

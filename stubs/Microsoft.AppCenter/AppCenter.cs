@@ -7,8 +7,6 @@ namespace Microsoft.AppCenter
 {
     public static class AppCenter
     {
-        public static void Start(string appSecret, params Type[] services) { }
-
         internal static string Format(IDictionary<string, string> values) =>
             values == null ? "" : " {" + string.Join(", ", values.Select(v => v.Key + "=" + v.Value)) + "}";
     }

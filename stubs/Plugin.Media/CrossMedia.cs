@@ -13,9 +13,6 @@ namespace Plugin.Media
 
         // Set by the host's `photo PATH`; the next TakePhotoAsync/PickPhotoAsync consumes it.
         public static string NextPhotoPath { get; set; }
-
-        // Same for videos (nothing on the host sets it today).
-        public static string NextVideoPath { get; set; }
     }
 
     class MediaImplementation : IMedia
@@ -29,11 +26,10 @@ namespace Plugin.Media
 
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Task.FromResult(Copy(TakePhoto(), options.Directory, options.Name));
         public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null) => Task.FromResult(Copy(TakePhoto(), null, null));
-        public Task<MediaFile> TakeVideoAsync(StoreVideoOptions options) => Task.FromResult(Copy(TakeVideo(), options?.Directory, options?.Name));
-        public Task<MediaFile> PickVideoAsync() => Task.FromResult(Copy(TakeVideo(), null, null));
+        public Task<MediaFile> TakeVideoAsync(StoreVideoOptions options) => Task.FromResult<MediaFile>(null);
+        public Task<MediaFile> PickVideoAsync() => Task.FromResult<MediaFile>(null);
 
         static string TakePhoto() { var path = CrossMedia.NextPhotoPath; CrossMedia.NextPhotoPath = null; return path; }
-        static string TakeVideo() { var path = CrossMedia.NextVideoPath; CrossMedia.NextVideoPath = null; return path; }
 
         // Copies the chosen file to $HOME/Pictures/<directory>/<name>.
         static MediaFile Copy(string source, string directory, string name)

@@ -13,6 +13,7 @@ namespace Rg.Plugins.Popup.Contracts
     public interface IPopupNavigation
     {
         IReadOnlyList<PopupPage> PopupStack { get; }
+        event EventHandler<PopupPage> Pushed;
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
         Task PopAllAsync(bool animate = true);
@@ -31,8 +32,10 @@ namespace Rg.Plugins.Popup.Services
             readonly List<PopupPage> pila = new List<PopupPage>();
 
             public IReadOnlyList<PopupPage> PopupStack => pila.ToList();
+            public event EventHandler<PopupPage> Pushed;
 
-            public Task PushAsync(PopupPage page, bool animate = true) => EnUi(() =>
+            // The real push animates, so its task is not yet complete when PushAsync returns (the app reads IsCompleted).
+            public Task PushAsync(PopupPage page, bool animate = true) => Luego(EnUi(() =>
             {
                 if (page == null) throw new ArgumentNullException(nameof(page));
                 if (pila.Contains(page))
@@ -40,7 +43,14 @@ namespace Rg.Plugins.Popup.Services
                 page.Parent = Application.Current?.MainPage;
                 pila.Add(page);
                 page.SendAppearing();
-            });
+                Pushed?.Invoke(this, page);
+            }));
+
+            static async Task Luego(Task hecho)
+            {
+                await hecho;
+                await Task.Yield();
+            }
 
             public Task PopAsync(bool animate = true) => EnUi(() =>
             {

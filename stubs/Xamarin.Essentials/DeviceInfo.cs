@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials DeviceInfo, Connectivity, Permissions and Platform: an Android phone whose
+// Stand-in for Xamarin.Essentials DeviceInfo, Connectivity and Permissions: an Android phone whose
 // network the host turns on or off and whose permissions are all granted.
 using System;
 using System.Collections.Generic;
@@ -7,11 +7,6 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
-    public static class Platform
-    {
-        public static void Init(object activity, object bundle) { }
-    }
-
     public readonly struct DevicePlatform : IEquatable<DevicePlatform>
     {
         readonly string name;

@@ -18,6 +18,7 @@ namespace Xamarin.Forms.Platform.Android
             var popups = Rg.Plugins.Popup.Services.PopupNavigation.Instance;
             while (popups.PopupStack.Count > 0)
                 popups.RemovePageAsync(popups.PopupStack[popups.PopupStack.Count - 1], false);
+            Screen.shown.Clear();
             Acr.UserDialogs.UserDialogs.Instance.HideLoading();
             Xamarin.Essentials.Launcher.Opened.Clear();
             Plugin.StoreInfo.CrossStoreInfo.Opened.Clear();

@@ -28,6 +28,9 @@ namespace Xamarin.Forms.Platform.Android
         static readonly ConditionalWeakTable<SKCanvasView, object> painted = new ConditionalWeakTable<SKCanvasView, object>();
         static StringBuilder text;
         static bool active; // only the top layer (alerts, else the top popup, else the page) takes touches
+        internal static readonly List<Page> shown = new List<Page>(); // popups pushed by the last action, that may have closed already
+
+        static Screen() => PopupNavigation.Instance.Pushed += (s, popup) => shown.Add(popup);
 
         public static string Render()
         {
@@ -51,9 +54,15 @@ namespace Xamarin.Forms.Platform.Android
                 Line(0, "-- popup " + popup.GetType().Name + " --");
                 Walk(popup, 0, false);
             }
+            active = false;
+            foreach (var popup in shown.Except(popupStack).ToList())
+            {
+                Line(0, "-- shown meanwhile: popup " + popup.GetType().Name + " --");
+                Walk(popup, 0, false);
+            }
             if (loading)
                 Line(0, "-- loading: " + Acr.UserDialogs.UserDialogs.LoadingMessage);
-            active = !loading;
+            active = true; // an alert opens above the loading indicator
             foreach (var alert in alerts)
             {
                 Line(0, "-- alert: " + alert.Title + (string.IsNullOrEmpty(alert.Message) ? "" : " / " + alert.Message));
@@ -240,6 +249,7 @@ namespace Xamarin.Forms.Platform.Android
 
         static void Act(Action action)
         {
+            shown.Clear();
             action();
             WaitIdle();
         }

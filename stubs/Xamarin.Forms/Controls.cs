@@ -288,7 +288,7 @@ namespace Xamarin.Forms
         {
             if (o is INotifyCollectionChanged oc) oc.CollectionChanged -= OnSourceCollectionChanged;
             if (n is INotifyCollectionChanged nc) nc.CollectionChanged += OnSourceCollectionChanged;
-            RebuildItems();
+            if (n == null) Items.Clear(); else RebuildItems();
         }
 
         void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => RebuildItems();
@@ -910,9 +910,9 @@ namespace Xamarin.Forms
 
         public void SendSelected(object item)
         {
-            if (SelectionMode == SelectionMode.Multiple && item != null && SelectedItems.Contains(item))
+            if (SelectionMode == SelectionMode.Multiple && item != null) // a tap toggles the item in SelectedItems
             {
-                var prev = SelectedItems.ToList(); SelectedItems.Remove(item);
+                var prev = SelectedItems.ToList(); if (!SelectedItems.Remove(item)) SelectedItems.Add(item);
                 SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(prev, SelectedItems.ToList()));
                 return;
             }

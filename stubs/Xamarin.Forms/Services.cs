@@ -18,18 +18,7 @@ namespace Xamarin.Forms
         public const string UWP = "UWP";
         public static string RuntimePlatform => Android;
         public static TargetIdiom Idiom => TargetIdiom.Phone;
-        public static bool IsInvokeRequired => UiThread.IsInstalled && !UiThread.IsUiThread;
         public static void BeginInvokeOnMainThread(Action action) => UiThread.Post(action);
-
-        public static Task InvokeOnMainThreadAsync(Action action) => InvokeOnMainThreadAsync(() => { action(); return true; });
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => InvokeOnMainThreadAsync<Task>(funcTask).Unwrap();
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) => InvokeOnMainThreadAsync<Task<T>>(funcTask).Unwrap();
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func)
-        {
-            var tcs = new TaskCompletionSource<T>();
-            UiThread.Post(() => { try { tcs.SetResult(func()); } catch (Exception e) { tcs.SetException(e); } });
-            return tcs.Task;
-        }
 
         public static void StartTimer(TimeSpan interval, Func<bool> callback)
         {
@@ -48,8 +37,6 @@ namespace Xamarin.Forms
             NamedSize.Header => 14, NamedSize.Title => 24, NamedSize.Subtitle => 16, NamedSize.Caption => 12, _ => 14
         };
 
-        public static void OpenUri(Uri uri) => OpenedUris.Add(uri.ToString());
-        public static List<string> OpenedUris { get; } = new List<string>();
     }
 
     public enum DependencyFetchTarget { GlobalInstance, NewInstance }
@@ -71,7 +58,6 @@ namespace Xamarin.Forms
         public static void Register<T>() where T : class => Register(typeof(T));
         static readonly Dictionary<Type, Type> Map = new Dictionary<Type, Type>();
         public static void Register<T, TImpl>() where T : class where TImpl : class, T { lock (Gate) { Map[typeof(T)] = typeof(TImpl); Instances.Remove(typeof(T)); } }
-        public static void RegisterSingleton<T>(T instance) where T : class { lock (Gate) { Instances[typeof(T)] = instance; } }
         static void Register(Type t) { lock (Gate) if (!Types.Contains(t)) Types.Add(t); }
 
         public static T Get<T>(DependencyFetchTarget fetchTarget = DependencyFetchTarget.GlobalInstance) where T : class
@@ -92,8 +78,6 @@ namespace Xamarin.Forms
                 return (T)Activator.CreateInstance(impl, true);
             }
         }
-
-        public static T Resolve<T>(DependencyFetchTarget fallbackFetchTarget = DependencyFetchTarget.GlobalInstance) where T : class => Get<T>(fallbackFetchTarget);
 
         static void Scan()
         {
@@ -209,19 +193,5 @@ namespace Xamarin.Forms.Internals
             }
         }
 
-        public static void RunFor(int milliseconds)
-        {
-            var sw = Stopwatch.StartNew();
-            while (sw.ElapsedMilliseconds < milliseconds)
-            {
-                Action next = null;
-                lock (Gate)
-                {
-                    if (Queue.Count == 0) Monitor.Wait(Gate, Math.Max(1, Math.Min(50, milliseconds - (int)sw.ElapsedMilliseconds)));
-                    if (Queue.Count > 0) next = Queue.Dequeue();
-                }
-                next?.Invoke();
-            }
-        }
     }
 }

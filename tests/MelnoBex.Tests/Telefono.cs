@@ -26,6 +26,8 @@ namespace MelnoBex.Tests
             Environment.SetEnvironmentVariable("MELNOBEX_STORE_URL", Api.Url + "/store");
             Environment.SetEnvironmentVariable("MELNOBEX_SPEEDTEST_URL", Api.Url + "/speedtest");
             Environment.SetEnvironmentVariable("MELNOBEX_GPS", "4.6097,-74.0817");
+            Environment.SetEnvironmentVariable("MELNOBEX_DOCUWARE_URL", new Uri(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/DocuWare.Platform.ServerClient/muestra"))).AbsoluteUri);
+            Environment.SetEnvironmentVariable("MELNOBEX_WORK_BACKOFF_MS", "3600000"); // the report worker of each app start: one run, no retries
         }
 
         public static string Abrir()
@@ -59,6 +61,25 @@ namespace MelnoBex.Tests
             Escribir("Usuario", usuario);
             Escribir("Contraseña", clave);
             return Tocar("Ingresar");
+        }
+
+        // Taps and returns the first screen that shows `visto` (a short SuccessPopup hides itself after 4 s,
+        // before the tap is idle); the phone is idle again when it returns.
+        public static string TocarYVer(string texto, string visto)
+        {
+            string pantalla = null;
+            var reloj = System.Diagnostics.Stopwatch.StartNew();
+            void Mirar()
+            {
+                var p = Screen.Render();
+                if (p.Contains(visto)) pantalla = p;
+                else if (reloj.ElapsedMilliseconds < 30000) { System.Threading.Thread.Sleep(5); Xamarin.Forms.Internals.UiThread.Post(Mirar); }
+            }
+            var n = Numero(texto);
+            Xamarin.Forms.Internals.UiThread.Post(Mirar);
+            Screen.Tap(n);
+            Assert.True(pantalla != null, $"'{visto}' no se vio en la pantalla:\n{Screen.Render()}");
+            return pantalla;
         }
 
         public void Dispose() { }

@@ -14,6 +14,7 @@ namespace MelnoBex.Droid
             ActivityCurrent = this;
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
             LoadApplication(new App());
+            AndroidX.Work.WorkManager.GetInstance(this).Enqueue(AndroidX.Work.OneTimeWorkRequest.Builder.From<Services.ReporteUbicacionWorker>().Build());
         }
     }
 }

@@ -17,6 +17,7 @@ namespace MelnoBex.Views
         public MasterView()
         {
             InitializeComponent();
+            App.Master = this;
             Detail = new NavigationPage(new HomeView());
             CargarMenu();
         }

@@ -257,6 +257,7 @@ namespace MelnoBex.Views.Logistica
         {
             //reiniciando los datos a su estado original
             searchFallos.Text = string.Empty;
+            pickerSistema.ClassId = pickerSubsistema.ClassId = pickerComponente.ClassId = null;
             pickerSistema.ItemsSource = null;
             pickerSubsistema.ItemsSource = null;
             pickerComponente.ItemsSource = null;

@@ -73,7 +73,7 @@ namespace MelnoBex.Services.Common
 
             var contentHeaders = deserializedResponse.ContentHeaders;
 
-            var name = deserializedResponse.GetFileName();
+            var name = $"{documento.Title}.pdf"; // el mismo nombre con que AbrirDocumentoDocuware lo abre
 
             if (!BuscarDocumentoDescargado(pathDocumentos, name))
             {

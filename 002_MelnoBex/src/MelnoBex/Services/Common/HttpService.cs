@@ -32,6 +32,8 @@ namespace MelnoBex.Services.Common
 
         private async Task<T> EnviarAsync<T>(HttpMethod metodo, string url, object data, string token)
         {
+            if (Xamarin.Essentials.Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.None) // sin red el teléfono no llega al servidor
+                throw new HttpRequestException("Network is unreachable");
             var request = new HttpRequestMessage(metodo, url);
             if (token != null)
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -44,12 +46,19 @@ namespace MelnoBex.Services.Common
 
             using (response)
             {
-                response.EnsureSuccessStatusCode();
                 var contenido = await response.Content.ReadAsStringAsync();
+                if (!response.IsSuccessStatusCode) // el servidor explica el rechazo en el "Message" de su respuesta
+                    throw new HttpRequestException(MensajeDelServidor(contenido) ?? $"Response status code does not indicate success: {(int)response.StatusCode} ({response.ReasonPhrase}).", null, response.StatusCode);
                 if (typeof(T) == typeof(string))
                     return (T)(object)contenido;
                 return JsonConvert.DeserializeObject<T>(contenido);
             }
+        }
+
+        private static string MensajeDelServidor(string contenido)
+        {
+            try { return JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(contenido)?.Value<string>("Message"); }
+            catch (JsonException) { return null; }
         }
     }
 }

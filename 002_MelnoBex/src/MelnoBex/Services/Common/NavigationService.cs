@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using MelnoBex.Views;
 using Xamarin.Forms;
 
 namespace MelnoBex.Services.Common
@@ -10,10 +9,7 @@ namespace MelnoBex.Services.Common
     {
         public Page SetRootPage(string pageName)
         {
-            var pagina = CrearPagina(pageName);
-            if (pagina is MasterView master)
-                App.Master = master;
-            return new NavigationPage(pagina);
+            return new NavigationPage(CrearPagina(pageName));
         }
 
         public async Task NavigateAsync(string pageName, bool animated)

@@ -91,7 +91,7 @@ namespace MelnoBex.Services.Dinamicos
             var user = await _usuarioService.ObtenerUsuarioLocal();
             var codigoUsuarioSql = user.CodigoUsuario?.Replace("'", "''");
 
-            var eventosLog = await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransiciones>("SELECT FSMEventosTransiciones.IdTransicionEvento, FSMEventosTransiciones.IdEventoActual, FSMEventosTransiciones.IdEventoProximoDisponible FROM FSMEventosTransiciones inner join FSMEventosTransicionesLog on FSMEventosTransicionesLog.IdEvento = FSMEventosTransiciones.IdEventoActual where FSMEventosTransicionesLog.IdUsuario = '" + codigoUsuarioSql + "' and FSMEventosTransicionesLog.FechaHoraFin < 2000 or FSMEventosTransicionesLog.FechaHoraFin IS NULL");
+            var eventosLog = await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransiciones>("SELECT FSMEventosTransiciones.IdTransicionEvento, FSMEventosTransiciones.IdEventoActual, FSMEventosTransiciones.IdEventoProximoDisponible FROM FSMEventosTransiciones inner join FSMEventosTransicionesLog on FSMEventosTransicionesLog.IdEvento = FSMEventosTransiciones.IdEventoActual where FSMEventosTransicionesLog.IdUsuario = '" + codigoUsuarioSql + "' and (FSMEventosTransicionesLog.FechaHoraFin < 2000 or FSMEventosTransicionesLog.FechaHoraFin IS NULL)");
             AppEstadoUsuario estadoUsuario = new AppEstadoUsuario();
 
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)

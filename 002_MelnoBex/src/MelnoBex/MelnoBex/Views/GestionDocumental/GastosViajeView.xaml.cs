@@ -65,6 +65,7 @@ namespace MelnoBex.Views.GestionDocumental
         public async void Picker_SelectedIndexChanged_TipoGasto_GV(object sender, EventArgs e)
         {
             Picker picker = sender as Picker;
+            if (picker.SelectedItem == null) return;
             if (picker.SelectedItem.ToString() == "Peaje")
             {
                 var manifiesto = await _secureStorageService.GetAsync("manifiesto");

@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Android.Content;
+using MelnoBex.Droid;
+using MelnoBex.Droid.BroadcastReceivers;
+using MelnoBex.Services.Common;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace MelnoBex.Tests
+{
+    // The Android part on the phone's system: background location (service and worker), alarms, support test page.
+    public class AndroidTests
+    {
+        const string Aviso = "-- notification: Ixvanor Movil / Reportando ubicación automática.";
+
+        // Automatic location reports (type 1) of conductor1's trip from a position only one test uses.
+        static int Reportes(double latitud)
+        {
+            lock (Telefono.Api.Datos)
+                return Telefono.Api.Datos["eventos"].AsArray().OfType<JsonObject>().Count(e => (long)e["IdTipoEvento"] == 1
+                    && Math.Abs((double)e["Latitud"] - latitud) < 1e-4 && (string)e["Usuario"] == "conductor1" && (long)e["NumeroManifiesto"] == 1001);
+        }
+
+        static void Gps(string posicion) => Environment.SetEnvironmentVariable("MELNOBEX_GPS", posicion ?? "4.6097,-74.0817");
+
+        static bool Esperar(Func<bool> condicion, int ms = 10000)
+        {
+            var reloj = System.Diagnostics.Stopwatch.StartNew();
+            for (; !condicion(); Thread.Sleep(20))
+            {
+                if (reloj.ElapsedMilliseconds > ms) return false;
+                Screen.WaitIdle();
+            }
+            return true;
+        }
+
+        [Fact]
+        public void LaJornadaConViajeActivoReportaLaUbicacionEnSegundoPlanoHastaFinalizarla()
+        {
+            Telefono.Entrar();
+            Gps("1.1111,-71.1111");
+            try
+            {
+                Telefono.Tocar("Iniciar jornada");
+                Assert.Contains(Aviso, Telefono.Tocar("Si, iniciar jornada"));
+                Assert.True(Esperar(() => Reportes(1.1111) == 1), "El servidor no recibió la posición con el viaje activo");
+                Telefono.Tocar("Finalizar jornada");
+                Assert.DoesNotContain(Aviso, Telefono.Tocar("Si, finalizar jornada"));
+            }
+            finally { Gps(null); }
+        }
+
+        [Fact]
+        public void UnSegundoInicioNoDuplicaLosReportesYDetenerQuitaElAviso()
+        {
+            Telefono.Entrar();
+            Gps("2.2222,-72.2222");
+            try
+            {
+                var servicio = DependencyService.Get<IUbicacionSegundoPlanoService>();
+                servicio.IniciarReporteUbicacionAutomatica();
+                Assert.True(Esperar(() => Reportes(2.2222) > 0));
+                servicio.IniciarReporteUbicacionAutomatica(); // already started: the updates go on as they were
+                Thread.Sleep(1500);
+                Screen.WaitIdle();
+                Assert.Equal(1, Reportes(2.2222));
+                Assert.Single(Regex.Matches(Screen.Render(), Regex.Escape(Aviso)));
+
+                servicio.DetenerReporteUbicacionAutomatica();
+                Assert.DoesNotContain(Aviso, Screen.Render());
+
+                servicio.IniciarReporteUbicacionAutomatica();
+                Assert.Contains(Aviso, Screen.Render());
+                Assert.True(Esperar(() => Reportes(2.2222) == 2), "Tras detenerlo, un nuevo inicio no volvió a reportar");
+                servicio.DetenerReporteUbicacionAutomatica();
+            }
+            finally { Gps(null); }
+        }
+
+        [Fact]
+        public void ElTrabajoDeReporteSeReintentaConEsperaYTermina()
+        {
+            Telefono.Entrar(); // the session the worker posts with
+            Gps("3.3333,-73.3333");
+            var error = Console.Error;
+            var texto = new StringWriter();
+            var log = TextWriter.Synchronized(texto);
+            Environment.SetEnvironmentVariable("MELNOBEX_WORK_BACKOFF_MS", "100");
+            Console.SetError(log);
+            try
+            {
+                Telefono.Abrir(); // the app starts again: MainActivity enqueues the worker
+                int Enviados() { lock (log) return Regex.Matches(texto.ToString(), "Reporte: Se envio reporte").Count; }
+                Assert.True(Esperar(() => Enviados() == 3), texto.ToString());
+                Thread.Sleep(1000);
+                Assert.Equal(3, Enviados());
+                Assert.Equal(3, Reportes(3.3333));
+            }
+            finally
+            {
+                Console.SetError(error);
+                Environment.SetEnvironmentVariable("MELNOBEX_WORK_BACKOFF_MS", "3600000");
+                Gps(null);
+            }
+        }
+
+        [Fact]
+        public void LaAlarmaMuestraSuAvisoYSinDatosNoMuestraNada()
+        {
+            Telefono.Abrir();
+            var actividad = MainActivity.ActivityCurrent;
+            actividad.SendBroadcast(new Intent(actividad, typeof(AlarmHandler)));
+            Assert.DoesNotContain("-- notification", Screen.Render());
+
+            actividad.SendBroadcast(new Intent(actividad, typeof(AlarmHandler)).PutExtra("title", "Cargue").PutExtra("message", "Presentarse a las 6:00"));
+            actividad.SendBroadcast(new Intent(actividad, typeof(AlarmHandler)).PutExtra("title", "Descargue").PutExtra("message", "Bodega 3"));
+            var pantalla = Screen.Render();
+            Assert.Contains("-- notification: Cargue / Presentarse a las 6:00", pantalla);
+            Assert.Contains("-- notification: Descargue / Bodega 3", pantalla);
+        }
+
+        [Fact]
+        public void ElTestDeSoporteMuestraLosPermisosYGuardaElReporteEnElServidor()
+        {
+            Telefono.Entrar("tercero1");
+            Telefono.Tocar("U+F035C");
+            Telefono.Tocar("Soporte");
+            var pantalla = Telefono.Tocar("Test de soporte");
+            foreach (var permiso in new[] { "Localización: Granted", "Camara: Granted", "Almacenamiento: Granted" })
+                Assert.Contains(permiso, pantalla);
+
+            pantalla = Telefono.Tocar("Enviar Reporte");
+            Assert.Contains("-- popup SuccessPopup --", pantalla);
+            Assert.Contains("Test de soporte registrado. Ubicación: Granted, cámara: Granted, almacenamiento: Granted", pantalla);
+            lock (Telefono.Api.Datos)
+            {
+                var guardado = Telefono.Api.Datos["permisos"].AsArray().Last();
+                Assert.Equal("tercero1", (string)guardado["Usuario"]);
+                Assert.Equal("Granted", (string)guardado["Camara"]);
+            }
+        }
+    }
+}
