@@ -199,7 +199,6 @@ namespace Xamarin.Forms
         public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
         public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public bool IsSpellCheckEnabled { get => (bool)GetValue(IsSpellCheckEnabledProperty); set => SetValue(IsSpellCheckEnabledProperty, value); }
-        public bool IsTextPredictionEnabled { get; set; } = true;
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler Completed;
         public void SendCompleted() { OnCompleted(); Completed?.Invoke(this, EventArgs.Empty); }
@@ -222,8 +221,6 @@ namespace Xamarin.Forms
         public ClearButtonVisibility ClearButtonVisibility { get => (ClearButtonVisibility)GetValue(ClearButtonVisibilityProperty); set => SetValue(ClearButtonVisibilityProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
-        public int CursorPosition { get; set; }
-        public int SelectionLength { get; set; }
         protected override void OnCompleted() { if (ReturnCommand?.CanExecute(ReturnCommandParameter) == true) ReturnCommand.Execute(ReturnCommandParameter); }
     }
 
@@ -233,20 +230,6 @@ namespace Xamarin.Forms
     }
     public enum EditorAutoSizeOption { Disabled, TextChanges }
 
-    public class SearchBar : InputView
-    {
-        public static readonly BindableProperty SearchCommandProperty = P.Make<SearchBar, ICommand>("SearchCommand");
-        public static readonly BindableProperty SearchCommandParameterProperty = P.Make<SearchBar, object>("SearchCommandParameter");
-        public ICommand SearchCommand { get => (ICommand)GetValue(SearchCommandProperty); set => SetValue(SearchCommandProperty, value); }
-        public object SearchCommandParameter { get => GetValue(SearchCommandParameterProperty); set => SetValue(SearchCommandParameterProperty, value); }
-        public Color CancelButtonColor { get; set; }
-        public event EventHandler SearchButtonPressed;
-        public void OnSearchButtonPressed()
-        {
-            if (SearchCommand?.CanExecute(SearchCommandParameter) == true) SearchCommand.Execute(SearchCommandParameter);
-            SearchButtonPressed?.Invoke(this, EventArgs.Empty);
-        }
-    }
 
     public class Picker : View
     {
@@ -383,33 +366,8 @@ namespace Xamarin.Forms
         public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
     }
 
-    public class Switch : View
-    {
-        public static readonly BindableProperty IsToggledProperty = P.Make<Switch, bool>("IsToggled", false, BindingMode.TwoWay, (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
-        public static readonly BindableProperty OnColorProperty = P.Make<Switch, Color>("OnColor", Color.Default);
-        public static readonly BindableProperty ThumbColorProperty = P.Make<Switch, Color>("ThumbColor", Color.Default);
-        public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
-        public Color OnColor { get => (Color)GetValue(OnColorProperty); set => SetValue(OnColorProperty, value); }
-        public Color ThumbColor { get => (Color)GetValue(ThumbColorProperty); set => SetValue(ThumbColorProperty, value); }
-        public event EventHandler<ToggledEventArgs> Toggled;
-    }
 
-    public class ActivityIndicator : View
-    {
-        public static readonly BindableProperty IsRunningProperty = P.Make<ActivityIndicator, bool>("IsRunning");
-        public static readonly BindableProperty ColorProperty = P.Make<ActivityIndicator, Color>("Color", Color.Default);
-        public bool IsRunning { get => (bool)GetValue(IsRunningProperty); set => SetValue(IsRunningProperty, value); }
-        public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
-    }
 
-    public class ProgressBar : View
-    {
-        public static readonly BindableProperty ProgressProperty = P.Make<ProgressBar, double>("Progress");
-        public static readonly BindableProperty ProgressColorProperty = P.Make<ProgressBar, Color>("ProgressColor", Color.Default);
-        public double Progress { get => (double)GetValue(ProgressProperty); set => SetValue(ProgressProperty, value); }
-        public Color ProgressColor { get => (Color)GetValue(ProgressColorProperty); set => SetValue(ProgressColorProperty, value); }
-        public Task<bool> ProgressTo(double value, uint length, Easing easing) { Progress = value; return Task.FromResult(true); }
-    }
 
     public class BoxView : View
     {
@@ -527,12 +485,7 @@ namespace Xamarin.Forms
         public FlexDirection Direction { get => (FlexDirection)GetValue(DirectionProperty); set => SetValue(DirectionProperty, value); }
         public FlexWrap Wrap { get => (FlexWrap)GetValue(WrapProperty); set => SetValue(WrapProperty, value); }
         public FlexJustify JustifyContent { get => (FlexJustify)GetValue(JustifyContentProperty); set => SetValue(JustifyContentProperty, value); }
-        public static int GetOrder(BindableObject bindable) => (int)bindable.GetValue(OrderProperty);
         public static void SetOrder(BindableObject bindable, int value) => bindable.SetValue(OrderProperty, value);
-        public static float GetGrow(BindableObject bindable) => (float)bindable.GetValue(GrowProperty);
-        public static void SetGrow(BindableObject bindable, float value) => bindable.SetValue(GrowProperty, value);
-        public static float GetShrink(BindableObject bindable) => (float)bindable.GetValue(ShrinkProperty);
-        public static void SetShrink(BindableObject bindable, float value) => bindable.SetValue(ShrinkProperty, value);
     }
 
     public class RefreshView : ContentView
@@ -619,7 +572,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IsEnabledProperty = P.Make<Cell, bool>("IsEnabled", true);
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
         public double Height { get; set; } = -1;
-        public IList<MenuItem> ContextActions { get; } = new List<MenuItem>();
         public event EventHandler Tapped;
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
@@ -750,7 +702,6 @@ namespace Xamarin.Forms
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
         public BindingBase GroupDisplayBinding { get; set; }
-        public BindingBase GroupShortNameBinding { get; set; }
         public DataTemplate GroupHeaderTemplate { get; set; }
         public IReadOnlyList<Cell> Cells => _realizer.Views.Cast<Cell>().ToList();
         public IReadOnlyList<object> Items => _realizer.Items;
@@ -759,8 +710,6 @@ namespace Xamarin.Forms
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler Refreshing;
         public event EventHandler<ScrolledEventArgs> Scrolled;
-        public event EventHandler<ItemVisibilityEventArgs> ItemAppearing;
-        public event EventHandler<ItemVisibilityEventArgs> ItemDisappearing;
 
         void Realize() => _realizer.Rebuild(ItemsSource, IsGroupingEnabled);
 
@@ -787,8 +736,6 @@ namespace Xamarin.Forms
             Refreshing?.Invoke(this, EventArgs.Empty);
         }
 
-        public void BeginRefresh() => SendRefreshing();
-        public void EndRefresh() => IsRefreshing = false;
         public void ScrollTo(object item, ScrollToPosition position, bool animated) { }
         public void ScrollTo(object item, object group, ScrollToPosition position, bool animated) { }
     }
@@ -847,7 +794,6 @@ namespace Xamarin.Forms
         public IReadOnlyList<View> ItemViews => Realizer.Views.Cast<View>().ToList();
         public IReadOnlyList<object> Items => Realizer.Items;
         public event EventHandler<ItemsViewScrolledEventArgs> Scrolled;
-        public event EventHandler RemainingItemsThresholdReached;
         public void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
         public void ScrollTo(object item, object group = null, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
         internal virtual bool Grouped => false;
@@ -925,7 +871,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IsGroupedProperty = P.Make<GroupableItemsView, bool>("IsGrouped");
         public bool IsGrouped { get => (bool)GetValue(IsGroupedProperty); set => SetValue(IsGroupedProperty, value); }
         public DataTemplate GroupHeaderTemplate { get; set; }
-        public DataTemplate GroupFooterTemplate { get; set; }
         internal override bool Grouped => IsGrouped;
     }
 
@@ -938,12 +883,5 @@ namespace Xamarin.Forms
     public static class ViewExtensions
     {
         public static Task<bool> FadeTo(this VisualElement view, double opacity, uint length = 250, Easing easing = null) { view.Opacity = opacity; return Task.FromResult(false); }
-        public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null) { view.Scale = scale; return Task.FromResult(false); }
-        public static Task<bool> RelScaleTo(this VisualElement view, double dscale, uint length = 250, Easing easing = null) { view.Scale += dscale; return Task.FromResult(false); }
-        public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null) { view.TranslationX = x; view.TranslationY = y; return Task.FromResult(false); }
-        public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null) { view.Rotation = rotation; return Task.FromResult(false); }
-        public static Task<bool> RelRotateTo(this VisualElement view, double drotation, uint length = 250, Easing easing = null) { view.Rotation += drotation; return Task.FromResult(false); }
-        public static Task<bool> LayoutTo(this VisualElement view, Rectangle bounds, uint length = 250, Easing easing = null) => Task.FromResult(false);
-        public static void CancelAnimations(this VisualElement view) { }
     }
 }

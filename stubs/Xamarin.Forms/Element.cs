@@ -23,7 +23,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element));
         public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
         public string StyleId { get; set; }
-        public string AutomationId { get; set; }
         public Guid Id { get; } = Guid.NewGuid();
 
         public Element Parent
@@ -91,7 +90,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(NavigableElement), propertyChanged: (b, o, n) => ((Style)n)?.Apply(b, false));
         public INavigation Navigation => _nav ??= new NavigationProxy(this);
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
-        public IList<string> StyleClass { get; set; }
     }
 
     public class VisualElement : NavigableElement
@@ -184,7 +182,6 @@ namespace Xamarin.Forms
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
         public bool CascadeInputTransparent { get; set; } = true;
-        public void ForceLayout() { }
         public event EventHandler LayoutChanged;
         protected void OnLayoutChanged() => LayoutChanged?.Invoke(this, EventArgs.Empty);
     }

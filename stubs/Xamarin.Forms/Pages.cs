@@ -18,13 +18,8 @@ namespace Xamarin.Forms
         public Application() { Current = this; }
         public static Application Current { get => _current; set => _current = value; }
         public ResourceDictionary Resources { get => _resources ??= new ResourceDictionary(); set => _resources = value; }
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
-        public OSAppTheme RequestedTheme => OSAppTheme.Light;
-        public OSAppTheme UserAppTheme { get; set; }
         public event EventHandler<Page> PageAppearing;
         public event EventHandler<Page> PageDisappearing;
-        public event EventHandler<ModalPushedEventArgs> ModalPushed;
-        public event EventHandler<ModalPoppedEventArgs> ModalPopped;
 
         public Page MainPage
         {
@@ -41,19 +36,15 @@ namespace Xamarin.Forms
             }
         }
 
-        public Task SavePropertiesAsync() => Task.CompletedTask;
         protected virtual void OnStart() { }
         protected virtual void OnSleep() { }
         protected virtual void OnResume() { }
         public void SendStart() => OnStart();
-        public void SendSleep() => OnSleep();
-        public void SendResume() => OnResume();
 
         internal void PushModal(Page page)
         {
             Modals.Add(page);
             Adopt(page);
-            ModalPushed?.Invoke(this, new ModalPushedEventArgs(page));
             UpdateVisible();
         }
 
@@ -64,7 +55,6 @@ namespace Xamarin.Forms
             Modals.RemoveAt(Modals.Count - 1);
             UpdateVisible();
             Release(p);
-            ModalPopped?.Invoke(this, new ModalPoppedEventArgs(p));
             return p;
         }
 
@@ -101,7 +91,6 @@ namespace Xamarin.Forms
         public ImageSource BackgroundImageSource { get => (ImageSource)GetValue(BackgroundImageSourceProperty); set => SetValue(BackgroundImageSourceProperty, value); }
         public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public IList<ToolbarItem> ToolbarItems { get; } = new List<ToolbarItem>();
         public bool HasAppeared => _appeared;
 
         public event EventHandler Appearing;
@@ -180,12 +169,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
         public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
-        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
-        public static View GetTitleView(BindableObject bindable) => (View)bindable.GetValue(TitleViewProperty);
-        public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
         public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
         public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
 

@@ -37,8 +37,6 @@ namespace Xamarin.Forms
             return FromRgba((int)(v >> 16) & 255, (int)(v >> 8) & 255, (int)v & 255, (int)(v >> 24) & 255);
         }
         public string ToHex() => IsDefault ? "" : $"#{(int)Math.Round(A * 255):X2}{(int)Math.Round(R * 255):X2}{(int)Math.Round(G * 255):X2}{(int)Math.Round(B * 255):X2}";
-        public Color WithAlpha(double alpha) => new Color(R, G, B, alpha);
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
         internal static bool TryFromName(string name, out Color c)
         {
             var p = typeof(Color).GetProperty(name.Trim(), BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
@@ -57,14 +55,11 @@ namespace Xamarin.Forms
         public static Color White => FromHex("FFFFFF");
         public static Color Red => FromHex("FF0000");
         public static Color Green => FromHex("008000");
-        public static Color Blue => FromHex("0000FF");
         public static Color Gray => FromHex("808080");
         public static Color LightGray => FromHex("D3D3D3");
         public static Color DarkGray => FromHex("A9A9A9");
         public static Color WhiteSmoke => FromHex("F5F5F5");
         public static Color Orange => FromHex("FFA500");
-        public static Color Yellow => FromHex("FFFF00");
-        public static Color Accent => FromHex("3498DB");
         public bool Equals(Color o) => _set == o._set && R == o.R && G == o.G && B == o.B && A == o.A;
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(_set, R, G, B, A);
@@ -230,16 +225,9 @@ namespace Xamarin.Forms
         public Easing(Func<double, double> easingFunc) { _f = easingFunc; }
         public double Ease(double v) => _f(v);
         public static readonly Easing Linear = new Easing(x => x);
-        public static readonly Easing SinOut = new Easing(x => Math.Sin(x * Math.PI * 0.5));
-        public static readonly Easing SinIn = new Easing(x => 1.0 - Math.Cos(x * Math.PI * 0.5));
-        public static readonly Easing SinInOut = new Easing(x => -Math.Cos(Math.PI * x) / 2.0 + 0.5);
         public static readonly Easing CubicIn = new Easing(x => x * x * x);
         public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1.0, 3.0) + 1.0);
-        public static readonly Easing CubicInOut = new Easing(x => x < 0.5f ? Math.Pow(x * 2.0, 3.0) / 2.0 : (Math.Pow((x - 1) * 2.0, 3.0) + 2.0) / 2.0);
-        public static readonly Easing BounceOut = new Easing(x => x);
         public static readonly Easing BounceIn = new Easing(x => x);
-        public static readonly Easing SpringIn = new Easing(x => x);
-        public static readonly Easing SpringOut = new Easing(x => x);
         public static implicit operator Easing(Func<double, double> func) => new Easing(func);
         public static Easing Parse(string s)
         {
@@ -283,7 +271,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(Uri), typeof(UriImageSource));
         public Uri Uri { get => (Uri)GetValue(UriProperty); set => SetValue(UriProperty, value); }
-        public bool CachingEnabled { get; set; } = true;
         public override bool IsEmpty => Uri == null;
         public override string ToString() => "Uri: " + Uri;
     }
@@ -309,7 +296,6 @@ namespace Xamarin.Forms
         public string NewTextValue { get; }
     }
     public class CheckedChangedEventArgs : EventArgs { public CheckedChangedEventArgs(bool value) { Value = value; } public bool Value { get; } }
-    public class ToggledEventArgs : EventArgs { public ToggledEventArgs(bool value) { Value = value; } public bool Value { get; } }
     public class DateChangedEventArgs : EventArgs
     {
         public DateChangedEventArgs(DateTime oldDate, DateTime newDate) { OldDate = oldDate; NewDate = newDate; }
@@ -348,16 +334,7 @@ namespace Xamarin.Forms
         public double ScrollX { get; }
         public double ScrollY { get; }
     }
-    public class ValueChangedEventArgs : EventArgs
-    {
-        public ValueChangedEventArgs(double oldValue, double newValue) { OldValue = oldValue; NewValue = newValue; }
-        public double OldValue { get; }
-        public double NewValue { get; }
-    }
     public class NavigationEventArgs : EventArgs { public NavigationEventArgs(Page page) { Page = page; } public Page Page { get; } }
-    public class ModalEventArgs : EventArgs { public ModalEventArgs(Page modal) { Modal = modal; } public Page Modal { get; } }
-    public class ModalPushedEventArgs : ModalEventArgs { public ModalPushedEventArgs(Page modal) : base(modal) { } }
-    public class ModalPoppedEventArgs : ModalEventArgs { public ModalPoppedEventArgs(Page modal) : base(modal) { } }
     public class ElementEventArgs : EventArgs { public ElementEventArgs(Element element) { Element = element; } public Element Element { get; } }
     public class TappedEventArgs : EventArgs { public TappedEventArgs(object parameter) { Parameter = parameter; } public object Parameter { get; } }
 }
