@@ -6,6 +6,8 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Android.App;
+using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
@@ -14,9 +16,11 @@ namespace MelnoBex.Host
 {
     public static class Program
     {
+        static readonly Assembly App = Assembly.Load("MelnoBex");
+
         public static void Main()
         {
-            Phone.Start(Assembly.Load("MelnoBex"));
+            Phone.Start(App);
             Console.Write(Screen.Render());
             // The user types on another thread; meanwhile the phone keeps running (timers, location updates).
             var lines = new BlockingCollection<string>();
@@ -64,8 +68,19 @@ namespace MelnoBex.Host
                     break;
                 case "network": Screen.Network(w[1] == "on"); break;
                 case "back": Screen.Back(); break;
-                default: Console.WriteLine("commands: show, tap N, type N text, pick N index, date N yyyy-MM-dd, check N, photo PATH, draw N x,y x,y ..., network on|off, back, quit"); break;
+                case "alarm": Alarm(string.Join(" ", w.Skip(1))); break;
+                default: Console.WriteLine("commands: show, tap N, type N text, pick N index, date N yyyy-MM-dd, check N, photo PATH, draw N x,y x,y ..., network on|off, back, alarm TITLE | MESSAGE, quit"); break;
             }
+        }
+
+        // What the system does when an alarm set for the app's receiver goes off: the explicit broadcast, with its extras.
+        static void Alarm(string text)
+        {
+            var intent = new Intent(Activity.Current, App.GetTypes().First(t => t.GetCustomAttribute<BroadcastReceiverAttribute>() != null));
+            if (text.Length > 0)
+                intent.PutExtra("title", text.Split('|')[0].Trim()).PutExtra("message", text.Contains('|') ? text[(text.IndexOf('|') + 1)..].Trim() : "");
+            Activity.Current.SendBroadcast(intent);
+            Screen.WaitIdle();
         }
 
     }

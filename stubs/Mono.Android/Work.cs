@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.AndroidX.Work, Xamarin.AndroidX.Concurrent.Futures and Guava's ListenableFuture as the app
-// uses them: WorkManager runs an enqueued worker's StartWork on a background thread and, while it answers Retry,
-// runs it again after a back-off (MELNOBEX_WORK_BACKOFF_MS, default 10000 ms, doubled each time), at most 3 runs.
+// uses them: WorkManager runs an enqueued worker's StartWork on a background thread and, while it answers Retry (or
+// gives no result within the 10-minute execution limit, when it is stopped), runs it again after a back-off
+// (MELNOBEX_WORK_BACKOFF_MS, default 10000 ms, doubled each time) for as long as the app runs.
 using System;
 using System.Threading.Tasks;
 using Android.Content;
@@ -59,9 +60,7 @@ namespace AndroidX.Work
 
             Result(string name) { this.name = name; }
 
-            public static Result InvokeSuccess() => new Result("Success");
             public static Result InvokeRetry() => new Result("Retry");
-            public static Result InvokeFailure() => new Result("Failure");
 
             public override string ToString() => name;
         }
@@ -86,7 +85,7 @@ namespace AndroidX.Work
 
     public class WorkManager : Java.Lang.Object
     {
-        const int MaxRuns = 3;
+        static readonly TimeSpan ExecutionLimit = TimeSpan.FromMinutes(10);
         static int generation;
 
         readonly Context context;
@@ -104,14 +103,13 @@ namespace AndroidX.Work
         async Task Run(Type workerType, int started)
         {
             var backoff = int.TryParse(System.Environment.GetEnvironmentVariable("MELNOBEX_WORK_BACKOFF_MS"), out var ms) ? ms : 10000;
-            for (int run = 1; run <= MaxRuns && started == generation; run++)
+            while (started == generation)
             {
                 var worker = (ListenableWorker)Activator.CreateInstance(workerType, context, new WorkerParameters());
                 var future = (CallbackToFutureAdapter.Completer)worker.StartWork();
-                var result = await future.Result.Task;
-                if (result?.ToString() != "Retry" || run == MaxRuns) return;
+                if (await Task.WhenAny(future.Result.Task, Task.Delay(ExecutionLimit)) == future.Result.Task && future.Result.Task.Result?.ToString() != "Retry") return;
                 await Task.Delay(backoff);
-                backoff *= 2;
+                backoff = (int)Math.Min(int.MaxValue, 2L * backoff);
             }
         }
 

@@ -31,14 +31,14 @@ namespace Plugin.Media
 
         static string TakePhoto() { var path = CrossMedia.NextPhotoPath; CrossMedia.NextPhotoPath = null; return path; }
 
-        // Copies the chosen file to $HOME/Pictures/<directory>/<name>.
+        // Copies the chosen file to $HOME/Pictures/<directory>/<name>; a gallery pick gets a name of its own, as the camera's does.
         static MediaFile Copy(string source, string directory, string name)
         {
             if (string.IsNullOrEmpty(source)) return null;
             var home = Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             var folder = Path.Combine(home, "Pictures", directory ?? "");
             Directory.CreateDirectory(folder);
-            var target = Path.Combine(folder, string.IsNullOrEmpty(name) ? Path.GetFileName(source) : name);
+            var target = Path.Combine(folder, name ?? $"{Path.GetFileNameWithoutExtension(source)}-{Guid.NewGuid():N}{Path.GetExtension(source)}");
             File.Copy(source, target, true);
             return new MediaFile(target);
         }
@@ -65,7 +65,6 @@ namespace Plugin.Media.Abstractions
     {
         public MediaFile(string path) => Path = path;
         public string Path { get; }
-        public Stream GetStream() => File.OpenRead(Path);
         public void Dispose() { }
     }
 

@@ -242,7 +242,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TitleColorProperty = P.Make<Picker, Color>("TitleColor", Color.Default);
         public static readonly BindableProperty HorizontalTextAlignmentProperty = P.Make<Picker, TextAlignment>("HorizontalTextAlignment");
         public static readonly BindableProperty ItemsSourceProperty = P.Make<Picker, IList>("ItemsSource", changed: (b, o, n) => ((Picker)b).OnItemsSourceChanged((IList)o, (IList)n));
-        public static readonly BindableProperty SelectedIndexProperty = P.Make<Picker, int>("SelectedIndex", -1, BindingMode.TwoWay, (b, o, n) => ((Picker)b).OnSelectedIndexChanged());
+        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create("SelectedIndex", typeof(int), typeof(Picker), -1, BindingMode.TwoWay,
+            coerceValue: (b, v) => Math.Max(-1, Math.Min((int)v, ((Picker)b).Count - 1)), propertyChanged: (b, o, n) => ((Picker)b).OnSelectedIndexChanged());
         public static readonly BindableProperty SelectedItemProperty = P.Make<Picker, object>("SelectedItem", null, BindingMode.TwoWay, (b, o, n) => ((Picker)b).OnSelectedItemChanged(n));
         BindingBase _display;
 
@@ -294,8 +295,7 @@ namespace Xamarin.Forms
 
         void ClampIndex()
         {
-            int count = ItemsSource?.Count ?? Items.Count;
-            if (SelectedIndex >= count) SelectedIndex = count - 1;
+            if (SelectedIndex >= Count) SelectedIndex = Count - 1;
             else if (SelectedItem != null && ItemsSource != null && ItemsSource.IndexOf(SelectedItem) is int i && i >= 0 && i != SelectedIndex) SelectedIndex = i;
             else SyncItem();
         }
@@ -307,10 +307,10 @@ namespace Xamarin.Forms
             if (!Equals(SelectedItem, item)) SelectedItem = item;
         }
 
+        int Count => ItemsSource?.Count ?? Items.Count;
+
         void OnSelectedIndexChanged()
         {
-            int count = ItemsSource?.Count ?? Items.Count;
-            if (SelectedIndex < -1 || SelectedIndex >= count) { SelectedIndex = Math.Max(-1, Math.Min(SelectedIndex, count - 1)); return; }
             SyncItem();
             SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
         }

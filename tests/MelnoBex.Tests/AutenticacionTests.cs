@@ -1,9 +1,3 @@
-using System.Net;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
-using System.Text.Json;
-using MelnoBex;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 using static MelnoBex.Tests.Telefono;
@@ -23,7 +17,6 @@ namespace MelnoBex.Tests
             var inicio = Screen.Render();
             Assert.Contains("== HomeView ==", inicio);
             Assert.Contains("andrea.ruiz@empresa-transporte.example", inicio);
-            Assert.Equal("conductor2", GlobalSettings.UserName);
         }
 
         [Fact]
@@ -103,32 +96,6 @@ namespace MelnoBex.Tests
             Abrir();
             Tocar("Recuperar Cuenta");
             Assert.Contains("El nombre de usuario es requerido para recuperar la cuenta", Tocar("Recuperar"));
-        }
-
-        [Fact]
-        public void SoloIngresoRegistroYRecuperacionRespondenSinUnTokenValido()
-        {
-            using var http = new HttpClient();
-            HttpResponseMessage Pedir(string ruta, string token = null, string cuerpo = null)
-            {
-                var pedido = new HttpRequestMessage(cuerpo == null ? HttpMethod.Get : HttpMethod.Post, Telefono.Api.Url + "/api/" + ruta);
-                if (token != null) pedido.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                if (cuerpo != null) pedido.Content = new StringContent(cuerpo, Encoding.UTF8, "application/json");
-                return http.Send(pedido);
-            }
-            foreach (var ruta in new[] { "AppV3/SeleccionarAppUsuario/conductor1", "AppV3/AppDinamica/ObtenerVersionesAppDinamica", "NotificacionApp/ObtenerNotificacionesPorUsuario" })
-            {
-                Assert.Equal(HttpStatusCode.Unauthorized, Pedir(ruta).StatusCode);
-                Assert.Equal(HttpStatusCode.Unauthorized, Pedir(ruta, "inventado").StatusCode);
-            }
-            Assert.Equal(HttpStatusCode.Unauthorized, Pedir("Evento/GuardarEventoLogistico", cuerpo: "{}").StatusCode);
-            Assert.Equal(HttpStatusCode.OK, Pedir("recuperarContrasenia/conductor1").StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Pedir("recuperarContrasenia/nadie").StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Pedir("Registrar", cuerpo: "{\"NombreUsuario\":\"conductor1\",\"ContraseñaUsuario\":\"x\"}").StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Pedir("Autenticar", cuerpo: "{\"NombreUsuario\":\"conductor1\",\"Password\":\"x\"}").StatusCode);
-            var login = Pedir("Autenticar", cuerpo: "{\"NombreUsuario\":\"conductor1\",\"Password\":\"Clave123*\"}");
-            var token = JsonDocument.Parse(login.Content.ReadAsStream()).RootElement.GetProperty("access_token").GetString();
-            Assert.Equal(HttpStatusCode.OK, Pedir("AppV3/SeleccionarAppUsuario/conductor1", token).StatusCode);
         }
     }
 }

@@ -87,10 +87,14 @@ namespace MelnoBex.Tests
         {
             try
             {
-                Documento(991, "Manifiesto");
                 Documento(990, "Manifiesto");
                 Documento(990, "Entrega", "70001");
                 Abrir("Cierre de cumplido");
+                Elegir("Seleccione Opcion", "991");
+                Elegir("Tipo Documento", "Manifiesto");
+                Foto("icCamera.png");
+                Tocar("Enviar");
+                Assert.Contains("picker \"Seleccione Opcion\":   (", Screen.Render()); // after a send the manifest is chosen again
                 Elegir("Seleccione Opcion", "991");
                 Assert.Equal("0 Remesa", Items("Tipo Documento"));
                 Elegir("Seleccione Opcion", "990");

@@ -119,7 +119,26 @@ namespace MelnoBex.Tests
             Assert.Equal("AppV3/GuardarEventoLogistico", (string)ev["Ruta"]);
             Assert.Equal(("TKP482", 1001L, 4.6097, -74.0817), ((string)ev["Placa"], (long)ev["NumeroManifiesto"], (double)ev["Latitud"], (double)ev["Longitud"]));
             Assert.Equal("jpg", (string)ev["Adjuntos"][0]["Extension"]);
+
+            Telefono.Tocar("Novedad operativa"); // the same picture again, after the send has read it
+            Screen.Photo(Path.Combine(Telefono.Home, "evidencia.jpg"));
+            Assert.Contains("Eliminar", Telefono.Tocar("Seleccionar foto"));
         }, "conductor1");
+
+        [Fact]
+        public void JornadaPorFormulario_ElDetalleMuestraCadaValorBajoSuCampo() => Restaurando(() =>
+        {
+            Jornada("conductor1", null);
+            Abrir("conductor1", "Jornada laboral", "Iniciar jornada");
+            Telefono.Escribir("Kilometraje del vehículo", "150200");
+            Telefono.Escribir("Observaciones", "Salida desde patio");
+            Telefono.Tocar("Enviar");
+            Telefono.Tocar("U+F004D");
+            Telefono.Tocar("Historial Eventos");
+            var detalle = Telefono.Tocar("Inicio de jornada");
+            foreach (var campo in new[] { $"Fecha\n{DateTime.Now:yyyy MM dd}\n", "Placa\nTKP482\n", "Kilometraje del vehículo\n150200\n", "Observaciones\nSalida desde patio\n" })
+                Assert.Contains(campo, detalle);
+        });
 
         [Fact]
         public void Adjuntos_CamaraYGaleriaVanAlCarruselYEliminarQuitaUna()

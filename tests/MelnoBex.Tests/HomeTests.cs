@@ -86,6 +86,7 @@ namespace MelnoBex.Tests
             try
             {
                 Telefono.Entrar();
+                AndroidTests.Gps("1.1111,-71.1111");
                 Assert.Contains("-- alert: Advertencia / Estas seguro de iniciar jornada", Telefono.Tocar("Iniciar jornada"));
                 Assert.DoesNotContain("-- alert", Telefono.Tocar("Cancelar"));
                 Assert.Equal("0", (string)Usuario("conductor1")["JornadaActiva"]);
@@ -97,6 +98,7 @@ namespace MelnoBex.Tests
                 Assert.Contains("Tiempo en jornada", pantalla);
                 Assert.Contains("-- notification:", pantalla);
                 Assert.Equal("1", (string)Usuario("conductor1")["JornadaActiva"]);
+                Assert.True(AndroidTests.Esperar(() => AndroidTests.Reportes(1.1111) > 0), "El servidor no recibió la posición del teléfono");
 
                 Telefono.Tocar("Finalizar jornada");
                 Telefono.TocarYVer("Si, finalizar jornada", "Fin de jornada laboral registrado correctamente");
@@ -108,6 +110,7 @@ namespace MelnoBex.Tests
             }
             finally
             {
+                AndroidTests.Gps(null);
                 CerrarJornada("conductor1");
             }
         }

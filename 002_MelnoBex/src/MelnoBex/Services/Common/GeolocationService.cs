@@ -41,6 +41,7 @@ namespace MelnoBex.Services.Common
 
             var evento = new EventoLogistico
             {
+                IdTipoEvento = 1,
                 NumeroManifiesto = Convert.ToInt64(manifiesto),
                 NumeroDocumentoConductor = usuario,
                 FechaEvento = DateTime.Now,
