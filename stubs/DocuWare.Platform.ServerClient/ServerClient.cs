@@ -86,7 +86,7 @@ namespace DocuWare.Platform.ServerClient
         public List<Document> Items { get; set; }
     }
 
-    public enum DialogExpressionOperation { And, Or }
+    public enum DialogExpressionOperation { And }
 
     public class DialogExpression
     {

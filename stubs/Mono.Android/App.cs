@@ -127,8 +127,6 @@ namespace Android.App
         }
 
         public void Notify(int id, Notification notification) => Shown[id] = notification;
-
-        public void Cancel(int id) => Shown.Remove(id);
     }
 
     public class Notification : Java.Lang.Object

@@ -58,12 +58,6 @@ namespace Android.Content
             NotificationService => NotificationManager.Instance,
             _ => null,
         };
-
-        public void SendBroadcast(Intent intent)
-        {
-            var receiver = (BroadcastReceiver)Activator.CreateInstance(intent.Component);
-            receiver.OnReceive(this, intent);
-        }
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object

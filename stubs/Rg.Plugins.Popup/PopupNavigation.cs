@@ -16,7 +16,6 @@ namespace Rg.Plugins.Popup.Contracts
         event EventHandler<PopupPage> Pushed;
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
-        Task PopAllAsync(bool animate = true);
         Task RemovePageAsync(PopupPage page, bool animate = true);
     }
 }
@@ -56,12 +55,6 @@ namespace Rg.Plugins.Popup.Services
             {
                 if (pila.Count == 0) throw new InvalidOperationException("No Page in PopupStack");
                 Quitar(pila[pila.Count - 1]);
-            });
-
-            public Task PopAllAsync(bool animate = true) => EnUi(() =>
-            {
-                if (pila.Count == 0) throw new InvalidOperationException("No Page in PopupStack");
-                while (pila.Count > 0) Quitar(pila[pila.Count - 1]);
             });
 
             public Task RemovePageAsync(PopupPage page, bool animate = true) => EnUi(() =>

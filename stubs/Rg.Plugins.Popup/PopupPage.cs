@@ -9,28 +9,10 @@ namespace Rg.Plugins.Popup.Pages
         public static readonly BindableProperty AnimationProperty =
             BindableProperty.Create(nameof(Animation), typeof(IPopupAnimation), typeof(PopupPage), null);
 
-        public static readonly BindableProperty CloseWhenBackgroundIsClickedProperty =
-            BindableProperty.Create(nameof(CloseWhenBackgroundIsClicked), typeof(bool), typeof(PopupPage), true);
-
-        public static readonly BindableProperty HasSystemPaddingProperty =
-            BindableProperty.Create(nameof(HasSystemPadding), typeof(bool), typeof(PopupPage), true);
-
         public IPopupAnimation Animation
         {
             get => (IPopupAnimation)GetValue(AnimationProperty);
             set => SetValue(AnimationProperty, value);
-        }
-
-        public bool CloseWhenBackgroundIsClicked
-        {
-            get => (bool)GetValue(CloseWhenBackgroundIsClickedProperty);
-            set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
-        }
-
-        public bool HasSystemPadding
-        {
-            get => (bool)GetValue(HasSystemPaddingProperty);
-            set => SetValue(HasSystemPaddingProperty, value);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Xamarin.Essentials
         public override string ToString() => name ?? "";
     }
 
-    public enum DeviceType { Unknown, Physical, Virtual }
+    public enum DeviceType { Virtual }
 
     public static class DeviceInfo
     {
@@ -42,9 +42,9 @@ namespace Xamarin.Essentials
         public static DeviceType DeviceType => DeviceType.Virtual;
     }
 
-    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+    public enum NetworkAccess { None, Internet }
 
-    public enum ConnectionProfile { Unknown, Bluetooth, Cellular, Ethernet, WiFi }
+    public enum ConnectionProfile { Cellular, WiFi }
 
     public static class Connectivity
     {
@@ -59,7 +59,7 @@ namespace Xamarin.Essentials
         public static void SetNetworkAccess(NetworkAccess networkAccess) => access = networkAccess;
     }
 
-    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
+    public enum PermissionStatus { Denied, Granted }
 
     public static class Permissions
     {

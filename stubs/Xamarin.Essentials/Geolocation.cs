@@ -27,7 +27,7 @@ namespace Xamarin.Essentials
         public string CountryCode { get; set; }
     }
 
-    public enum GeolocationAccuracy { Default, Lowest, Low, Medium, High, Best }
+    public enum GeolocationAccuracy { Medium, Best }
 
     public class GeolocationRequest
     {

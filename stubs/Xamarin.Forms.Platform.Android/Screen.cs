@@ -19,7 +19,6 @@ namespace Xamarin.Forms.Platform.Android
     {
         sealed class Target
         {
-            public string Text;
             public Element Element;
             public Action Tap;
         }
@@ -43,8 +42,7 @@ namespace Xamarin.Forms.Platform.Android
             active = !loading && alerts.Count == 0 && popupStack.Count == 0;
             if (main != null)
             {
-                var modal = main.Navigation.ModalStack.LastOrDefault();
-                var page = Visible(modal ?? main);
+                var page = Visible(main);
                 Line(0, "== " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title) + " ==");
                 Walk(page, 0, false);
             }
@@ -66,7 +64,7 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var alert in alerts)
             {
                 Line(0, "-- alert: " + alert.Title + (string.IsNullOrEmpty(alert.Message) ? "" : " / " + alert.Message));
-                foreach (var choice in new[] { alert.Accept, alert.Destruction }.Concat(alert.Buttons).Append(alert.Cancel).Where(c => c != null))
+                foreach (var choice in new[] { alert.Accept, alert.Cancel }.Where(c => c != null))
                     Add(1, "button", choice, null, () => alert.Answer(choice));
             }
             foreach (var shown in global::Android.App.NotificationManager.Shown.OrderBy(p => p.Key))
@@ -95,7 +93,7 @@ namespace Xamarin.Forms.Platform.Android
 
         static void Add(int depth, string kind, string label, Element element, Action tap)
         {
-            if (active) targets.Add(new Target { Text = label ?? "", Element = element, Tap = tap });
+            if (active) targets.Add(new Target { Element = element, Tap = tap });
             Line(depth, (active ? "[" + targets.Count + "] " : "") + kind + (string.IsNullOrEmpty(label) ? "" : " " + label)
                 + (element is VisualElement v && !v.IsEnabled ? " (disabled)" : ""));
         }
@@ -254,13 +252,6 @@ namespace Xamarin.Forms.Platform.Android
             WaitIdle();
         }
 
-        public static int Find(string text)
-        {
-            Render();
-            int i = targets.FindIndex(t => t.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
-            return i < 0 ? -1 : i + 1;
-        }
-
         public static void Tap(int n)
         {
             var target = Get(n);
@@ -322,20 +313,15 @@ namespace Xamarin.Forms.Platform.Android
         public static void Network(bool on) => Act(() =>
             Xamarin.Essentials.Connectivity.SetNetworkAccess(on ? Xamarin.Essentials.NetworkAccess.Internet : Xamarin.Essentials.NetworkAccess.None));
 
-        // The phone's back key: the top popup, else the modal page on top, else the main page (open flyout,
-        // then the navigation stack), each page's OnBackButtonPressed first.
+        // The phone's back key: the top popup, else the main page (open flyout, then the navigation stack),
+        // each page's OnBackButtonPressed first.
         public static void Back() => Act(() =>
         {
             var popups = PopupNavigation.Instance;
             var main = Application.Current?.MainPage;
-            var modal = main?.Navigation.ModalStack.LastOrDefault();
             if (popups.PopupStack.Count > 0)
             {
                 if (!popups.PopupStack[popups.PopupStack.Count - 1].SendBackButtonPressed()) _ = popups.PopAsync();
-            }
-            else if (modal != null)
-            {
-                if (!modal.SendBackButtonPressed()) _ = main.Navigation.PopModalAsync();
             }
             else main?.SendBackButtonPressed();
         });

@@ -16,27 +16,21 @@ namespace Xamarin.Forms
     public sealed class BindableProperty
     {
         public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate void BindingPropertyChangingDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
         public delegate object CoerceValueDelegate(BindableObject bindable, object value);
         public delegate object CreateDefaultValueDelegate(BindableObject bindable);
 
-        public static readonly object UnsetValue = new object();
         public string PropertyName { get; private set; }
         public Type ReturnType { get; private set; }
         public Type DeclaringType { get; private set; }
         public object DefaultValue { get; private set; }
         public BindingMode DefaultBindingMode { get; private set; }
-        public bool IsReadOnly { get; internal set; }
         internal bool IsAttached;
         internal BindingPropertyChangedDelegate Changed;
-        internal BindingPropertyChangingDelegate Changing;
-        internal ValidateValueDelegate Validate;
         internal CoerceValueDelegate Coerce;
         internal CreateDefaultValueDelegate DefaultCreator;
 
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null, BindingMode defaultBindingMode = BindingMode.OneWay,
-            ValidateValueDelegate validateValue = null, BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
+            BindingPropertyChangedDelegate propertyChanged = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
             if (defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null) defaultValue = Activator.CreateInstance(returnType);
@@ -45,35 +39,20 @@ namespace Xamarin.Forms
             {
                 PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType, DefaultValue = defaultValue,
                 DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode,
-                Validate = validateValue, Changed = propertyChanged, Changing = propertyChanging, Coerce = coerceValue, DefaultCreator = defaultValueCreator
+                Changed = propertyChanged, Coerce = coerceValue, DefaultCreator = defaultValueCreator
             };
         }
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null, BindingMode defaultBindingMode = BindingMode.OneWay,
-            ValidateValueDelegate validateValue = null, BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
+            BindingPropertyChangedDelegate propertyChanged = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
-            var p = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
+            var p = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged, coerceValue, defaultValueCreator);
             p.IsAttached = true;
             return p;
         }
 
-        public static BindablePropertyKey CreateReadOnly(string propertyName, Type returnType, Type declaringType, object defaultValue = null, BindingMode defaultBindingMode = BindingMode.OneWayToSource,
-            ValidateValueDelegate validateValue = null, BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-        {
-            var p = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
-            p.IsReadOnly = true;
-            return new BindablePropertyKey(p);
-        }
-
         public override string ToString() => DeclaringType?.Name + "." + PropertyName;
-    }
-
-    public sealed class BindablePropertyKey
-    {
-        internal BindablePropertyKey(BindableProperty property) { BindableProperty = property; }
-        public BindableProperty BindableProperty { get; }
     }
 
     public abstract class BindableObject : INotifyPropertyChanged
@@ -86,8 +65,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BindingContextProperty = BindableProperty.Create(nameof(BindingContext), typeof(object), typeof(BindableObject));
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -116,16 +93,11 @@ namespace Xamarin.Forms
             return property.DefaultValue;
         }
 
-        public bool IsSet(BindableProperty targetProperty) => GetSlot(targetProperty, false)?.IsSet == true;
-
         public void SetValue(BindableProperty property, object value)
         {
             if (property == null) throw new ArgumentNullException(nameof(property));
-            if (property.IsReadOnly) throw new InvalidOperationException($"The BindableProperty \"{property.PropertyName}\" is readonly.");
             SetValueCore(property, value, false);
         }
-
-        public void SetValue(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, false);
 
         internal void SetValueFromBinding(BindableProperty property, object value) => SetValueCore(property, value, true);
 
@@ -135,11 +107,6 @@ namespace Xamarin.Forms
             {
                 if (fromBinding) return;
                 throw new ArgumentException($"Value is not assignable to {property.ReturnType} ({property.PropertyName}): {value}");
-            }
-            if (property.Validate != null && !property.Validate(this, v))
-            {
-                if (fromBinding) return;
-                throw new ArgumentException("Value was an invalid value for " + property.PropertyName, nameof(value));
             }
             if (property.Coerce != null) v = property.Coerce(this, v);
             var s = GetSlot(property, true);
@@ -159,28 +126,11 @@ namespace Xamarin.Forms
             }
             var old = s.IsSet ? s.Value : GetValue(property);
             if (Equals(old, v)) { s.Value = v; s.IsSet = true; return; }
-            property.Changing?.Invoke(this, old, v);
-            OnPropertyChanging(property.PropertyName);
             s.Value = v; s.IsSet = true;
             property.Changed?.Invoke(this, old, v);
             OnPropertyChanged(property.PropertyName);
             if (!fromBinding) s.Binding?.PushToSource();
         }
-
-        public void ClearValue(BindableProperty property)
-        {
-            var s = GetSlot(property, false);
-            if (s == null || !s.IsSet) return;
-            if (property == BindingContextProperty) { BindingContextIsLocal = false; s.IsSet = false; s.Value = null; _inheritedContext = (this as Element)?.Parent?.BindingContext; ContextChanged(); return; }
-            var old = s.Value;
-            OnPropertyChanging(property.PropertyName);
-            s.IsSet = false; s.Value = null;
-            var nv = GetValue(property);
-            if (!Equals(old, nv)) property.Changed?.Invoke(this, old, nv);
-            OnPropertyChanged(property.PropertyName);
-        }
-
-        public void ClearValue(BindablePropertyKey propertyKey) => ClearValue(propertyKey.BindableProperty);
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
@@ -196,15 +146,6 @@ namespace Xamarin.Forms
             s.Binding.Apply();
         }
 
-        public void RemoveBinding(BindableProperty property)
-        {
-            var s = GetSlot(property, false);
-            if (s?.Binding == null) return;
-            s.Binding.Unapply(); s.Binding = null;
-        }
-
-        internal BindingBase GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding?.Binding;
-
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
         {
             if (bindable == null || bindable.BindingContextIsLocal) return;
@@ -215,22 +156,15 @@ namespace Xamarin.Forms
 
         void ContextChanged()
         {
-            OnPropertyChanging(nameof(BindingContext));
             foreach (var kv in _values.ToList())
                 if (kv.Value.Binding != null && kv.Key != BindingContextProperty) kv.Value.Binding.Apply();
             OnBindingContextChanged();
             OnPropertyChanged(nameof(BindingContext));
         }
 
-        protected void ApplyBindings() { foreach (var kv in _values.ToList()) kv.Value.Binding?.Apply(); }
-
-        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
+        protected virtual void OnBindingContextChanged() { }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null) => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
-
-        public void UnapplyBindings() { foreach (var kv in _values) kv.Value.Binding?.Unapply(); }
 
         internal IEnumerable<BindableProperty> SetProperties => _values.Where(kv => kv.Value.IsSet || kv.Value.Binding != null).Select(kv => kv.Key);
     }
@@ -261,15 +195,6 @@ namespace Xamarin.Forms
         public object Source { get; set; }
         public IValueConverter Converter { get; set; }
         public object ConverterParameter { get; set; }
-        public string UpdateSourceEventName { get; set; }
-        public static Binding Create<TSource>(System.Linq.Expressions.Expression<Func<TSource, object>> propertyGetter, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null, string stringFormat = null)
-        {
-            var parts = new List<string>();
-            System.Linq.Expressions.Expression e = propertyGetter.Body;
-            if (e is System.Linq.Expressions.UnaryExpression u) e = u.Operand;
-            while (e is System.Linq.Expressions.MemberExpression m) { parts.Insert(0, m.Member.Name); e = m.Expression; }
-            return new Binding(string.Join(".", parts), mode, converter, converterParameter, stringFormat);
-        }
 
         internal static object Evaluate(object source, string path, out bool ok)
         {
@@ -411,9 +336,6 @@ namespace Xamarin.Forms
             => self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
 
         public static void SetAppThemeColor(this BindableObject self, BindableProperty targetProperty, Color light, Color dark)
-            => self.SetBinding(targetProperty, new AppThemeBinding { Light = light, Dark = dark });
-
-        public static void SetOnAppTheme<T>(this BindableObject self, BindableProperty targetProperty, T light, T dark)
             => self.SetBinding(targetProperty, new AppThemeBinding { Light = light, Dark = dark });
     }
 

@@ -23,7 +23,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element));
         public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
         public string StyleId { get; set; }
-        public Guid Id { get; } = Guid.NewGuid();
 
         public Element Parent
         {
@@ -31,7 +30,6 @@ namespace Xamarin.Forms
             set
             {
                 if (_parent == value) return;
-                OnPropertyChanging(nameof(Parent));
                 _parent?._children.Remove(this);
                 _parent = value;
                 if (value != null && !value._children.Contains(this)) value._children.Add(this);
@@ -41,9 +39,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public Element RealParent => _parent;
         public IReadOnlyList<Element> LogicalChildren => _children.Where(c => c is VisualElement || c is Cell).ToList();
-        internal IReadOnlyList<Element> AllChildren => _children;
 
         internal void Adopt(Element child) { if (child != null) child.Parent = this; }
         internal void Release(Element child) { if (child != null && child._parent == this) child.Parent = null; }
@@ -87,32 +83,21 @@ namespace Xamarin.Forms
     public abstract class NavigableElement : Element
     {
         NavigationProxy _nav;
-        public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(NavigableElement), propertyChanged: (b, o, n) => ((Style)n)?.Apply(b, false));
         public INavigation Navigation => _nav ??= new NavigationProxy(this);
-        public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
     }
 
     public class VisualElement : NavigableElement
     {
         ResourceDictionary _resources;
         IList<TriggerBase> _triggers;
-        IList<Behavior> _behaviors;
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true);
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
         public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty VisualProperty = BindableProperty.Create(nameof(Visual), typeof(IVisual), typeof(VisualElement), VisualMarker.MatchParent);
         public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
-        public static readonly BindableProperty FlowDirectionProperty = BindableProperty.Create("FlowDirection", typeof(int), typeof(VisualElement), 0);
 
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
@@ -121,37 +106,17 @@ namespace Xamarin.Forms
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
-        public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
-        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
-        public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
-        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
-        public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public IVisual Visual { get => (IVisual)GetValue(VisualProperty); set => SetValue(VisualProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
-        public double Width => -1;
-        public double Height => -1;
-        public double X => 0;
-        public double Y => 0;
 
         public ResourceDictionary Resources { get => _resources ??= new ResourceDictionary(); set => _resources = value; }
         internal bool HasResources => _resources != null;
         public IList<TriggerBase> Triggers => _triggers ??= new AttachList<TriggerBase>(this, (t, o) => t.AttachTo(o), (t, o) => t.DetachFrom(o));
-        public IList<Behavior> Behaviors => _behaviors ??= new AttachList<Behavior>(this, (t, o) => t.AttachTo(o), (t, o) => t.DetachFrom(o));
 
-        public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
-        public event EventHandler SizeChanged;
 
-        public bool Focus() { SendFocused(); return true; }
-        public void Unfocus() => SendUnfocused();
-        public void SendFocused() { SetValue(IsFocusedProperty, true); Focused?.Invoke(this, new FocusEventArgs(this, true)); }
+        public void SendFocused() { SetValue(IsFocusedProperty, true); }
         public void SendUnfocused() { SetValue(IsFocusedProperty, false); Unfocused?.Invoke(this, new FocusEventArgs(this, false)); }
-        protected void OnSizeChanged() => SizeChanged?.Invoke(this, EventArgs.Empty);
-        public void BatchBegin() { }
-        public void BatchCommit() { }
-        protected virtual void OnChildAdded(Element child) { }
     }
 
     internal sealed class AttachList<T> : Collection<T>
@@ -178,12 +143,7 @@ namespace Xamarin.Forms
     public abstract class Layout : View
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-        public bool CascadeInputTransparent { get; set; } = true;
-        public event EventHandler LayoutChanged;
-        protected void OnLayoutChanged() => LayoutChanged?.Invoke(this, EventArgs.Empty);
     }
 
     [ContentProperty("Children")]
@@ -206,12 +166,9 @@ namespace Xamarin.Forms
     {
         readonly Dictionary<string, object> _inner = new Dictionary<string, object>();
         public ICollection<ResourceDictionary> MergedDictionaries { get; } = new List<ResourceDictionary>();
-        public Type MergedWith { get; set; }
-        public Uri Source { get; set; }
 
         public void Add(string key, object value) => _inner.Add(key, value);
         public void Add(Style style) => _inner[style.TargetType.FullName] = style;
-        public void Add(ResourceDictionary mergedResourceDictionary) => MergedDictionaries.Add(mergedResourceDictionary);
         public bool ContainsKey(string key) => TryGetValue(key, out _);
         public bool Remove(string key) => _inner.Remove(key);
         public void Clear() => _inner.Clear();
@@ -250,12 +207,6 @@ namespace Xamarin.Forms
         public Type TargetType { get; }
         public IList<Setter> Setters { get; } = new List<Setter>();
         public Style BasedOn { get; set; }
-        public string BaseResourceKey { get; set; }
-        public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
-        public string Class { get; set; }
-        public IList<Behavior> Behaviors { get; } = new List<Behavior>();
-        public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
 
         internal void Apply(BindableObject target, bool onlyUnset)
         {
@@ -281,9 +232,6 @@ namespace Xamarin.Forms
     {
         internal TriggerBase(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; }
-        public IList<TriggerAction> EnterActions { get; } = new List<TriggerAction>();
-        public IList<TriggerAction> ExitActions { get; } = new List<TriggerAction>();
-        public bool IsSealed { get; set; }
         internal virtual void AttachTo(BindableObject bindable) { }
         internal virtual void DetachFrom(BindableObject bindable) { }
     }
@@ -331,46 +279,10 @@ namespace Xamarin.Forms
         protected abstract void Invoke(T sender);
     }
 
-    public abstract class Behavior : BindableObject
-    {
-        internal Behavior(Type associatedType) { AssociatedType = associatedType; }
-        protected Type AssociatedType { get; }
-        internal void AttachTo(BindableObject bindable) => OnAttachedTo(bindable);
-        internal void DetachFrom(BindableObject bindable) => OnDetachingFrom(bindable);
-        protected virtual void OnAttachedTo(BindableObject bindable) { }
-        protected virtual void OnDetachingFrom(BindableObject bindable) { }
-    }
-
-    public abstract class Behavior<T> : Behavior where T : BindableObject
-    {
-        protected Behavior() : base(typeof(T)) { }
-        protected override void OnAttachedTo(BindableObject bindable) { base.OnAttachedTo(bindable); OnAttachedTo((T)bindable); }
-        protected override void OnDetachingFrom(BindableObject bindable) { OnDetachingFrom((T)bindable); base.OnDetachingFrom(bindable); }
-        protected virtual void OnAttachedTo(T bindable) { }
-        protected virtual void OnDetachingFrom(T bindable) { }
-    }
-
     public static class VisualStateManager
     {
-        public static class CommonStates { public const string Normal = "Normal"; public const string Disabled = "Disabled"; public const string Focused = "Focused"; public const string Selected = "Selected"; }
         public static readonly BindableProperty VisualStateGroupsProperty = BindableProperty.CreateAttached("VisualStateGroups", typeof(VisualStateGroupList), typeof(VisualElement),
             defaultValueCreator: b => new VisualStateGroupList());
-        public static IList<VisualStateGroup> GetVisualStateGroups(VisualElement visualElement) => (IList<VisualStateGroup>)visualElement.GetValue(VisualStateGroupsProperty);
-        public static void SetVisualStateGroups(VisualElement visualElement, VisualStateGroupList value) => visualElement.SetValue(VisualStateGroupsProperty, value);
-        public static bool HasVisualStateGroups(this VisualElement element) => element.IsSet(VisualStateGroupsProperty);
-        public static bool GoToState(VisualElement visualElement, string name)
-        {
-            if (!visualElement.IsSet(VisualStateGroupsProperty)) return false;
-            foreach (var g in GetVisualStateGroups(visualElement))
-            {
-                var st = g.States.FirstOrDefault(s => s.Name == name);
-                if (st == null) continue;
-                g.CurrentState = st;
-                foreach (var s in st.Setters) s.Apply(visualElement);
-                return true;
-            }
-            return false;
-        }
     }
 
     public sealed class VisualStateGroupList : Collection<VisualStateGroup> { }
@@ -381,7 +293,6 @@ namespace Xamarin.Forms
         public string Name { get; set; }
         public Type TargetType { get; set; }
         public IList<VisualState> States { get; } = new List<VisualState>();
-        public VisualState CurrentState { get; internal set; }
     }
 
     [ContentProperty("Setters")]
@@ -398,8 +309,6 @@ namespace Xamarin.Forms.Internals
     public interface INameScope
     {
         object FindByName(string name);
-        void RegisterName(string name, object scopedElement);
-        void UnregisterName(string name);
     }
 
     public class NameScope : INameScope
@@ -414,7 +323,5 @@ namespace Xamarin.Forms.Internals
             if (_names.ContainsKey(name)) throw new ArgumentException($"An element with the name \"{name}\" already exists in this NameScope", nameof(name));
             _names[name] = scopedElement;
         }
-        public void UnregisterName(string name) => _names.Remove(name);
-        internal IEnumerable<KeyValuePair<string, object>> All => _names;
     }
 }

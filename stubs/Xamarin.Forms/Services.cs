@@ -13,11 +13,6 @@ namespace Xamarin.Forms
 {
     public static class Device
     {
-        public const string iOS = "iOS";
-        public const string Android = "Android";
-        public const string UWP = "UWP";
-        public static string RuntimePlatform => Android;
-        public static TargetIdiom Idiom => TargetIdiom.Phone;
         public static void BeginInvokeOnMainThread(Action action) => UiThread.Post(action);
 
         public static void StartTimer(TimeSpan interval, Func<bool> callback)
@@ -30,16 +25,14 @@ namespace Xamarin.Forms
         }
 
         public static double GetNamedSize(NamedSize size, Type targetElementType) => GetNamedSize(size, targetElementType, false);
-        public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType(), false);
         public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
         {
             NamedSize.Micro => 10, NamedSize.Small => 14, NamedSize.Medium => 17, NamedSize.Large => 22, NamedSize.Body => 16,
             NamedSize.Header => 14, NamedSize.Title => 24, NamedSize.Subtitle => 16, NamedSize.Caption => 12, _ => 14
         };
-
     }
 
-    public enum DependencyFetchTarget { GlobalInstance, NewInstance }
+    public enum DependencyFetchTarget { GlobalInstance }
 
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public class DependencyAttribute : Attribute
@@ -55,7 +48,6 @@ namespace Xamarin.Forms
         static readonly Dictionary<Type, object> Instances = new Dictionary<Type, object>();
         static bool _scanned;
 
-        public static void Register<T>() where T : class => Register(typeof(T));
         static readonly Dictionary<Type, Type> Map = new Dictionary<Type, Type>();
         public static void Register<T, TImpl>() where T : class where TImpl : class, T { lock (Gate) { Map[typeof(T)] = typeof(TImpl); Instances.Remove(typeof(T)); } }
         static void Register(Type t) { lock (Gate) if (!Types.Contains(t)) Types.Add(t); }
@@ -96,21 +88,16 @@ namespace Xamarin.Forms
     public class Command : ICommand
     {
         readonly Action<object> _execute;
-        readonly Func<object, bool> _canExecute;
         public Command(Action<object> execute) { _execute = execute ?? throw new ArgumentNullException(nameof(execute)); }
         public Command(Action execute) : this(o => execute()) { if (execute == null) throw new ArgumentNullException(nameof(execute)); }
-        public Command(Action<object> execute, Func<object, bool> canExecute) : this(execute) { _canExecute = canExecute ?? throw new ArgumentNullException(nameof(canExecute)); }
-        public Command(Action execute, Func<bool> canExecute) : this(o => execute(), o => canExecute()) { if (execute == null) throw new ArgumentNullException(nameof(execute)); }
-        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+        public bool CanExecute(object parameter) => true;
         public void Execute(object parameter) => _execute(parameter);
         public event EventHandler CanExecuteChanged;
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public sealed class Command<T> : Command
     {
         public Command(Action<T> execute) : base(o => { if (IsValid(o)) execute((T)o); }) { }
-        public Command(Action<T> execute, Func<T, bool> canExecute) : base(o => { if (IsValid(o)) execute((T)o); }, o => IsValid(o) && canExecute((T)o)) { }
         static bool IsValid(object o) => o == null ? !typeof(T).IsValueType || Nullable.GetUnderlyingType(typeof(T)) != null : o is T;
     }
 }
@@ -150,7 +137,6 @@ namespace Xamarin.Forms.Internals
 
         public static bool IsInstalled => _thread != null;
         public static bool IsUiThread => _thread == Thread.CurrentThread;
-        public static int RunningOperations => _operations;
 
         public static void Post(Action action)
         {
@@ -192,6 +178,5 @@ namespace Xamarin.Forms.Internals
                 next();
             }
         }
-
     }
 }

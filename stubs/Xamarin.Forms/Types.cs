@@ -18,15 +18,10 @@ namespace Xamarin.Forms
         public double B { get; }
         public double A { get; }
         public Color(double r, double g, double b, double a) { R = Clamp(r); G = Clamp(g); B = Clamp(b); A = Clamp(a); _set = true; }
-        public Color(double r, double g, double b) : this(r, g, b, 1) { }
-        public Color(double value) : this(value, value, value, 1) { }
         static double Clamp(double v) => v < 0 ? 0 : v > 1 ? 1 : v;
         public bool IsDefault => !_set;
         public static Color Default => default;
-        public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b);
-        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
         public static Color FromHex(string hex)
         {
             hex = (hex ?? "").Trim().TrimStart('#');
@@ -63,8 +58,6 @@ namespace Xamarin.Forms
         public bool Equals(Color o) => _set == o._set && R == o.R && G == o.G && B == o.B && A == o.A;
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(_set, R, G, B, A);
-        public static bool operator ==(Color a, Color b) => a.Equals(b);
-        public static bool operator !=(Color a, Color b) => !a.Equals(b);
         public override string ToString() => IsDefault ? "[Color: Default]" : ToHex();
     }
 
@@ -77,8 +70,6 @@ namespace Xamarin.Forms
         public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize) { }
         public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
         public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
         public static Thickness Parse(string s)
         {
@@ -94,8 +85,6 @@ namespace Xamarin.Forms
         public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
         public override bool Equals(object obj) => obj is Thickness t && Equals(t);
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
-        public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
-        public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
     }
 
     public struct Point
@@ -104,22 +93,6 @@ namespace Xamarin.Forms
         public double Y { get; set; }
         public Point(double x, double y) { X = x; Y = y; }
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{{X={0} Y={1}}}", X, Y);
-    }
-
-    public struct Size
-    {
-        public double Width { get; set; }
-        public double Height { get; set; }
-        public Size(double width, double height) { Width = width; Height = height; }
-    }
-
-    public struct Rectangle
-    {
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
-        public Rectangle(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
     }
 
     public enum LayoutAlignment { Start, Center, End, Fill }
@@ -153,9 +126,6 @@ namespace Xamarin.Forms
         public GridLength(double value, GridUnitType type) { Value = value; GridUnitType = type; }
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-        public bool IsStar => GridUnitType == GridUnitType.Star;
         public static GridLength Auto => new GridLength(1, GridUnitType.Auto);
         public static GridLength Star => new GridLength(1, GridUnitType.Star);
         public static implicit operator GridLength(double absoluteValue) => new GridLength(absoluteValue);
@@ -170,43 +140,29 @@ namespace Xamarin.Forms
     }
 
     public enum NamedSize { Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption }
-    [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
-    [Flags] public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
-    public enum TextAlignment { Start, Center, End }
-    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+    [Flags] public enum FontAttributes { Bold = 1 }
+    [Flags] public enum TextDecorations { Underline = 1 }
+    public enum TextAlignment { Start, Center }
+    public enum LineBreakMode { WordWrap }
     public enum StackOrientation { Vertical, Horizontal }
-    public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
-    public enum ScrollBarVisibility { Default, Always, Never }
-    public enum Aspect { AspectFit, AspectFill, Fill }
-    public enum ReturnType { Default, Done, Go, Next, Search, Send }
-    public enum ClearButtonVisibility { Never, WhileEditing }
-    public enum SeparatorVisibility { Default, None }
+    public enum ScrollOrientation { Vertical }
+    public enum ScrollBarVisibility { Always }
+    public enum Aspect { AspectFit, AspectFill }
+    public enum ReturnType { Search }
+    public enum ClearButtonVisibility { WhileEditing }
+    public enum SeparatorVisibility { None }
     public enum ListViewSelectionMode { None, Single }
     public enum SelectionMode { None, Single, Multiple }
     public enum ItemsLayoutOrientation { Vertical, Horizontal }
-    public enum ListViewCachingStrategy { RetainElement = 0, RecycleElement = 1, RecycleElementAndDataTemplate = 3 }
-    public enum FlexDirection { Column, ColumnReverse, Row, RowReverse }
-    public enum FlexWrap { NoWrap, Wrap, Reverse }
-    public enum FlexJustify { Start = 1, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }
-    public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
-    public enum OSAppTheme { Unspecified, Light, Dark }
-    public enum FlyoutLayoutBehavior { Default, SplitOnLandscape, Split, Popover, SplitOnPortrait }
-    public enum MasterBehavior { Default, SplitOnLandscape, Split, Popover, SplitOnPortrait }
-    public enum KeyboardFlags { None = 0, CapitalizeSentence = 1, Spellcheck = 2, Suggestions = 4, CapitalizeWord = 8, CapitalizeCharacter = 16, CapitalizeNone = 32, All = -1 }
+    public enum FlexDirection { Column, Row }
 
     public class Keyboard
     {
         readonly string _name;
         Keyboard(string name) { _name = name; }
         public static Keyboard Default { get; } = new Keyboard("Default");
-        public static Keyboard Plain { get; } = new Keyboard("Plain");
         public static Keyboard Text { get; } = new Keyboard("Text");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
-        public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-        public static Keyboard Email { get; } = new Keyboard("Email");
-        public static Keyboard Url { get; } = new Keyboard("Url");
-        public static Keyboard Chat { get; } = new Keyboard("Chat");
-        public static Keyboard Create(KeyboardFlags flags) => new Keyboard("Custom");
         public override string ToString() => _name;
     }
 
@@ -214,7 +170,6 @@ namespace Xamarin.Forms
     public static class VisualMarker
     {
         sealed class Marker : IVisual { public string Name; public override string ToString() => Name; }
-        public static IVisual Default { get; } = new Marker { Name = "Default" };
         public static IVisual Material { get; } = new Marker { Name = "Material" };
         public static IVisual MatchParent { get; } = new Marker { Name = "MatchParent" };
     }
@@ -223,7 +178,6 @@ namespace Xamarin.Forms
     {
         readonly Func<double, double> _f;
         public Easing(Func<double, double> easingFunc) { _f = easingFunc; }
-        public double Ease(double v) => _f(v);
         public static readonly Easing Linear = new Easing(x => x);
         public static readonly Easing CubicIn = new Easing(x => x * x * x);
         public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1.0, 3.0) + 1.0);
@@ -242,18 +196,15 @@ namespace Xamarin.Forms
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
         public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = _ => Task.FromResult(stream()) };
         public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
-        public static ImageSource FromResource(string resource, Assembly sourceAssembly = null) => new FileImageSource { File = resource };
         public static implicit operator ImageSource(string source) =>
             source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var u) && u.Scheme.StartsWith("http") ? FromUri(u) : FromFile(source);
         public static implicit operator ImageSource(Uri uri) => uri == null ? null : FromUri(uri);
-        public virtual bool IsEmpty => false;
     }
 
     public sealed class FileImageSource : ImageSource
     {
         public static readonly BindableProperty FileProperty = BindableProperty.Create(nameof(File), typeof(string), typeof(FileImageSource));
         public string File { get => (string)GetValue(FileProperty); set => SetValue(FileProperty, value); }
-        public override bool IsEmpty => string.IsNullOrEmpty(File);
         public static implicit operator FileImageSource(string file) => (FileImageSource)FromFile(file);
         public static implicit operator string(FileImageSource file) => file?.File;
         public override string ToString() => "File: " + File;
@@ -263,7 +214,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty StreamProperty = BindableProperty.Create(nameof(Stream), typeof(Func<CancellationToken, Task<Stream>>), typeof(StreamImageSource));
         public virtual Func<CancellationToken, Task<Stream>> Stream { get => (Func<CancellationToken, Task<Stream>>)GetValue(StreamProperty); set => SetValue(StreamProperty, value); }
-        public override bool IsEmpty => Stream == null;
         public override string ToString() => "Stream";
     }
 
@@ -271,7 +221,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(Uri), typeof(UriImageSource));
         public Uri Uri { get => (Uri)GetValue(UriProperty); set => SetValue(UriProperty, value); }
-        public override bool IsEmpty => Uri == null;
         public override string ToString() => "Uri: " + Uri;
     }
 
@@ -285,7 +234,6 @@ namespace Xamarin.Forms
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public string Glyph { get => (string)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
         public double Size { get => (double)GetValue(SizeProperty); set => SetValue(SizeProperty, value); }
-        public override bool IsEmpty => string.IsNullOrEmpty(Glyph);
         public override string ToString() => "Glyph: " + Glyph;
     }
 
@@ -310,17 +258,10 @@ namespace Xamarin.Forms
     }
     public class ItemTappedEventArgs : EventArgs
     {
-        public ItemTappedEventArgs(object group, object item) : this(group, item, -1) { }
         public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
         public object Group { get; }
         public object Item { get; }
         public int ItemIndex { get; }
-    }
-    public class SelectedItemChangedEventArgs : EventArgs
-    {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
-        public object SelectedItem { get; }
-        public int SelectedItemIndex { get; }
     }
     public class SelectionChangedEventArgs : EventArgs
     {
@@ -328,13 +269,5 @@ namespace Xamarin.Forms
         public IReadOnlyList<object> PreviousSelection { get; }
         public IReadOnlyList<object> CurrentSelection { get; }
     }
-    public class ScrolledEventArgs : EventArgs
-    {
-        public ScrolledEventArgs(double x, double y) { ScrollX = x; ScrollY = y; }
-        public double ScrollX { get; }
-        public double ScrollY { get; }
-    }
-    public class NavigationEventArgs : EventArgs { public NavigationEventArgs(Page page) { Page = page; } public Page Page { get; } }
-    public class ElementEventArgs : EventArgs { public ElementEventArgs(Element element) { Element = element; } public Element Element { get; } }
     public class TappedEventArgs : EventArgs { public TappedEventArgs(object parameter) { Parameter = parameter; } public object Parameter { get; } }
 }

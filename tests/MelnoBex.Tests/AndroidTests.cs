@@ -115,11 +115,11 @@ namespace MelnoBex.Tests
         {
             Telefono.Abrir();
             var actividad = MainActivity.ActivityCurrent;
-            actividad.SendBroadcast(new Intent(actividad, typeof(AlarmHandler)));
+            new AlarmHandler().OnReceive(actividad, new Intent(actividad, typeof(AlarmHandler)));
             Assert.DoesNotContain("-- notification", Screen.Render());
 
-            actividad.SendBroadcast(new Intent(actividad, typeof(AlarmHandler)).PutExtra("title", "Cargue").PutExtra("message", "Presentarse a las 6:00"));
-            actividad.SendBroadcast(new Intent(actividad, typeof(AlarmHandler)).PutExtra("title", "Descargue").PutExtra("message", "Bodega 3"));
+            new AlarmHandler().OnReceive(actividad, new Intent(actividad, typeof(AlarmHandler)).PutExtra("title", "Cargue").PutExtra("message", "Presentarse a las 6:00"));
+            new AlarmHandler().OnReceive(actividad, new Intent(actividad, typeof(AlarmHandler)).PutExtra("title", "Descargue").PutExtra("message", "Bodega 3"));
             var pantalla = Screen.Render();
             Assert.Contains("-- notification: Cargue / Presentarse a las 6:00", pantalla);
             Assert.Contains("-- notification: Descargue / Bodega 3", pantalla);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using MelnoBex.Api;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -48,11 +50,14 @@ namespace MelnoBex.Tests
             return Screen.Render();
         }
 
+        // The number of the first thing on the screen whose line shows `texto`, as the user reads it.
         public static int Numero(string texto)
         {
-            var n = Screen.Find(texto);
-            Assert.True(n > 0, $"'{texto}' no está en la pantalla:\n{Screen.Render()}");
-            return n;
+            var pantalla = Screen.Render();
+            var linea = Regex.Matches(pantalla, @"^ *\[(\d+)\] (.*)$", RegexOptions.Multiline)
+                .FirstOrDefault(m => m.Groups[2].Value.Contains(texto, StringComparison.OrdinalIgnoreCase));
+            Assert.True(linea != null, $"'{texto}' no está en la pantalla:\n{pantalla}");
+            return int.Parse(linea.Groups[1].Value);
         }
 
         public static string Entrar(string usuario = "conductor1", string clave = "Clave123*")

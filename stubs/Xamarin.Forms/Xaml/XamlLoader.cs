@@ -14,20 +14,13 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Xaml
 {
-    [Flags] public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
+    [Flags] public enum XamlCompilationOptions { Compile = 2 }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
     public sealed class XamlCompilationAttribute : Attribute
     {
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { XamlCompilationOptions = xamlCompilationOptions; }
         public XamlCompilationOptions XamlCompilationOptions { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class XamlFilePathAttribute : Attribute
-    {
-        public XamlFilePathAttribute(string filePath = "") { FilePath = filePath; }
-        public string FilePath { get; }
     }
 
     public class XamlParseException : Exception
@@ -40,24 +33,10 @@ namespace Xamarin.Forms.Xaml
     }
 
     public interface IMarkupExtension { object ProvideValue(IServiceProvider serviceProvider); }
-    public interface IMarkupExtension<out T> : IMarkupExtension { new T ProvideValue(IServiceProvider serviceProvider); }
-
-    public sealed class StaticResourceExtension { public string Key { get; set; } }
-    public sealed class ReferenceExtension { public string Name { get; set; } }
-    public sealed class BindingExtension
-    {
-        public string Path { get; set; } = Binding.SelfPath;
-        public BindingMode Mode { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
-        public string StringFormat { get; set; }
-        public object Source { get; set; }
-    }
 
     public static class Extensions
     {
         public static TXaml LoadFromXaml<TXaml>(this TXaml view, Type callingType) { XamlLoader.Load(view, callingType); return view; }
-        public static TXaml LoadFromXaml<TXaml>(this TXaml view, string xaml) { XamlLoader.Load(view, xaml); return view; }
     }
 
     public static class XamlLoader
@@ -76,8 +55,6 @@ namespace Xamarin.Forms.Xaml
             using var r = new StreamReader(s);
             Load(root, r.ReadToEnd(), res, callingType.Assembly);
         }
-
-        public static void Load(object root, string xaml) => Load(root, xaml, "(string)", root.GetType().Assembly);
 
         static void Load(object root, string xaml, string file, Assembly local)
         {
