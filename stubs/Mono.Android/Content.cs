@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.Content (Context, Intent, BroadcastReceiver) and Android.Content.PM.ConfigChanges:
 // the phone's system. Starting an activity creates it and runs OnCreate; starting a service creates (or reuses) it and
-// runs OnCreate/OnStartCommand; an explicit broadcast reaches a new instance of its receiver.
+// runs OnCreate/OnStartCommand.
 using System;
 using System.Collections.Generic;
 using Android.App;

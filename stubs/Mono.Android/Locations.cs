@@ -28,11 +28,7 @@ namespace Android.Locations
         public Power PowerRequirement { get; set; }
     }
 
-    public class Location : Java.Lang.Object
-    {
-        public double Latitude { get; set; }
-        public double Longitude { get; set; }
-    }
+    public class Location : Java.Lang.Object { }
 
     public interface ILocationListener
     {
@@ -86,10 +82,10 @@ namespace Android.Locations
         {
             var parts = (System.Environment.GetEnvironmentVariable("MELNOBEX_GPS") ?? "").Split(',');
             if (parts.Length != 2
-                || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
-                || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))
+                || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _)
+                || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
                 return null;
-            return new Location { Latitude = lat, Longitude = lon };
+            return new Location();
         }
     }
 }

@@ -18,8 +18,6 @@ namespace Xamarin.Essentials
 
     public class Placemark
     {
-        public Location Location { get; set; }
-        public string FeatureName { get; set; }
         public string SubThoroughfare { get; set; }
         public string Thoroughfare { get; set; }
         public string Locality { get; set; }
@@ -59,7 +57,7 @@ namespace Xamarin.Essentials
         {
             if (location == null) throw new ArgumentNullException(nameof(location));
             var text = string.Format(CultureInfo.InvariantCulture, "{0:0.#####},{1:0.#####}", location.Latitude, location.Longitude);
-            return Task.FromResult<IEnumerable<Placemark>>(new[] { new Placemark { Location = location, FeatureName = text, Thoroughfare = text } });
+            return Task.FromResult<IEnumerable<Placemark>>(new[] { new Placemark { Thoroughfare = text } });
         }
     }
 

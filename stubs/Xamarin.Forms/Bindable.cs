@@ -21,10 +21,8 @@ namespace Xamarin.Forms
 
         public string PropertyName { get; private set; }
         public Type ReturnType { get; private set; }
-        public Type DeclaringType { get; private set; }
         public object DefaultValue { get; private set; }
         public BindingMode DefaultBindingMode { get; private set; }
-        internal bool IsAttached;
         internal BindingPropertyChangedDelegate Changed;
         internal CoerceValueDelegate Coerce;
         internal CreateDefaultValueDelegate DefaultCreator;
@@ -37,7 +35,7 @@ namespace Xamarin.Forms
             else if (defaultValue != null && !returnType.IsInstanceOfType(defaultValue)) defaultValue = TypeConversion.Convert(defaultValue, returnType);
             return new BindableProperty
             {
-                PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType, DefaultValue = defaultValue,
+                PropertyName = propertyName, ReturnType = returnType, DefaultValue = defaultValue,
                 DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode,
                 Changed = propertyChanged, Coerce = coerceValue, DefaultCreator = defaultValueCreator
             };
@@ -46,13 +44,7 @@ namespace Xamarin.Forms
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null, BindingMode defaultBindingMode = BindingMode.OneWay,
             BindingPropertyChangedDelegate propertyChanged = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-        {
-            var p = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged, coerceValue, defaultValueCreator);
-            p.IsAttached = true;
-            return p;
-        }
-
-        public override string ToString() => DeclaringType?.Name + "." + PropertyName;
+            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged, coerceValue, defaultValueCreator);
     }
 
     public abstract class BindableObject : INotifyPropertyChanged

@@ -145,14 +145,12 @@ namespace Xamarin.Forms
     {
         public FormattedString() { Spans = new ElementCollection<Span>(this); }
         public IList<Span> Spans { get; }
-        public static implicit operator FormattedString(string text) => new FormattedString { Spans = { new Span { Text = text } } };
-        public static explicit operator string(FormattedString formatted) => formatted?.ToString();
         public override string ToString() => string.Concat(Spans.Select(s => s.Text));
     }
 
     public abstract class InputView : View
     {
-        public static readonly BindableProperty TextProperty = P.Make<InputView, string>("Text", null, BindingMode.TwoWay, (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+        public static readonly BindableProperty TextProperty = P.Make<InputView, string>("Text", null, BindingMode.TwoWay, (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)n)));
         public static readonly BindableProperty KeyboardProperty = P.Make<InputView, Keyboard>("Keyboard", Keyboard.Default);
         public static readonly BindableProperty PlaceholderProperty = P.Make<InputView, string>("Placeholder");
         public static readonly BindableProperty PlaceholderColorProperty = P.Make<InputView, Color>("PlaceholderColor", Color.Default);
@@ -276,7 +274,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextColorProperty = TextElementProps.TextColorProperty;
         public static readonly BindableProperty FormatProperty = P.Make<DatePicker, string>("Format", "d");
         public static readonly BindableProperty DateProperty = BindableProperty.Create("Date", typeof(DateTime), typeof(DatePicker), null, BindingMode.TwoWay,
-            coerceValue: (b, v) => ((DateTime)v).Date, propertyChanged: (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)),
+            coerceValue: (b, v) => ((DateTime)v).Date, propertyChanged: (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)n)),
             defaultValueCreator: b => DateTime.Today);
         public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
         public string Format { get => (string)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
@@ -325,9 +323,7 @@ namespace Xamarin.Forms
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public ScrollOrientation Orientation { get => (ScrollOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
         public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
-        public double ScrollX { get; private set; }
-        public double ScrollY { get; private set; }
-        public Task ScrollToAsync(double x, double y, bool animated) { ScrollX = x; ScrollY = y; return Task.CompletedTask; }
+        public Task ScrollToAsync(double x, double y, bool animated) => Task.CompletedTask;
     }
 
     public class StackLayout : Layout<View>
@@ -424,7 +420,7 @@ namespace Xamarin.Forms
         {
             var cmd = Command;
             if (cmd != null && cmd.CanExecute(CommandParameter)) cmd.Execute(CommandParameter);
-            Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
+            Tapped?.Invoke(sender, new TappedEventArgs());
         }
     }
 
@@ -576,7 +572,7 @@ namespace Xamarin.Forms
             int i = _realizer.Items.IndexOf(item);
             if (SelectionMode != ListViewSelectionMode.None) SelectedItem = item;
             if (i >= 0 && _realizer.Views[i] is Cell c) c.SendTapped();
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, i));
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs(item));
         }
     }
 
@@ -645,10 +641,9 @@ namespace Xamarin.Forms
 
         void OnSelected(object o, object n)
         {
-            var prev = o == null ? new List<object>() : new List<object> { o };
             var cur = n == null ? new List<object>() : new List<object> { n };
-            if (SelectionMode == SelectionMode.Multiple) { prev = SelectedItems.ToList(); if (n != null && !SelectedItems.Contains(n)) SelectedItems.Add(n); cur = SelectedItems.ToList(); }
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(prev, cur));
+            if (SelectionMode == SelectionMode.Multiple) { if (n != null && !SelectedItems.Contains(n)) SelectedItems.Add(n); cur = SelectedItems.ToList(); }
+            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(cur));
             var cmd = SelectionChangedCommand;
             if (cmd != null && cmd.CanExecute(SelectionChangedCommandParameter)) cmd.Execute(SelectionChangedCommandParameter);
         }
@@ -657,8 +652,8 @@ namespace Xamarin.Forms
         {
             if (SelectionMode == SelectionMode.Multiple && item != null) // a tap toggles the item in SelectedItems
             {
-                var prev = SelectedItems.ToList(); if (!SelectedItems.Remove(item)) SelectedItems.Add(item);
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(prev, SelectedItems.ToList()));
+                if (!SelectedItems.Remove(item)) SelectedItems.Add(item);
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(SelectedItems.ToList()));
                 return;
             }
             SelectedItem = item;

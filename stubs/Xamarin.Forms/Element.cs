@@ -116,7 +116,7 @@ namespace Xamarin.Forms
         public event EventHandler<FocusEventArgs> Unfocused;
 
         public void SendFocused() { SetValue(IsFocusedProperty, true); }
-        public void SendUnfocused() { SetValue(IsFocusedProperty, false); Unfocused?.Invoke(this, new FocusEventArgs(this, false)); }
+        public void SendUnfocused() { SetValue(IsFocusedProperty, false); Unfocused?.Invoke(this, new FocusEventArgs()); }
     }
 
     internal sealed class AttachList<T> : Collection<T>

@@ -28,8 +28,7 @@ namespace Xamarin.Forms.Xaml
         public XamlParseException(string message) : base(message) { }
         public XamlParseException(string message, Exception innerException) : base(message, innerException) { }
         public XamlParseException(string message, IXmlLineInfo xmlInfo, Exception innerException = null)
-            : base(xmlInfo != null && xmlInfo.HasLineInfo() ? $"Position {xmlInfo.LineNumber}:{xmlInfo.LinePosition}. {message}" : message, innerException) { XmlInfo = xmlInfo; }
-        public IXmlLineInfo XmlInfo { get; }
+            : base(xmlInfo != null && xmlInfo.HasLineInfo() ? $"Position {xmlInfo.LineNumber}:{xmlInfo.LinePosition}. {message}" : message, innerException) { }
     }
 
     public interface IMarkupExtension { object ProvideValue(IServiceProvider serviceProvider); }
