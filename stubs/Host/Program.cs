@@ -77,8 +77,8 @@ namespace MelnoBex.Host
         static void Alarm(string text)
         {
             var intent = new Intent(Activity.Current, App.GetTypes().First(t => t.GetCustomAttribute<BroadcastReceiverAttribute>() != null));
-            if (text.Length > 0)
-                intent.PutExtra("title", text.Split('|')[0].Trim()).PutExtra("message", text.Contains('|') ? text[(text.IndexOf('|') + 1)..].Trim() : "");
+            var parts = text.Split('|', 2);
+            if (text.Length > 0) intent.PutExtra("title", parts[0].Trim()).PutExtra("message", parts.Length > 1 ? parts[1].Trim() : "");
             Activity.Current.SendBroadcast(intent);
             Screen.WaitIdle();
         }

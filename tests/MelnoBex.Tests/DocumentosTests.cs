@@ -15,7 +15,6 @@ namespace MelnoBex.Tests
     public class DocumentosTests
     {
         static JsonArray Lista(string nombre) => Telefono.Api.Datos[nombre].AsArray();
-        static string Documentos => Path.Combine(Home, "Documents");
 
         static string Abrir(string opcion, string usuario = "conductor1")
         {
@@ -23,13 +22,6 @@ namespace MelnoBex.Tests
             Tocar("U+F035C");
             Tocar("Gestión documental");
             return Tocar(opcion);
-        }
-
-        static int Elemento(string inicio)
-        {
-            var m = Regex.Match(Screen.Render(), @"^\s*\[(\d+)\] " + Regex.Escape(inicio), RegexOptions.Multiline);
-            Assert.True(m.Success, $"'{inicio}' no está en la pantalla:\n{Screen.Render()}");
-            return int.Parse(m.Groups[1].Value);
         }
 
         // Picks the item holding `item` in the first picker whose line starts with `picker "titulo"`.
@@ -46,9 +38,7 @@ namespace MelnoBex.Tests
 
         static string Foto(string boton)
         {
-            var ruta = Path.Combine(Home, Guid.NewGuid().ToString("N") + ".png");
-            File.WriteAllBytes(ruta, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAQAAAC1HAwCAAAAC0lEQVR42mNkYAAAAAYAAjCB0C8AAAAASUVORK5CYII="));
-            Screen.Photo(ruta);
+            Telefono.Foto();
             return Tocar(boton);
         }
 

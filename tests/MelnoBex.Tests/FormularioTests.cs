@@ -7,14 +7,13 @@ using MelnoBex.Database;
 using MelnoBex.Models.Dinamicos;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static MelnoBex.Tests.Telefono;
 
 namespace MelnoBex.Tests
 {
     // Dynamic forms (FormularioDinamicoView): open, fill, attach, send online, store offline and sync, cancel.
     public class FormularioTests
     {
-        static JsonObject Datos => Telefono.Api.Datos;
-        static string Documentos => Path.Combine(Telefono.Home, "Documents");
 
         static string Abrir(string usuario, string menu, string formulario)
         {
@@ -31,14 +30,6 @@ namespace MelnoBex.Tests
             Screen.Pick(Telefono.Numero("Tipo de novedad"), 1);
         }
 
-        static string Foto()
-        {
-            var ruta = Path.Combine(Telefono.Home, "evidencia.jpg");
-            File.WriteAllBytes(ruta, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
-            return ruta;
-        }
-
-        static JsonObject Usuario(string u) => Datos["usuarios"].AsArray().OfType<JsonObject>().First(x => (string)x["Usuario"] == u);
         static JsonObject[] Eventos(int tipo) => Datos["eventos"].AsArray().OfType<JsonObject>().Where(e => (long)e["IdTipoEvento"] == tipo).ToArray();
 
         static void Jornada(string u, DateTime? inicio)
@@ -109,7 +100,7 @@ namespace MelnoBex.Tests
             Screen.Pick(Telefono.Numero("Tráiler"), 1);
             Telefono.Tocar("80001 - ");
             Telefono.Tocar("80002 - ");
-            Screen.Photo(Foto());
+            var foto = Foto();
             Telefono.Tocar("Seleccionar foto");
             Assert.Contains("== MenuDinamicoView ==", Telefono.Tocar("Enviar"));
 
@@ -121,7 +112,7 @@ namespace MelnoBex.Tests
             Assert.Equal("jpg", (string)ev["Adjuntos"][0]["Extension"]);
 
             Telefono.Tocar("Novedad operativa"); // the same picture again, after the send has read it
-            Screen.Photo(Path.Combine(Telefono.Home, "evidencia.jpg"));
+            Screen.Photo(foto);
             Assert.Contains("Eliminar", Telefono.Tocar("Seleccionar foto"));
         }, "conductor1");
 
@@ -144,9 +135,9 @@ namespace MelnoBex.Tests
         public void Adjuntos_CamaraYGaleriaVanAlCarruselYEliminarQuitaUna()
         {
             Abrir("tercero1", "Formularios", "Novedad operativa");
-            Screen.Photo(Foto());
+            Foto();
             Telefono.Tocar("Tomar foto");
-            Screen.Photo(Foto());
+            Foto();
             var p = Telefono.Tocar("Seleccionar foto");
             Assert.Equal(2, Regex.Matches(p, "Eliminar").Count);
             Assert.Contains("IXVANORCamera", p);

@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static MelnoBex.Tests.Telefono;
 
 namespace MelnoBex.Tests
 {
@@ -12,9 +13,6 @@ namespace MelnoBex.Tests
     public class HomeTests
     {
         const string Hamburguesa = "U+F035C", Atras = "U+F004D", Campana = "U+F009F";
-        static JsonObject Datos => Telefono.Api.Datos;
-        static JsonObject Usuario(string u) => Datos["usuarios"].AsArray().OfType<JsonObject>().First(x => (string)x["Usuario"] == u);
-        static string Documentos => Path.Combine(Telefono.Home, "Documents");
 
         static void Fijar(string u, string campo, string valor)
         {

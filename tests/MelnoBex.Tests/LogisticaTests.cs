@@ -13,7 +13,6 @@ namespace MelnoBex.Tests
     public class LogisticaTests
     {
         static JsonArray Eventos => Telefono.Api.Datos["eventos"].AsArray();
-        static string Documentos => Path.Combine(Home, "Documents");
 
         static string Abrir(string menu, string opcion)
         {
@@ -21,21 +20,6 @@ namespace MelnoBex.Tests
             Tocar("U+F035C");
             Tocar(menu);
             return Tocar(opcion);
-        }
-
-        // Number of the element whose line on the screen starts with `inicio` (e.g. `picker "Falla"`, `date`).
-        static int Elemento(string inicio, int cual = 0)
-        {
-            var m = Regex.Matches(Screen.Render(), @"^\s*\[(\d+)\] " + Regex.Escape(inicio), RegexOptions.Multiline);
-            Assert.True(m.Count > cual, $"'{inicio}' no está en la pantalla:\n{Screen.Render()}");
-            return int.Parse(m[cual].Groups[1].Value);
-        }
-
-        static void Foto()
-        {
-            var ruta = Path.Combine(Home, Guid.NewGuid().ToString("N") + ".jpg");
-            File.WriteAllBytes(ruta, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
-            Screen.Photo(ruta);
         }
 
         static string Consultar(int desde, int hasta)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using MelnoBex.Api;
 using Xamarin.Forms.Platform.Android;
@@ -16,6 +17,10 @@ namespace MelnoBex.Tests
     {
         public static ApiServer Api { get; private set; }
         public static string Home { get; private set; }
+        public static JsonObject Datos => Api.Datos;
+        public static string Documentos => Path.Combine(Home, "Documents");
+
+        public static JsonObject Usuario(string u) => Datos["usuarios"].AsArray().OfType<JsonObject>().First(x => (string)x["Usuario"] == u);
 
         static Telefono()
         {
@@ -58,6 +63,23 @@ namespace MelnoBex.Tests
                 .FirstOrDefault(m => m.Groups[2].Value.Contains(texto, StringComparison.OrdinalIgnoreCase));
             Assert.True(linea != null, $"'{texto}' no está en la pantalla:\n{pantalla}");
             return int.Parse(linea.Groups[1].Value);
+        }
+
+        // Number of the `cual`-th element whose line on the screen starts with `inicio` (e.g. `picker "Falla"`, `date`).
+        public static int Elemento(string inicio, int cual = 0)
+        {
+            var m = Regex.Matches(Screen.Render(), @"^\s*\[(\d+)\] " + Regex.Escape(inicio), RegexOptions.Multiline);
+            Assert.True(m.Count > cual, $"'{inicio}' no está en la pantalla:\n{Screen.Render()}");
+            return int.Parse(m[cual].Groups[1].Value);
+        }
+
+        // A picture of its own on the host, which the next camera or gallery call returns.
+        public static string Foto()
+        {
+            var ruta = Path.Combine(Home, Guid.NewGuid().ToString("N") + ".jpg");
+            File.WriteAllBytes(ruta, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            Screen.Photo(ruta);
+            return ruta;
         }
 
         public static string Entrar(string usuario = "conductor1", string clave = "Clave123*")
