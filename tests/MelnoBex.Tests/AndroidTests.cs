@@ -70,13 +70,14 @@ namespace MelnoBex.Tests
         [Fact]
         public void ElTrabajoDeReporteEnviaLaPosicionYPideReintentarse()
         {
-            Telefono.Entrar(); // the session the worker posts with
+            Telefono.Entrar();
             Gps("3.3333,-73.3333");
             Environment.SetEnvironmentVariable("MELNOBEX_WORK_BACKOFF_MS", "100");
             try
             {
-                Telefono.Abrir(); // the app starts again: MainActivity enqueues the worker
-                Assert.True(Esperar(() => Reportes(3.3333) >= 2), "El trabajo no envió la posición o no pidió reintentarse");
+                Xamarin.Essentials.SecureStorage.SetAsync("token", "vencido").Wait(); // the session has expired: the first report is refused
+                Telefono.Entrar(); // the app starts again (MainActivity enqueues the worker) and the driver logs in
+                Assert.True(Esperar(() => Reportes(3.3333) >= 2, 30000), "El trabajo no envió la posición o no pidió reintentarse");
             }
             finally
             {

@@ -107,6 +107,7 @@ namespace MelnoBex.Tests
                 Elegir("Seleccione Opcion", "992");
                 Elegir("Tipo Documento", "Manifiesto");
                 Foto("icCamera.png");
+                AndroidTests.Gps("sin señal"); // no fix: the document goes without a position
                 var p = Tocar("Enviar");
                 Assert.Contains("Procesado con exito: cierre de cumplido del manifiesto 992 finalizado", p);
                 Assert.Contains("== MenuDinamicoView ==", p);
@@ -115,7 +116,7 @@ namespace MelnoBex.Tests
                 Assert.True((bool)doc["Finalizado"]);
                 Assert.True((bool)Lista("manifiestosFinalizados").Single(m => N(m["NumeroManifiesto"]) == 992)["Cerrado"]);
             }
-            finally { Limpiar(992); }
+            finally { Limpiar(992); AndroidTests.Gps(null); }
         }
 
         [Fact]
@@ -227,6 +228,7 @@ namespace MelnoBex.Tests
                 Assert.Contains("Solo se permite adjuntar un solo archivo para peaje", p);
                 Tocar("U+F0156");
                 Escribir("Descripción", "Peaje pagado");
+                AndroidTests.Gps("sin señal"); // no fix: the expense goes without a position
                 Assert.DoesNotContain("IXVANORCamera/", Tocar("Enviar"));
                 var gasto = Lista("gastosViaje").Single(x => N(x["NumeroManifiesto"]) == 1001 && (string)x["Campo1"] == "Peaje Siberia");
                 Assert.Equal("Peaje", (string)gasto["TipoGasto"]);
@@ -235,7 +237,7 @@ namespace MelnoBex.Tests
                 Assert.Equal("Peaje pagado", (string)gasto["Observaciones"]);
                 Assert.Equal(1, (int)gasto["CantidadAdjuntos"]);
             }
-            finally { Limpiar(1001); }
+            finally { Limpiar(1001); AndroidTests.Gps(null); }
         }
 
         [Fact]
@@ -302,6 +304,18 @@ namespace MelnoBex.Tests
             Assert.True(File.Exists(Path.Combine(descargas, "990_MANIFIESTO.pdf")) && File.Exists(Path.Combine(descargas, "990_REMESA.pdf")));
             p = Tocar("990 Remesa");
             Assert.Contains("-- opened: " + Path.Combine(descargas, "990_REMESA.pdf"), p);
+
+            var url = Environment.GetEnvironmentVariable("MELNOBEX_DOCUWARE_URL");
+            Environment.SetEnvironmentVariable("MELNOBEX_DOCUWARE_URL", url + "-no-existe/");
+            try
+            {
+                Entrar();
+                Tocar("Ver Documentos");
+                p = Escribir("Número Manifiesto", "990");
+                Assert.Contains("-- popup ErrorPopup --", p); // still up for the user to read
+                Assert.Contains("Solicitud fallida por favor intenta más tarde. Detalle del error: No se pudo conectar", p);
+            }
+            finally { Environment.SetEnvironmentVariable("MELNOBEX_DOCUWARE_URL", url); }
         }
     }
 }

@@ -98,8 +98,15 @@ namespace MelnoBex.Tests
                 Assert.Equal("1", (string)Usuario("conductor1")["JornadaActiva"]);
                 Assert.True(AndroidTests.Esperar(() => AndroidTests.Reportes(1.1111) > 0), "El servidor no recibió la posición del teléfono");
 
+                AndroidTests.Gps("sin señal"); // no fix: the event still carries the trip and the note
                 Telefono.Tocar("Finalizar jornada");
                 Telefono.TocarYVer("Si, finalizar jornada", "Fin de jornada laboral registrado correctamente");
+                lock (Datos)
+                {
+                    var fin = Datos["eventos"].AsArray().Last(e => (long)e["IdTipoEvento"] == 20 && (string)e["Usuario"] == "conductor1");
+                    Assert.Equal(1001, (long)fin["NumeroManifiesto"]);
+                    Assert.Equal("Acceso directo", (string)fin["Observaciones"]);
+                }
                 pantalla = Screen.Render();
                 Assert.Contains("Iniciar jornada", pantalla);
                 Assert.DoesNotContain("-- notification:", pantalla);

@@ -79,6 +79,11 @@ namespace MelnoBex.Tests
             try
             {
                 Abrir("Mantenimiento", "Reporte de fallas");
+                var pantalla = Tocar("Guardar");
+                Assert.Contains("Solicitud fallida por favor intenta más tarde", pantalla);
+                Assert.DoesNotContain("-- loading", pantalla);
+                Tocar("U+F0156");
+                Tocar("Reporte de fallas");
                 Cascada("120500");
                 Escribir("Observaciones", "Se recalienta en subida");
                 Foto();

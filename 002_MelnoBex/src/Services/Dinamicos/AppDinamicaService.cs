@@ -209,21 +209,6 @@ namespace MelnoBex.Services.Dinamicos
 
                 if (!appHistorialVersion.Any(version => version.IdVersion == versionAppDinamica.IdVersion))
                 {
-                    var truncateTables = new List<Task>
-                {
-                    _databaseLocalService.TruncarTablaAsync<AppRoles>(),
-                    _databaseLocalService.TruncarTablaAsync<AppMenu>(),
-                    _databaseLocalService.TruncarTablaAsync<AppFormularioDinamico>(),
-                    _databaseLocalService.TruncarTablaAsync<AppFormularioParametro>(),
-                    _databaseLocalService.TruncarTablaAsync<AppCamposFormulario>(),
-                    _databaseLocalService.TruncarTablaAsync<AppBotonesFormulario>(),
-                    _databaseLocalService.TruncarTablaAsync<AppLista>(),
-                    _databaseLocalService.TruncarTablaAsync<AppListaDinamicaParametro>(),
-                    _databaseLocalService.TruncarTablaAsync<AppListaItem>(),
-                    _databaseLocalService.TruncarTablaAsync<FSMEventosTransiciones>(),
-                    _databaseLocalService.TruncarTablaAsync<FSMEventosTransicionesLog>(),
-                    _databaseLocalService.TruncarTablaAsync<AppHistorialVersion>()
-                };
                     string userName = await _secureStorageService.GetAsync("userName");
 
                     appDinamica = await _apiService.GetAsync<AppDinamica>($"AppV3/AppDinamica/ObtenerAppDinamica?idUsuario={userName}");
@@ -231,6 +216,21 @@ namespace MelnoBex.Services.Dinamicos
 
                     if (appDinamica != null)
                     {
+                        var truncateTables = new List<Task>
+                    {
+                        _databaseLocalService.TruncarTablaAsync<AppRoles>(),
+                        _databaseLocalService.TruncarTablaAsync<AppMenu>(),
+                        _databaseLocalService.TruncarTablaAsync<AppFormularioDinamico>(),
+                        _databaseLocalService.TruncarTablaAsync<AppFormularioParametro>(),
+                        _databaseLocalService.TruncarTablaAsync<AppCamposFormulario>(),
+                        _databaseLocalService.TruncarTablaAsync<AppBotonesFormulario>(),
+                        _databaseLocalService.TruncarTablaAsync<AppLista>(),
+                        _databaseLocalService.TruncarTablaAsync<AppListaDinamicaParametro>(),
+                        _databaseLocalService.TruncarTablaAsync<AppListaItem>(),
+                        _databaseLocalService.TruncarTablaAsync<FSMEventosTransiciones>(),
+                        _databaseLocalService.TruncarTablaAsync<FSMEventosTransicionesLog>(),
+                        _databaseLocalService.TruncarTablaAsync<AppHistorialVersion>()
+                    };
 
                         await Task.WhenAll(truncateTables);
 
@@ -413,7 +413,7 @@ namespace MelnoBex.Services.Dinamicos
                         }
                         else
                         {
-                            foreach (FSMEventosTransicionesLog log in eventosTransicionesLocales)
+                            foreach (FSMEventosTransicionesLog log in eventosTransicionesLocales.Where(transicion => transicion.FechaHoraFin == null))
                             {
                                 log.FechaHoraFin = DateTime.UtcNow;
                                 await _databaseLocalService.ActualizarGenericoAsync<FSMEventosTransicionesLog>(log);

@@ -551,11 +551,11 @@ namespace MelnoBex.Views.Dinamicos
                     Margin = new Thickness(10, 5)
                 };
 
-                EliminarAdjunto.SetBinding(ImageButton.CommandProperty, new Binding("EliminarAdjuntoCommand")
+                EliminarAdjunto.SetBinding(Button.CommandProperty, new Binding("EliminarAdjuntoCommand")
                 {
                     Source = BindingContext
                 });
-                EliminarAdjunto.SetBinding(ImageButton.CommandParameterProperty, ".");
+                EliminarAdjunto.SetBinding(Button.CommandParameterProperty, ".");
 
                 sl.Children.Add(EliminarAdjunto);
                 sl.Children.Add(image);

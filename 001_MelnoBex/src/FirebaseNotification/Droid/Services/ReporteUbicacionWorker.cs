@@ -20,10 +20,17 @@ namespace MelnoBex.Droid.Services
         {
             _ = System.Threading.Tasks.Task.Run( async () =>
              {
-                 var geolocationService = Xamarin.Forms.DependencyService.Get<IGeolocationService>();
-                 await geolocationService.ReportarUbicacionAutomaticaAsync();
+                 try
+                 {
+                     var geolocationService = Xamarin.Forms.DependencyService.Get<IGeolocationService>();
+                     await geolocationService.ReportarUbicacionAutomaticaAsync();
 
-                 Android.Util.Log.Debug(nameof(AndroidLogMessage.Reporte), string.Format("Se envio reporte {0}", DateTime.Now));
+                     Android.Util.Log.Debug(nameof(AndroidLogMessage.Reporte), string.Format("Se envio reporte {0}", DateTime.Now));
+                 }
+                 catch (Exception ex)
+                 {
+                     Android.Util.Log.Debug(nameof(AndroidLogMessage.Reporte), string.Format("No se envio reporte {0}: {1}", DateTime.Now, ex.Message));
+                 }
                  return p0.Set(Result.InvokeRetry());
              });
             return nameof(ReporteUbicacionWorker);

@@ -92,8 +92,6 @@ namespace MelnoBex.Views.GestionDocumental
                     Crashes.TrackError(ex, _properties);
                     await PopupNavigation.Instance.PushAsync(new ErrorPopup("Solicitud fallida por favor intenta más tarde. " +
                         "Detalle del error: " + ex.Message));
-
-                    await PopupNavigation.Instance.PopAsync(true);
                 }
                 finally
                 {

@@ -55,8 +55,8 @@ namespace MelnoBex.Views.Popups
                                 };
 
                 Crashes.TrackError(ex, parameters);
-                await PopupNavigation.Instance.PushAsync(new NotificacionesApp.ErrorPopup($"Solicitud fallida por favor intenta más tarde. Mensaje: { ex.Message }"), true);
                 await PopupNavigation.Instance.PopAsync();
+                await PopupNavigation.Instance.PushAsync(new NotificacionesApp.ErrorPopup($"Solicitud fallida por favor intenta más tarde. Mensaje: { ex.Message }"), true);
             }
             finally
             {

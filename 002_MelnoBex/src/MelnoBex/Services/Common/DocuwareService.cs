@@ -17,9 +17,9 @@ namespace MelnoBex.Services.Common
     public class DocuwareService: IDocuwareService
     {
         private static string pathDocumentos = System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, Android.OS.Environment.DirectoryDownloads);
-        private readonly string uriDocuware = Environment.GetEnvironmentVariable("MELNOBEX_DOCUWARE_URL") ?? "http://docuware.empresa-transporte.example:90/docuware/platform/";
-        private readonly string userDocuware = "DOCUWARE_USER";
-        private readonly string passDocuware = "DOCUWARE_PASSWORD";
+        private readonly string uriDocuware = Environment.GetEnvironmentVariable("MELNOBEX_DOCUWARE_URL") ?? "https://docuware.empresa-transporte.example:90/docuware/platform/";
+        private readonly string userDocuware = Environment.GetEnvironmentVariable("MELNOBEX_DOCUWARE_USER") ?? "DOCUWARE_USER";
+        private readonly string passDocuware = Environment.GetEnvironmentVariable("MELNOBEX_DOCUWARE_PASSWORD") ?? "DOCUWARE_PASSWORD";
 
         public async Task<List<Document>> ConsultarDocumentosDocuware(string numeroManifiesto)
         {

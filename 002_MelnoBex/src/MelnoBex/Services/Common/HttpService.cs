@@ -48,7 +48,7 @@ namespace MelnoBex.Services.Common
             {
                 var contenido = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode) // el servidor explica el rechazo en el "Message" de su respuesta
-                    throw new HttpRequestException(MensajeDelServidor(contenido) ?? $"Response status code does not indicate success: {(int)response.StatusCode} ({response.ReasonPhrase}).", null, response.StatusCode);
+                    throw new HttpRequestException(MensajeDelServidor(contenido) ?? $"Response status code does not indicate success: {(int)response.StatusCode} ({response.ReasonPhrase}).");
                 if (typeof(T) == typeof(string))
                     return (T)(object)contenido;
                 return JsonConvert.DeserializeObject<T>(contenido);

@@ -134,7 +134,7 @@ namespace MelnoBex.ViewModels.Bodega
 
         private async Task SeleccionarFoto()
         {
-            if ((ValidarBotones()).IsCompleted)
+            if (await ValidarBotones())
             {
                 var mediaFile = await _camaraService.SeleccionarFotoAsync();
                 if (mediaFile != null)
@@ -147,7 +147,7 @@ namespace MelnoBex.ViewModels.Bodega
 
         private async Task TomarFoto()
         {
-            if ((ValidarBotones()).IsCompleted)
+            if (await ValidarBotones())
             {
                 var mediaFile = await _camaraService.CapturarFotoAsync();
                 if (mediaFile != null)
@@ -159,29 +159,33 @@ namespace MelnoBex.ViewModels.Bodega
 
         }
 
-        public async Task ValidarBotones()
+        public async Task<bool> ValidarBotones()
         {
             if (EntryNumeroEntrega == null && PickerTiposFoto == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar los campos requeridos"));
                 ColorEntryEntrega = Color.Red;
                 ColorPickerFoto = Color.Red;
+                return false;
             }
             else if (EntryNumeroEntrega == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar una entrega"));
                 ColorEntryEntrega = Color.Red;
+                return false;
             }
             else if (PickerTiposFoto == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar un tipo fotografia"));
                 ColorPickerFoto = Color.Red;
+                return false;
             }
+            return true;
         }
 
         private async Task ValidarSelect()
         {
-            if ((ValidarBotones()).IsCompleted)
+            if (await ValidarBotones())
             {
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {

@@ -136,8 +136,8 @@ namespace MelnoBex.ViewModels.Dinamicos
             }
             else
             {
-                _numeroViaje = await _secureStorageService.GetAsync("manifiesto");
-                _ruta = await _secureStorageService.GetAsync("ruta");
+                NumeroViaje = await _secureStorageService.GetAsync("manifiesto");
+                Ruta = await _secureStorageService.GetAsync("ruta");
 
             }
         }

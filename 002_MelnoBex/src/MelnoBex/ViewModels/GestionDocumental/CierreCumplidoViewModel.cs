@@ -152,7 +152,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
 
         private async void Firma()
         {
-            if (ValidarBotones().IsCompleted)
+            if (await ValidarBotones())
             {
                 await Application.Current.MainPage.Navigation.PushAsync(new FirmaView());
             }
@@ -168,7 +168,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
         }
         private async Task SeleccionarEvidencia()
         {
-            if (ValidarBotones(true).IsCompleted)
+            if (await ValidarBotones(true))
             {
                 var imageFile = await _camaraService.SeleccionarFotoAsync();
                 if (imageFile != null)
@@ -185,7 +185,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
         }
         private async Task TomarFoto()
         {
-            if (ValidarBotones(true).IsCompleted)
+            if (await ValidarBotones(true))
             {
                 var imageFile = await _camaraService.CapturarFotoAsync();
                 if (imageFile != null)
@@ -200,36 +200,42 @@ namespace MelnoBex.ViewModels.GestionDocumental
           
         }
 
-        public async Task ValidarBotones(bool aplicaBotonImagen = false)
+        public async Task<bool> ValidarBotones(bool aplicaBotonImagen = false)
         {
             if(PickerManifiestoFinalizado == null && PickerTipoDocumento == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar los campos requeridos"));
+                return false;
             }
             else if (PickerManifiestoFinalizado == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar un manifiesto"));
+                return false;
             }
             else if (PickerTipoDocumento == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar un tipo documento"));
+                return false;
             }
             else if (PickerTipoDocumento.Equals("Entrega") && PickerEntregaMF == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar una entrega"));
+                return false;
             }
             else if (PickerTipoDocumento.Equals("Manifiesto"))
             {
                if((EvidenciasPahtsList.Count >= 1 && aplicaBotonImagen) || (EvidenciasPahtsList.Count > 1 && !aplicaBotonImagen))
                 {
                     await PopupNavigation.Instance.PushAsync(new WarningPopup("Solo se permite adjuntar un solo archivo para manifiesto"));
+                    return false;
                 }
             }
+            return true;
         }
 
         private async Task ValidarSelect()
         {
-            if (ValidarBotones().IsCompleted)
+            if (await ValidarBotones())
             {
                 if (EvidenciasPahtsList.Count == 0)
                 {
@@ -245,40 +251,40 @@ namespace MelnoBex.ViewModels.GestionDocumental
         public async Task<RespuestaProcesoEventoLogistico> ReportarAdjuntosGDAsync()
         {
             RespuestaProcesoEventoLogistico eventoLogisticoProcesado = null;
-            var adjuntoGestionDocumental = new List<AdjuntoEventoLogistico>();
-            foreach (var adjuntoPath in EvidenciasPahtsList)
-            {
-                adjuntoGestionDocumental.Add(new AdjuntoEventoLogistico()
-                {
-                    NumeroManifiesto = Convert.ToInt64(PickerManifiestoFinalizado.Valor),
-                    NumeroRemesa = PickerEntregaMF != null ? PickerEntregaMF.Valor : null,
-                    Extension = Path.GetExtension(adjuntoPath).Remove(0, 1),
-                    Base64String = "data:image/jpeg;base64," + await _camaraService.ImagenToBase64Async(adjuntoPath)
-                });
-            }
-
-            var location = await Geolocation.GetLocationAsync(new GeolocationRequest { DesiredAccuracy = GeolocationAccuracy.Medium, Timeout = TimeSpan.FromSeconds(10) });
-            var placemark = await ObtenerDescripcionPosicionPorUbicacionAsync(location);
-
-            var eventoAdjunto = new EventoLogistico()
-            {
-                IdTipoEvento = 76,
-                NumeroManifiesto = Convert.ToInt64(PickerManifiestoFinalizado.Valor),
-                NumeroDocumentoConductor = await _secureStorageService.GetAsync("userName"),
-                FechaEvento = DateTime.Now,
-                NombreTipoEvento = "AdjuntosCierreCumplidoGD",
-                Latitud = (float?)location.Latitude,
-                Longitud = (float?)location.Longitude,
-                DescripcionPosicion = placemark.SubThoroughfare + " " + placemark.Thoroughfare + " " + placemark.Locality + " " + placemark.AdminArea + " " + placemark.CountryCode,
-                Adjuntos = adjuntoGestionDocumental,
-                campo1 = PickerEntregaMF != null ? PickerEntregaMF.Valor : null,
-                campo2 = PickerTipoDocumento
-            };
-
             try
             {
                 try
                 {
+                    var adjuntoGestionDocumental = new List<AdjuntoEventoLogistico>();
+                    foreach (var adjuntoPath in EvidenciasPahtsList)
+                    {
+                        adjuntoGestionDocumental.Add(new AdjuntoEventoLogistico()
+                        {
+                            NumeroManifiesto = Convert.ToInt64(PickerManifiestoFinalizado.Valor),
+                            NumeroRemesa = PickerEntregaMF != null ? PickerEntregaMF.Valor : null,
+                            Extension = Path.GetExtension(adjuntoPath).Remove(0, 1),
+                            Base64String = "data:image/jpeg;base64," + await _camaraService.ImagenToBase64Async(adjuntoPath)
+                        });
+                    }
+
+                    var location = await Geolocation.GetLocationAsync(new GeolocationRequest { DesiredAccuracy = GeolocationAccuracy.Medium, Timeout = TimeSpan.FromSeconds(10) });
+                    var placemark = await ObtenerDescripcionPosicionPorUbicacionAsync(location);
+
+                    var eventoAdjunto = new EventoLogistico()
+                    {
+                        IdTipoEvento = 76,
+                        NumeroManifiesto = Convert.ToInt64(PickerManifiestoFinalizado.Valor),
+                        NumeroDocumentoConductor = await _secureStorageService.GetAsync("userName"),
+                        FechaEvento = DateTime.Now,
+                        NombreTipoEvento = "AdjuntosCierreCumplidoGD",
+                        Latitud = (float?)location?.Latitude,
+                        Longitud = (float?)location?.Longitude,
+                        DescripcionPosicion = placemark.SubThoroughfare + " " + placemark.Thoroughfare + " " + placemark.Locality + " " + placemark.AdminArea + " " + placemark.CountryCode,
+                        Adjuntos = adjuntoGestionDocumental,
+                        campo1 = PickerEntregaMF != null ? PickerEntregaMF.Valor : null,
+                        campo2 = PickerTipoDocumento
+                    };
+
                     var json = string.Empty;
 
                     json = JsonConvert.SerializeObject(eventoAdjunto);

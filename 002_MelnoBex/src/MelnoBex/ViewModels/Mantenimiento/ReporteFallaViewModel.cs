@@ -144,23 +144,23 @@ namespace MelnoBex.ViewModels.Mantenimiento
         {
             UserDialogs.Instance.ShowLoading("Consultando");
           RespuestaProcesoEventoLogistico respuestaEvento=null; 
-            var adjuntoMantenimiento = new List<AdjuntoEventoLogistico>(); 
-            foreach (var path in ImagenesPahtsList)
+            try
             {
-                adjuntoMantenimiento.Add(new AdjuntoEventoLogistico 
-                {NumeroManifiesto = 0, NombreArchivo ="0-"+ await _secureStorageService.GetAsync("userName") + System.DateTime.Now.ToShortDateString(), NumeroRemesa = "0", Extension = System.IO.Path.GetExtension(path).Remove(0, 1), Base64String ="data:image/jpeg;base64," + await _camaraService.ImagenToBase64Async(path) });
+                var adjuntoMantenimiento = new List<AdjuntoEventoLogistico>(); 
+                foreach (var path in ImagenesPahtsList)
+                {
+                    adjuntoMantenimiento.Add(new AdjuntoEventoLogistico 
+                    {NumeroManifiesto = 0, NombreArchivo ="0-"+ await _secureStorageService.GetAsync("userName") + System.DateTime.Now.ToShortDateString(), NumeroRemesa = "0", Extension = System.IO.Path.GetExtension(path).Remove(0, 1), Base64String ="data:image/jpeg;base64," + await _camaraService.ImagenToBase64Async(path) });
 
-            }
-            var location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Medium, TimeSpan.FromSeconds(10)));
-            var placemarks =await Geocoding.GetPlacemarksAsync(location);
-            var placemark = placemarks?.FirstOrDefault();
-            EventoLogistico eventoReporteFallo = new EventoLogistico { IdTipoEvento = 13, NumeroManifiesto = Convert.ToInt64(await _secureStorageService.GetAsync("manifiesto")), Observaciones = Observaciones, NumeroDocumentoConductor = await _secureStorageService.GetAsync("userName"), Placa = await _secureStorageService.GetAsync("placa"), campo9 = await _secureStorageService.GetAsync("placa"),FechaEvento=DateTime.Now,NombreTipoEvento="Reporte de Fallas",GeoLatitud=(float?)location.Latitude, GeoLongitud=(float?)location.Longitude,DescripcionPosicion = placemark?.SubThoroughfare + " " + placemark?.Thoroughfare + " " + placemark?.Locality + " " + placemark?.AdminArea + " " + placemark?.CountryCode,Adjuntos=adjuntoMantenimiento,campo2= PickerSistema.Nombre,campo3= PickerSubsistema.Nombre,campo4=DateTime.Now.ToShortDateString(), campo5 = DateTime.Now.ToShortTimeString(),campo6= PickerComponente.Nombre,campo7= PickerFallo.Nombre,campo8= Kms,campo98="3.2.0.7",campo99="13",campo100="10"};
+                }
+                var location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Medium, TimeSpan.FromSeconds(10)));
+                var placemarks =await Geocoding.GetPlacemarksAsync(location);
+                var placemark = placemarks?.FirstOrDefault();
+                EventoLogistico eventoReporteFallo = new EventoLogistico { IdTipoEvento = 13, NumeroManifiesto = Convert.ToInt64(await _secureStorageService.GetAsync("manifiesto")), Observaciones = Observaciones, NumeroDocumentoConductor = await _secureStorageService.GetAsync("userName"), Placa = await _secureStorageService.GetAsync("placa"), campo9 = await _secureStorageService.GetAsync("placa"),FechaEvento=DateTime.Now,NombreTipoEvento="Reporte de Fallas",GeoLatitud=(float?)location.Latitude, GeoLongitud=(float?)location.Longitude,DescripcionPosicion = placemark?.SubThoroughfare + " " + placemark?.Thoroughfare + " " + placemark?.Locality + " " + placemark?.AdminArea + " " + placemark?.CountryCode,Adjuntos=adjuntoMantenimiento,campo2= PickerSistema.Nombre,campo3= PickerSubsistema.Nombre,campo4=DateTime.Now.ToShortDateString(), campo5 = DateTime.Now.ToShortTimeString(),campo6= PickerComponente.Nombre,campo7= PickerFallo.Nombre,campo8= Kms,campo98="3.2.0.7",campo99="13",campo100="10"};
 
        
 
 
-          try
-            {
                 string informacion = string.Empty;
 
 

@@ -92,7 +92,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
 
         private async Task SeleccionarFoto()
         {
-            if (ValidarBotones().IsCompleted)
+            if (await ValidarBotones())
             {
                 MediaFile fotoCapturada = await _camaraService.SeleccionarFotoAsync();
                 if (fotoCapturada != null)
@@ -105,7 +105,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
 
         private async Task TomarFoto()
         {
-            if (ValidarBotones().IsCompleted)
+            if (await ValidarBotones())
             { 
                 MediaFile fotoCapturada = await _camaraService.CapturarFotoAsync();
                 if (fotoCapturada != null)
@@ -116,53 +116,64 @@ namespace MelnoBex.ViewModels.GestionDocumental
             }
         }
 
-        public async Task ValidarBotones()
+        public async Task<bool> ValidarBotones()
         {
             if(PickerTipoGastos == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar un tipo gasto"));
+                return false;
             }
             else if(PickerTipoGastos == "Peaje" && PickerPeajes == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar un peaje"));
+                return false;
             }
             else if(PickerTipoGastos == "Varada" && PickerMotivoVarada == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar un motivo varada"));
+                return false;
             }
             else if (string.IsNullOrEmpty(EntryValorTipoGasto))
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe digitar un valor"));
+                return false;
             }
             else if(PickerTipoGastos == "Peaje" && EvidenciasPahtsList.Count == 1)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Solo se permite adjuntar un solo archivo para peaje"));
+                return false;
             }
+            return true;
         }
 
-        public async Task ValidarBotonesTemporal()
+        public async Task<bool> ValidarBotonesTemporal()
         {
             if (PickerTipoGastos == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar un tipo gasto"));
+                return false;
             }
             else if (PickerTipoGastos == "Peaje" && PickerPeajes == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar un peaje"));
+                return false;
             }
             else if (PickerTipoGastos == "Varada" && PickerMotivoVarada == null)
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe seleccionar un motivo varada"));
+                return false;
             }
             else if (string.IsNullOrEmpty(EntryValorTipoGasto))
             {
                 await PopupNavigation.Instance.PushAsync(new WarningPopup("Debe digitar un valor"));
+                return false;
             }
+            return true;
         }
 
         private async Task ValidarSelect()
         {
-            if (ValidarBotonesTemporal().IsCompleted)
+            if (await ValidarBotonesTemporal())
             {
                 if (EvidenciasPahtsList.Count == 0)
                 {
@@ -178,45 +189,45 @@ namespace MelnoBex.ViewModels.GestionDocumental
 
         public async Task<RespuestaProcesoEventoLogistico> ReportarAdjuntosGastosGDAsync()
         {
-            string managementString = this.EntryNumeroManifiesto;
-            string[] subcadenaPickerManifiesto = managementString.Split(' ');
             RespuestaProcesoEventoLogistico respuesta = null;
-            List<AdjuntoEventoLogistico> adjuntoGastosGestionDocumental = new List<AdjuntoEventoLogistico>();
-
-            foreach (string evidenciaPath in EvidenciasPahtsList)
-            {
-                adjuntoGastosGestionDocumental.Add(new AdjuntoEventoLogistico()
-                {
-                    NumeroManifiesto = Convert.ToInt64(subcadenaPickerManifiesto[0]),
-                    Extension = Path.GetExtension(evidenciaPath).Remove(0, 1),
-                    Base64String = "data:image/jpeg;base64," +  await _camaraService.ImagenToBase64Async(evidenciaPath)
-                });
-            }
-
-            var location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Best, TimeSpan.FromSeconds(10)));
-            Placemark Ubicacion = await ObtenerDescripcionPosicionPorUbicacionAsync(location);
-
-            EventoLogistico eventoAdjunto = new EventoLogistico()
-            {
-                IdTipoEvento = 77,
-                NumeroManifiesto = Convert.ToInt64(subcadenaPickerManifiesto[0]),
-                NumeroDocumentoConductor = await _secureStorageService.GetAsync("userName"),
-                FechaEvento = DateTime.Now,
-                NombreTipoEvento = "AdjuntosGastosViajesGD",
-                Latitud = (float)location.Latitude,
-                Longitud = (float)location.Longitude,
-                DescripcionPosicion = $"{Ubicacion.SubThoroughfare} {Ubicacion.Thoroughfare} {Ubicacion.Locality} {Ubicacion.AdminArea} {Ubicacion.CountryCode}",
-                Adjuntos = adjuntoGastosGestionDocumental,
-                campo1 = PickerPeajes != null ? PickerPeajes.NombrePeaje : null,
-                campo2 = PickerMotivoVarada,
-                campo10 = EntryValorAnticipo,
-                campo11 = PickerTipoGastos,
-                campo12 = EntryValorTipoGasto,
-                Observaciones = EntryDescripcion
-            };
-
             try
             {
+                string managementString = this.EntryNumeroManifiesto;
+                string[] subcadenaPickerManifiesto = managementString.Split(' ');
+                List<AdjuntoEventoLogistico> adjuntoGastosGestionDocumental = new List<AdjuntoEventoLogistico>();
+
+                foreach (string evidenciaPath in EvidenciasPahtsList)
+                {
+                    adjuntoGastosGestionDocumental.Add(new AdjuntoEventoLogistico()
+                    {
+                        NumeroManifiesto = Convert.ToInt64(subcadenaPickerManifiesto[0]),
+                        Extension = Path.GetExtension(evidenciaPath).Remove(0, 1),
+                        Base64String = "data:image/jpeg;base64," +  await _camaraService.ImagenToBase64Async(evidenciaPath)
+                    });
+                }
+
+                var location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Best, TimeSpan.FromSeconds(10)));
+                Placemark Ubicacion = await ObtenerDescripcionPosicionPorUbicacionAsync(location);
+
+                EventoLogistico eventoAdjunto = new EventoLogistico()
+                {
+                    IdTipoEvento = 77,
+                    NumeroManifiesto = Convert.ToInt64(subcadenaPickerManifiesto[0]),
+                    NumeroDocumentoConductor = await _secureStorageService.GetAsync("userName"),
+                    FechaEvento = DateTime.Now,
+                    NombreTipoEvento = "AdjuntosGastosViajesGD",
+                    Latitud = (float?)location?.Latitude,
+                    Longitud = (float?)location?.Longitude,
+                    DescripcionPosicion = $"{Ubicacion.SubThoroughfare} {Ubicacion.Thoroughfare} {Ubicacion.Locality} {Ubicacion.AdminArea} {Ubicacion.CountryCode}",
+                    Adjuntos = adjuntoGastosGestionDocumental,
+                    campo1 = PickerPeajes != null ? PickerPeajes.NombrePeaje : null,
+                    campo2 = PickerMotivoVarada,
+                    campo10 = EntryValorAnticipo,
+                    campo11 = PickerTipoGastos,
+                    campo12 = EntryValorTipoGasto,
+                    Observaciones = EntryDescripcion
+                };
+
                 string dataJsonSincronizacion = String.Empty;
                 dataJsonSincronizacion = JsonConvert.SerializeObject(eventoAdjunto);
 

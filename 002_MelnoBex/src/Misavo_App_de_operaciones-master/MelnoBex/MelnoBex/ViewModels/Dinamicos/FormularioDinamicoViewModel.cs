@@ -220,7 +220,7 @@ namespace MelnoBex.ViewModels.Dinamicos
                 else if (!string.IsNullOrEmpty(manifiesto) && string.IsNullOrEmpty(remesa))
                     jsonRequestObject["Adjuntos"] = JArray.Parse(await AdjuntosToJson(manifiesto));
                 else if (string.IsNullOrEmpty(manifiesto) && !string.IsNullOrEmpty(remesa))
-                    jsonRequestObject["Adjuntos"] = JArray.Parse(await AdjuntosToJson(remesa));
+                    jsonRequestObject["Adjuntos"] = JArray.Parse(await AdjuntosToJson(remesa: remesa));
                 else if (!string.IsNullOrEmpty(manifiesto) && !string.IsNullOrEmpty(remesa))
                     jsonRequestObject["Adjuntos"] = JArray.Parse(await AdjuntosToJson(manifiesto, remesa));
             }
@@ -276,7 +276,7 @@ namespace MelnoBex.ViewModels.Dinamicos
                                         }
                                         else
                                         {
-                                            foreach (var evento in fsmTransitionsLocalDb) 
+                                            foreach (var evento in fsmTransitionsLocalDb.Where(transicion => transicion.FechaHoraFin == null)) 
                                             {
                                                 evento.FechaHoraFin = DateTime.UtcNow;
                                                 await _databaseLocalService.ActualizarGenericoAsync(evento);

@@ -111,7 +111,7 @@ namespace MelnoBex.Services.Operaciones
                 _secureStorageService.Remove("peajesListJson");
             }
 
-            if(transportes == null || transportes.Count == 0)
+            if((transportes == null || transportes.Count == 0) && appEstadoUsuario != null)
             {
                 string usuario = await _secureStorageService.GetAsync("userName");
                 await AsignarEstadoManifiestoInactivoAppAsync(usuario, appEstadoUsuario.EstadoActual);

@@ -80,23 +80,23 @@ namespace MelnoBex.Services.Usuarios
             }
 
 
+            string usuario = await _secureStorageService.GetAsync("userName");
+            string manifiesto = await _secureStorageService.GetAsync("manifiesto");
+            string placa = await _secureStorageService.GetAsync("placa");
+
+            eventoJornada.NumeroManifiesto = Convert.ToInt64(manifiesto);
+            eventoJornada.NumeroDocumentoConductor = usuario;
+            eventoJornada.FechaEvento = DateTime.Now;
+            eventoJornada.campo1 = usuario;
+            eventoJornada.campo2 = DateTime.Now.ToString("yyyy MM dd");
+            eventoJornada.campo3 = DateTime.Now.ToString("HH:mm:ss");
+            eventoJornada.campo4 = DateTime.Now.ToString("yyyy MM dd");
+            eventoJornada.campo5 = DateTime.Now.ToString("HH:mm:ss");
+            eventoJornada.Placa = placa;
+            eventoJornada.Observaciones = "Acceso directo";
+            eventoJornada.campo98 = "3.2.0.7";
             if (location != null)
             {
-                string usuario = await _secureStorageService.GetAsync("userName");
-                string manifiesto = await _secureStorageService.GetAsync("manifiesto");
-                string placa = await _secureStorageService.GetAsync("placa");
-
-                eventoJornada.NumeroManifiesto = Convert.ToInt64(manifiesto);
-                eventoJornada.NumeroDocumentoConductor = usuario;
-                eventoJornada.FechaEvento = DateTime.Now;
-                eventoJornada.campo1 = usuario;
-                eventoJornada.campo2 = DateTime.Now.ToString("yyyy MM dd");
-                eventoJornada.campo3 = DateTime.Now.ToString("HH:mm:ss");
-                eventoJornada.campo4 = DateTime.Now.ToString("yyyy MM dd");
-                eventoJornada.campo5 = DateTime.Now.ToString("HH:mm:ss");
-                eventoJornada.Placa = placa;
-                eventoJornada.Observaciones = "Acceso directo";
-                eventoJornada.campo98 = "3.2.0.7";
                 eventoJornada.Latitud = (float?)location.Latitude;
                 eventoJornada.Longitud = (float?)location.Longitude;
                 
