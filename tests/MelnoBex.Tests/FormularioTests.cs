@@ -132,7 +132,7 @@ namespace MelnoBex.Tests
         });
 
         [Fact]
-        public void Adjuntos_CamaraYGaleriaVanAlCarruselYEliminarQuitaUna()
+        public void Adjuntos_CamaraYGaleriaVanAlCarruselYEliminarQuitaUna() => Restaurando(() =>
         {
             Abrir("tercero1", "Formularios", "Novedad operativa");
             Foto();
@@ -144,7 +144,14 @@ namespace MelnoBex.Tests
             p = Telefono.Tocar("Eliminar");
             Assert.Single(Regex.Matches(p, "Eliminar"));
             Assert.Single(Regex.Matches(Telefono.Tocar("Tomar foto"), "Eliminar")); // no picture taken: nothing added
-        }
+
+            Xamarin.Essentials.SecureStorage.SetAsync("remesa", "R-7").Wait(); // a remesa kept and no trip: the picture goes under the remesa
+            Llenar();
+            Telefono.Tocar("Enviar");
+            Xamarin.Essentials.SecureStorage.Remove("remesa");
+            var adjunto = Assert.Single(Eventos(8))["Adjuntos"][0];
+            Assert.Equal(("0", "R-7"), (adjunto["NumeroManifiesto"].ToString(), adjunto["NumeroRemesa"].ToString()));
+        });
 
         [Fact]
         public void EnviarEnLinea_ElServidorGuardaYLaTransicionAvanza() => Restaurando(() =>
