@@ -70,7 +70,7 @@ namespace MelnoBex.Tests
         [Fact]
         public void ElTrabajoDeReporteEnviaLaPosicionYPideReintentarse()
         {
-            Telefono.Entrar();
+            Telefono.Entrar(); // a session that expires below
             Gps("3.3333,-73.3333");
             Environment.SetEnvironmentVariable("MELNOBEX_WORK_BACKOFF_MS", "100");
             try
