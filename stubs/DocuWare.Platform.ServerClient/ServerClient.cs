@@ -159,7 +159,7 @@ namespace DocuWare.Services.Http
     }
 }
 
-// Namespaces the app only imports (HomeView.2.xaml.cs).
+// Namespaces the app only imports (HomeView.Usings.cs).
 namespace DocuWare.Platform.ServerClient.Query { internal static class NamespacePlaceholder { } }
 namespace DocuWare.RestClient { internal static class NamespacePlaceholder { } }
 namespace DocuWare.Shared.Model { internal static class NamespacePlaceholder { } }

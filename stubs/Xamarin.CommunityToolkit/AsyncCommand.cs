@@ -78,12 +78,12 @@ namespace Xamarin.CommunityToolkit.ObjectModel
 
 namespace Xamarin.CommunityToolkit.Extensions
 {
-    // Only the namespace is imported by the app (GastosViajeView.xaml.cs).
+    // Only the namespace is imported by the app (GastosViajeView.PlantillaEvidencias.cs).
     internal static class NamespacePlaceholder { }
 }
 
 namespace Xamarin.CommunityToolkit.UI.Views.Options
 {
-    // Only the namespace is imported by the app (GastosViajeView.xaml.cs).
+    // Only the namespace is imported by the app (GastosViajeView.PlantillaEvidencias.cs).
     internal static class NamespacePlaceholder { }
 }

@@ -10,7 +10,7 @@ using static MelnoBex.Tests.Telefono;
 
 namespace MelnoBex.Tests
 {
-    // Issue 8: trip closing (cierre cumplido), signature, travel expenses and their detail, DocuWare documents.
+    // Trip closing (cierre cumplido), signature, travel expenses and their detail, DocuWare documents.
     // Server state: finished manifests 990 (NAC), 991 (URB), 992 (VAC) of conductor1; each test undoes what it sent.
     public class DocumentosTests
     {

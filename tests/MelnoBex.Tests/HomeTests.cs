@@ -9,7 +9,7 @@ using static MelnoBex.Tests.Telefono;
 
 namespace MelnoBex.Tests
 {
-    // Issue 6: version check and dynamic app, home, work day, sync, side menu, dynamic menus, history, notifications.
+    // Version check and dynamic app, home, work day, sync, side menu, dynamic menus, history, notifications.
     public class HomeTests
     {
         const string Hamburguesa = "U+F035C", Atras = "U+F004D", Campana = "U+F009F";

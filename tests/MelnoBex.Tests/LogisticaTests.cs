@@ -9,7 +9,7 @@ using static MelnoBex.Tests.Telefono;
 
 namespace MelnoBex.Tests
 {
-    // Issue 9: statements, ratings history, event detail, failure report, delivery reception.
+    // Statements, ratings history, event detail, failure report, delivery reception.
     public class LogisticaTests
     {
         static JsonArray Eventos => Telefono.Api.Datos["eventos"].AsArray();

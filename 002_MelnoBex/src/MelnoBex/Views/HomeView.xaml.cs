@@ -61,7 +61,7 @@ namespace MelnoBex.Views
         {
             base.OnAppearing();
             IniciarJornadaLaboral();
-            await _appDinamicaService.VerifacarVersionAppDinamica();
+            await _appDinamicaService.VerificarVersionAppDinamica();
             await _appDinamicaService.ActualizarEstadoAppAsync();
         }
 
@@ -111,7 +111,7 @@ namespace MelnoBex.Views
                 Color = Color.FromHex("#1f2639").ToSKColor()
             };
 
-            SKPaint paint2 = new SKPaint
+            SKPaint lineasPaint = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Stroke,
@@ -122,7 +122,7 @@ namespace MelnoBex.Views
             canvas.DrawCircle(info.Width / 1, info.Height / 1, 100, paint);
             canvas.DrawCircle(info.Width / 1.27f, info.Height / 1.07f, 35, paint);
             canvas.DrawCircle(info.Width / 1.08f, info.Height / 1.10f, 16, paint);
-            canvas.DrawCircle(info.Width / 1, info.Height / 1, 112, paint2);
+            canvas.DrawCircle(info.Width / 1, info.Height / 1, 112, lineasPaint);
         }
 
         private void ImageButton_Clicked_Menu(object sender, EventArgs e)

@@ -9,8 +9,7 @@ namespace MelnoBex.Droid.Activities
         protected override void OnCreate(Android.OS.Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            var toRun = typeof(MainActivity);
-            Intent intent = new Intent(Application.Context, toRun);
+            Intent intent = new Intent(Application.Context, typeof(MainActivity));
             StartActivity(intent);
         }
     }

@@ -16,7 +16,7 @@ namespace MelnoBex.Droid.Services
         {
         }
 
-        public Java.Lang.Object AttachCompleter(CallbackToFutureAdapter.Completer p0)
+        public Java.Lang.Object AttachCompleter(CallbackToFutureAdapter.Completer completer)
         {
             _ = System.Threading.Tasks.Task.Run( async () =>
              {
@@ -31,7 +31,7 @@ namespace MelnoBex.Droid.Services
                  {
                      Android.Util.Log.Debug(nameof(AndroidLogMessage.Reporte), string.Format("No se envio reporte {0}: {1}", DateTime.Now, ex.Message));
                  }
-                 return p0.Set(Result.InvokeRetry());
+                 return completer.Set(Result.InvokeRetry());
              });
             return nameof(ReporteUbicacionWorker);
         }

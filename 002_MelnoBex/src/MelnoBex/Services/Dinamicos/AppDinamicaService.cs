@@ -149,7 +149,7 @@ namespace MelnoBex.Services.Dinamicos
                 }
             }
         }
-        public async Task VerifacarVersionAppDinamica()
+        public async Task VerificarVersionAppDinamica()
         {
             AppDinamica appDinamica;
 
@@ -196,7 +196,7 @@ namespace MelnoBex.Services.Dinamicos
 
                     {
                         await Task.Delay(TimeSpan.FromSeconds(1));
-                        await VerifacarVersionAppDinamica();
+                        await VerificarVersionAppDinamica();
                     }
                     else if (n == 3)
                     {

@@ -5,7 +5,7 @@ namespace MelnoBex.Services.Dinamicos
     public interface IAppDinamicaService
     {
         Task<bool> ObtenerAppDinamicaAsync();
-        Task VerifacarVersionAppDinamica();
+        Task VerificarVersionAppDinamica();
         Task ActualizarEstadoAppAsync();
     }
 }

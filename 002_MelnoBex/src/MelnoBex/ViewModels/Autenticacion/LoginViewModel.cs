@@ -69,7 +69,7 @@ namespace MelnoBex.ViewModels.Autenticacion
                         {
                             await _usuarioService.VerificarUsuarioNuevoAsync(_nombreUsuario);
                             var usuarioRequest = await _usuarioService.ObtenerUsuarioCoreAsync(_nombreUsuario);
-                            await _appDinamicaService.VerifacarVersionAppDinamica();
+                            await _appDinamicaService.VerificarVersionAppDinamica();
                             await _usuarioService.ObtenerListasDinamicasOnlinePorIdUsuario(_nombreUsuario);
                             await PopupNavigation.Instance.PushAsync(new SuccessPopup("Bienvenido " + usuarioRequest.NombreUsuario.ToUpper() + ", te has autenticado con éxito"));
                             Application.Current.MainPage = ((NavigationService)NavigationService).SetRootPage("MasterView");

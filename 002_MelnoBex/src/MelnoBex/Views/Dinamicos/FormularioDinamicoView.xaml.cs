@@ -31,7 +31,7 @@ namespace MelnoBex.Views.Dinamicos
             _secureStorageService = DependencyService.Get<ISecureStorageService>();
             InitializeComponent();
 
-            BindingContext = (new FormularioDinamicoViewModel(idMenu));
+            BindingContext = new FormularioDinamicoViewModel(idMenu);
             formularioDinamico = new AppFormularioDinamico();
             dynamicDatas = new List<DatoDinamico>();
             materialDesignIcons = new MaterialDesignIcons();
@@ -60,7 +60,7 @@ namespace MelnoBex.Views.Dinamicos
                 btnNotificacionOffline.IsVisible = true;
                 btnNotificacionOffline.Opacity = 0;
 
-                isconexion.Glyph = "\udb80\udd64";
+                isconexion.Glyph = "\U000F0164";
                 isconexion.Color = Color.FromHex("9e9e9e");
 
                 LoopAnimacionIconoOffline();
@@ -71,7 +71,7 @@ namespace MelnoBex.Views.Dinamicos
                 btnNotificacionOffline.IsVisible = true;
                 btnNotificacionOffline.Opacity = 0;
 
-                isconexion.Glyph = "\udb80\udd60";
+                isconexion.Glyph = "\U000F0160";
                 isconexion.Color = Color.FromHex("34a853");
 
                 LoopAnimacionIconoOffline();
@@ -100,7 +100,7 @@ namespace MelnoBex.Views.Dinamicos
 
         private string ObtenerCodigoIcono(string nombreIcono)
         {
-            string codeicon = "\udb80\udc20"; //icono de ejemplo
+            string codeicon = "\U000F0020"; //icono de ejemplo
             foreach (var icon in iconos)
             {
                 if (nombreIcono == icon.Name)
@@ -145,11 +145,11 @@ namespace MelnoBex.Views.Dinamicos
                 Margin = new Thickness(0, 0, 0, 10)
             };
 
-            int i = 0;
+            int orden = 0;
             int count = 0;
             foreach (var campoFormulario in formularioDinamico.CamposFormulario)
             {
-                i = Convert.ToInt32(campoFormulario.Orden);
+                orden = campoFormulario.Orden;
                 switch (campoFormulario.TipoDato)
                 {
                     case "number":
@@ -161,7 +161,7 @@ namespace MelnoBex.Views.Dinamicos
                             PlaceholderColor = Color.Gray
                         };
 
-                        FlexLayout.SetOrder(entryField, i);
+                        FlexLayout.SetOrder(entryField, orden);
                         entryField.SetAppThemeColor(VisualElement.BackgroundColorProperty, Color.FromHex("#f8f9f9"), Color.Black);
                         entryField.SetAppThemeColor(Entry.TextColorProperty, Color.Black, Color.Gray);
 
@@ -183,7 +183,7 @@ namespace MelnoBex.Views.Dinamicos
 
                     case "text":
                         Entry entry = new Entry();
-                        FlexLayout.SetOrder(entry, i);
+                        FlexLayout.SetOrder(entry, orden);
                         entry.Placeholder = campoFormulario.Label;
                         entry.PlaceholderColor = Color.Gray;
                         ///al poner sets con app theme se eliminan los colores por defecto de manera que nos obliga a colocar uno solo para ios y otro aparte para android o uwp
@@ -207,7 +207,7 @@ namespace MelnoBex.Views.Dinamicos
 
                     case "checkbox":
                         StackLayout previewCheckBox = new StackLayout();
-                        FlexLayout.SetOrder(previewCheckBox, i);
+                        FlexLayout.SetOrder(previewCheckBox, orden);
 
                         previewCheckBox.Orientation = StackOrientation.Horizontal;
 
@@ -240,7 +240,7 @@ namespace MelnoBex.Views.Dinamicos
                         {
                             Spacing = 0
                         };
-                        FlexLayout.SetOrder(previewDtPicker, i);
+                        FlexLayout.SetOrder(previewDtPicker, orden);
 
                         previewDtPicker.Children.Add(
                             new Label
@@ -258,7 +258,7 @@ namespace MelnoBex.Views.Dinamicos
                         dynamicDatas.Add(new DatoDinamico
                         {
                             Key = campoFormulario.Nombre,
-                            Value = (dtPicker.Date).ToString("O"),
+                            Value = dtPicker.Date.ToString("O"),
                             Requerido = campoFormulario.Requerido
                         });
                         previewDtPicker.Children.Add(dtPicker);
@@ -269,7 +269,7 @@ namespace MelnoBex.Views.Dinamicos
 
                     case "select":
                         Picker picker = new Picker();
-                        FlexLayout.SetOrder(picker, i);
+                        FlexLayout.SetOrder(picker, orden);
 
                         foreach (var item in campoFormulario.Lista.items)
                         {
@@ -299,7 +299,7 @@ namespace MelnoBex.Views.Dinamicos
                         {
                             Spacing = 0
                         };
-                        FlexLayout.SetOrder(previewTimePicker, i);
+                        FlexLayout.SetOrder(previewTimePicker, orden);
 
                         previewTimePicker.Children.Add(
                             new Label
@@ -330,7 +330,7 @@ namespace MelnoBex.Views.Dinamicos
 
                     case "editor":
                         Editor editor = new Editor();
-                        FlexLayout.SetOrder(editor, i);
+                        FlexLayout.SetOrder(editor, orden);
                         editor.TextChanged += Editor_TextChanged;
                         editor.Placeholder = campoFormulario.Label;
                         editor.PlaceholderColor = Color.Gray;
@@ -351,7 +351,7 @@ namespace MelnoBex.Views.Dinamicos
                         break;
                     case "dynamic_select":
                         Picker picker_select = new Picker();
-                        FlexLayout.SetOrder(picker_select, i);
+                        FlexLayout.SetOrder(picker_select, orden);
                         foreach (var item in campoFormulario.Lista.items)
                         {
                             picker_select.Items.Add(item.Nombre);
@@ -379,7 +379,7 @@ namespace MelnoBex.Views.Dinamicos
                         {
                             Spacing = 0
                         };
-                        FlexLayout.SetOrder(previewDynamicEntrega, i);
+                        FlexLayout.SetOrder(previewDynamicEntrega, orden);
 
                         //Logica para el conteo de los seleccionables que llegan desde el pedidos
                         foreach (var entrega in campoFormulario.Lista.items)
@@ -427,7 +427,7 @@ namespace MelnoBex.Views.Dinamicos
                         //Logica de seleccion multiple a travpes de un collectionview con datos obtenidos desde mobile en campos dinamicos
                         Label downArrow = new Label
                         {
-                            Text = "\udb80\udd40",
+                            Text = "\U000F0140",
                             FontFamily = "MaterialDesignIcons",
                             TextColor = Color.FromHex("234572"),
                             HorizontalOptions = LayoutOptions.CenterAndExpand
@@ -573,15 +573,15 @@ namespace MelnoBex.Views.Dinamicos
             };
 
             //Añadir el número o la posición del campo como Order del Frame
-            foreach (var botonesFormulario in formularioDinamico.BotonesFormulario)
+            foreach (var botonFormulario in formularioDinamico.BotonesFormulario)
             {
-                i = Convert.ToInt32(botonesFormulario.Orden);
+                orden = botonFormulario.Orden;
                 //Formamos los botones de la consulta con la url que nos llega en el endpoint
-                if (botonesFormulario.TipoAccion == "http")
+                if (botonFormulario.TipoAccion == "http")
                 {
                     var boldTitle = new Span
                     {
-                        Text = botonesFormulario.Nombre + "\n",
+                        Text = botonFormulario.Nombre + "\n",
                         FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                         TextColor = Color.FromHex("234572"),
                         FontFamily = "ProximaNova_Bold"
@@ -589,22 +589,22 @@ namespace MelnoBex.Views.Dinamicos
 
                     var description = new Span
                     {
-                        Text = botonesFormulario.Descripcion,
+                        Text = botonFormulario.Descripcion,
                         FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                         TextColor = Color.Gray,
                         FontFamily = "ProximaNova_Regular"
                     };
 
-                    var S = new FormattedString();
-                    S.Spans.Add(boldTitle);
-                    S.Spans.Add(description);
+                    var textoBoton = new FormattedString();
+                    textoBoton.Spans.Add(boldTitle);
+                    textoBoton.Spans.Add(description);
 
                     //Colocamos las propiedades del botón
                     var imagenBoton = new ImageButton
                     {
                         Source = new FontImageSource
                         {
-                            Glyph = ObtenerCodigoIcono(botonesFormulario.Icono),
+                            Glyph = ObtenerCodigoIcono(botonFormulario.Icono),
                             FontFamily = "MaterialDesignIcons",
                             Size = 45,
                             Color = Color.FromHex("234572")
@@ -619,13 +619,13 @@ namespace MelnoBex.Views.Dinamicos
                     });
                     imagenBoton.CommandParameter = new PeticionDinamica()
                     {
-                        Path = botonesFormulario.WsUrl,
-                        HttpAction = botonesFormulario.WsVerbo,
+                        Path = botonFormulario.WsUrl,
+                        HttpAction = botonFormulario.WsVerbo,
                         Data = dynamicDatas
                     };
                     imagenBoton.SetAppThemeColor(VisualElement.BackgroundColorProperty, Color.FromHex("#f5f2f4"), Color.FromHex("#121212"));
 
-                    var myframe = new Frame
+                    var frameBoton = new Frame
                     {
                         HasShadow = true,
                         Padding = 0,
@@ -639,13 +639,13 @@ namespace MelnoBex.Views.Dinamicos
                                 imagenBoton,
                                 new Label
                                 {
-                                    FormattedText = S,
+                                    FormattedText = textoBoton,
                                     HorizontalOptions = LayoutOptions.Center,
                                     VerticalOptions = LayoutOptions.Center,
                                 },
                                 new Label
                                 {
-                                    Text = "\udb80\udd42",
+                                    Text = "\U000F0142",
                                     TextColor = Color.FromHex("#ededed"),
                                     FontSize = 45,
                                     FontFamily = "MaterialDesignIcons",
@@ -656,7 +656,7 @@ namespace MelnoBex.Views.Dinamicos
                         }
                     };
 
-                    FlexLayout.SetOrder(myframe, i);
+                    FlexLayout.SetOrder(frameBoton, orden);
 
                     TapGestureRecognizer tap = new TapGestureRecognizer();
                     tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("EnviarPeticionCommand")
@@ -666,21 +666,21 @@ namespace MelnoBex.Views.Dinamicos
 
                     tap.CommandParameter = new PeticionDinamica()
                     {
-                        Path = botonesFormulario.WsUrl,
-                        HttpAction = botonesFormulario.WsVerbo,
+                        Path = botonFormulario.WsUrl,
+                        HttpAction = botonFormulario.WsVerbo,
                         Data = dynamicDatas
                     };
 
-                    myframe.GestureRecognizers.Add(tap);
+                    frameBoton.GestureRecognizers.Add(tap);
 
                     //Añadimos el campo al Flex
-                    containerButtons.Children.Add(myframe);
+                    containerButtons.Children.Add(frameBoton);
                 }
-                else if (botonesFormulario.TipoAccion == "cancelar")
+                else if (botonFormulario.TipoAccion == "cancelar")
                 {
                     var boldTitle = new Span
                     {
-                        Text = botonesFormulario.Nombre + "\n",
+                        Text = botonFormulario.Nombre + "\n",
                         FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                         TextColor = Color.FromHex("234572"),
                         FontFamily = "ProximaNova_Bold"
@@ -688,22 +688,22 @@ namespace MelnoBex.Views.Dinamicos
 
                     var description = new Span
                     {
-                        Text = botonesFormulario.Descripcion,
+                        Text = botonFormulario.Descripcion,
                         FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                         TextColor = Color.Gray,
                         FontFamily = "ProximaNova_Regular"
                     };
 
-                    var S = new FormattedString();
-                    S.Spans.Add(boldTitle);
-                    S.Spans.Add(description);
+                    var textoBoton = new FormattedString();
+                    textoBoton.Spans.Add(boldTitle);
+                    textoBoton.Spans.Add(description);
 
                     //Colocamos las propiedades del botón
                     var imagenBoton = new ImageButton
                     {
                         Source = new FontImageSource
                         {
-                            Glyph = ObtenerCodigoIcono(botonesFormulario.Icono),
+                            Glyph = ObtenerCodigoIcono(botonFormulario.Icono),
                             FontFamily = "MaterialDesignIcons",
                             Size = 45,
                             Color = Color.FromHex("234572")
@@ -714,7 +714,7 @@ namespace MelnoBex.Views.Dinamicos
 
                     imagenBoton.SetAppThemeColor(VisualElement.BackgroundColorProperty, Color.FromHex("#f5f2f4"), Color.FromHex("#121212"));
                     imagenBoton.Clicked += CancelarButton_Clicked;
-                    var myframe = new Frame
+                    var frameBoton = new Frame
                     {
                         HasShadow = true,
                         Padding = 0,
@@ -728,13 +728,13 @@ namespace MelnoBex.Views.Dinamicos
                                 imagenBoton,
                                 new Label
                                 {
-                                    FormattedText = S,
+                                    FormattedText = textoBoton,
                                     HorizontalOptions = LayoutOptions.Center,
                                     VerticalOptions = LayoutOptions.Center,
                                 },
                                 new Label
                                 {
-                                    Text = "\udb80\udd42",
+                                    Text = "\U000F0142",
                                     TextColor = Color.FromHex("#ededed"),
                                     FontSize = 45,
                                     FontFamily = "MaterialDesignIcons",
@@ -745,9 +745,9 @@ namespace MelnoBex.Views.Dinamicos
                         }
                     };
 
-                    FlexLayout.SetOrder(myframe, i);
+                    FlexLayout.SetOrder(frameBoton, orden);
 
-                    myframe.GestureRecognizers.Add(new TapGestureRecognizer
+                    frameBoton.GestureRecognizers.Add(new TapGestureRecognizer
                     {
                         Command = new Command(async () =>
                         {
@@ -756,13 +756,13 @@ namespace MelnoBex.Views.Dinamicos
                     });
 
                     //Añadimos el campo al Flex
-                    containerButtons.Children.Add(myframe);
+                    containerButtons.Children.Add(frameBoton);
                 }
-                else if (botonesFormulario.TipoAccion == "tomarFoto")
+                else if (botonFormulario.TipoAccion == "tomarFoto")
                 {
                     var boldTitle = new Span
                     {
-                        Text = botonesFormulario.Nombre + "\n",
+                        Text = botonFormulario.Nombre + "\n",
                         FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                         TextColor = Color.FromHex("234572"),
                         FontFamily = "ProximaNova_Bold"
@@ -770,22 +770,22 @@ namespace MelnoBex.Views.Dinamicos
 
                     var description = new Span
                     {
-                        Text = botonesFormulario.Descripcion,
+                        Text = botonFormulario.Descripcion,
                         FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                         TextColor = Color.Gray,
                         FontFamily = "ProximaNova_Regular"
                     };
 
-                    var S = new FormattedString();
-                    S.Spans.Add(boldTitle);
-                    S.Spans.Add(description);
+                    var textoBoton = new FormattedString();
+                    textoBoton.Spans.Add(boldTitle);
+                    textoBoton.Spans.Add(description);
 
                     //Colocamos las propiedades del botón
                     var imagenBoton = new ImageButton
                     {
                         Source = new FontImageSource
                         {
-                            Glyph = ObtenerCodigoIcono(botonesFormulario.Icono),
+                            Glyph = ObtenerCodigoIcono(botonFormulario.Icono),
                             FontFamily = "MaterialDesignIcons",
                             Size = 45,
                             Color = Color.FromHex("234572")
@@ -799,7 +799,7 @@ namespace MelnoBex.Views.Dinamicos
                         Source = BindingContext
                     });
 
-                    var myframe = new Frame
+                    var frameBoton = new Frame
                     {
                         HasShadow = true,
                         Padding = 0,
@@ -813,13 +813,13 @@ namespace MelnoBex.Views.Dinamicos
                                 imagenBoton,
                                 new Label
                                 {
-                                    FormattedText = S,
+                                    FormattedText = textoBoton,
                                     HorizontalOptions = LayoutOptions.Center,
                                     VerticalOptions = LayoutOptions.Center,
                                 },
                                 new Label
                                 {
-                                    Text = "\udb80\udd42",
+                                    Text = "\U000F0142",
                                     TextColor = Color.FromHex("#ededed"),
                                     FontSize = 45,
                                     FontFamily = "MaterialDesignIcons",
@@ -830,7 +830,7 @@ namespace MelnoBex.Views.Dinamicos
                         }
                     };
 
-                    FlexLayout.SetOrder(myframe, i);
+                    FlexLayout.SetOrder(frameBoton, orden);
 
                     TapGestureRecognizer tap = new TapGestureRecognizer();
 
@@ -839,16 +839,16 @@ namespace MelnoBex.Views.Dinamicos
                         Source = BindingContext
                     });
 
-                    myframe.GestureRecognizers.Add(tap);
+                    frameBoton.GestureRecognizers.Add(tap);
 
                     //Añadimos el campo al Flex
-                    containerButtons.Children.Add(myframe);
+                    containerButtons.Children.Add(frameBoton);
                 }
-                else if (botonesFormulario.TipoAccion == "seleccionarFoto")
+                else if (botonFormulario.TipoAccion == "seleccionarFoto")
                 {
                     var boldTitle = new Span
                     {
-                        Text = botonesFormulario.Nombre + "\n",
+                        Text = botonFormulario.Nombre + "\n",
                         FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                         TextColor = Color.FromHex("234572"),
                         FontFamily = "ProximaNova_Bold"
@@ -856,22 +856,22 @@ namespace MelnoBex.Views.Dinamicos
 
                     var description = new Span
                     {
-                        Text = botonesFormulario.Descripcion,
+                        Text = botonFormulario.Descripcion,
                         FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                         TextColor = Color.Gray,
                         FontFamily = "ProximaNova_Regular"
                     };
 
-                    var S = new FormattedString();
-                    S.Spans.Add(boldTitle);
-                    S.Spans.Add(description);
+                    var textoBoton = new FormattedString();
+                    textoBoton.Spans.Add(boldTitle);
+                    textoBoton.Spans.Add(description);
 
                     //Colocamos las propiedades del botón
                     var imagenBoton = new ImageButton
                     {
                         Source = new FontImageSource
                         {
-                            Glyph = ObtenerCodigoIcono(botonesFormulario.Icono),
+                            Glyph = ObtenerCodigoIcono(botonFormulario.Icono),
                             FontFamily = "MaterialDesignIcons",
                             Size = 45,
                             Color = Color.FromHex("234572")
@@ -886,7 +886,7 @@ namespace MelnoBex.Views.Dinamicos
                         Source = BindingContext
                     });
 
-                    var myframe = new Frame
+                    var frameBoton = new Frame
                     {
                         HasShadow = true,
                         Padding = 0,
@@ -900,13 +900,13 @@ namespace MelnoBex.Views.Dinamicos
                                 imagenBoton,
                                 new Label
                                 {
-                                    FormattedText = S,
+                                    FormattedText = textoBoton,
                                     HorizontalOptions = LayoutOptions.Center,
                                     VerticalOptions = LayoutOptions.Center,
                                 },
                                 new Label
                                 {
-                                    Text = "\udb80\udd42",
+                                    Text = "\U000F0142",
                                     TextColor = Color.FromHex("#ededed"),
                                     FontSize = 45,
                                     FontFamily = "MaterialDesignIcons",
@@ -917,7 +917,7 @@ namespace MelnoBex.Views.Dinamicos
                         }
                     };
 
-                    FlexLayout.SetOrder(myframe, i);
+                    FlexLayout.SetOrder(frameBoton, orden);
 
                     TapGestureRecognizer tap = new TapGestureRecognizer();
 
@@ -926,10 +926,10 @@ namespace MelnoBex.Views.Dinamicos
                         Source = BindingContext
                     });
 
-                    myframe.GestureRecognizers.Add(tap);
+                    frameBoton.GestureRecognizers.Add(tap);
 
                     //Añadimos el campo al Flex
-                    containerButtons.Children.Add(myframe);
+                    containerButtons.Children.Add(frameBoton);
                 }
             }
 
@@ -939,12 +939,12 @@ namespace MelnoBex.Views.Dinamicos
 
         private async void Editor_Unfocused(object sender, FocusEventArgs e)
         {
-            var entry = sender as Editor;
-            if (formularioDinamico.IdTipoEvento == "2" && entry.ClassId == "Trailer")
+            var editor = sender as Editor;
+            if (formularioDinamico.IdTipoEvento == "2" && editor.ClassId == "Trailer")
             {
                 string placaTrailer = await _secureStorageService.GetAsync("placaTrailer");
 
-                if (entry.Text != null && placaTrailer.Trim().ToLower() != entry.Text.Trim().ToLower())
+                if (editor.Text != null && placaTrailer.Trim().ToLower() != editor.Text.Trim().ToLower())
                 {
                     await PopupNavigation.Instance.PushAsync(new WarningPopup("La placa del tráiler que has ingresado no corresponde con la asignada para este viaje. Por favor verifica de nuevo que corresponda con la siguiente  " + placaTrailer, false));
                 }
@@ -953,27 +953,27 @@ namespace MelnoBex.Views.Dinamicos
 
         private void TimePicker_Unfocused(object sender, FocusEventArgs e)
         {
-            var entry = sender as TimePicker;
+            var timePicker = sender as TimePicker;
             int i = 0;
             foreach (var item in dynamicDatas)
             {
-                if (item.Key == entry.ClassId)
+                if (item.Key == timePicker.ClassId)
                 {
                     break;
                 }
 
                 i++;
             }
-            dynamicDatas[i].Value = entry.Time;
+            dynamicDatas[i].Value = timePicker.Time;
         }
 
         private void Editor_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var entry = sender as Editor;
+            var editor = sender as Editor;
             int i = 0;
             foreach (var item in dynamicDatas)
             {
-                if (item.Key == entry.ClassId)
+                if (item.Key == editor.ClassId)
                 {
                     break;
                 }
@@ -1006,11 +1006,11 @@ namespace MelnoBex.Views.Dinamicos
 
         private void CVRemesas_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var picker = sender as CollectionView;
+            var collectionView = sender as CollectionView;
             int i = 0;
             foreach (var item in dynamicDatas)
             {
-                if (item.Key == picker.ClassId)
+                if (item.Key == collectionView.ClassId)
                 {
                     break;
                 }
@@ -1056,7 +1056,7 @@ namespace MelnoBex.Views.Dinamicos
                 i++;
             }
 
-            dynamicDatas[i].Value = (e.NewDate).ToString("O");
+            dynamicDatas[i].Value = e.NewDate.ToString("O");
         }
 
         private void Entry_TextChanged(object sender, TextChangedEventArgs args)
@@ -1073,16 +1073,16 @@ namespace MelnoBex.Views.Dinamicos
                 i++;
             }
 
-            dynamicDatas[i].Value = (args.NewTextValue);
+            dynamicDatas[i].Value = args.NewTextValue;
         }
 
         private void Checkbox_CheckChanged(object sender, CheckedChangedEventArgs args)
         {
-            var entry = sender as CheckBox;
+            var checkBox = sender as CheckBox;
             int i = 0;
             foreach (var item in dynamicDatas)
             {
-                if (item.Key == entry.ClassId)
+                if (item.Key == checkBox.ClassId)
                 {
                     break;
                 }
@@ -1090,7 +1090,7 @@ namespace MelnoBex.Views.Dinamicos
                 i++;
             }
 
-            dynamicDatas[i].Value = (args.Value);
+            dynamicDatas[i].Value = args.Value;
         }
 
         private async void CancelarButton_Clicked(object sender, EventArgs e)

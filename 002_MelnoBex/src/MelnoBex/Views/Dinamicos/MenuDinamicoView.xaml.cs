@@ -61,8 +61,8 @@ namespace MelnoBex.Views.Dinamicos
         {
                 UserDialogs.Instance.ShowLoading("Consultando");          
 
-            MenuDinamicoViewModel md = menuBinding.Source as MenuDinamicoViewModel;
-            appMenus = md.AppMenus;
+            MenuDinamicoViewModel viewModel = menuBinding.Source as MenuDinamicoViewModel;
+            appMenus = viewModel.AppMenus;
             if (appMenus != null)
             {
                 ArmarMenu();

@@ -184,9 +184,9 @@ namespace MelnoBex.Views.Notificaciones
                 _permisoSeleccionado.Current = lblcurrent.Text;
                 _permisoSeleccionado.Profiles = lblper.Text;
 
-                var notificacionviewr = new NotificacionService();
+                var notificacionService = new NotificacionService();
 
-                var respuestaPermisos = await notificacionviewr.GuardarPermisosApp(_permisoSeleccionado);
+                var respuestaPermisos = await notificacionService.GuardarPermisosApp(_permisoSeleccionado);
 
                 if (respuestaPermisos != null)
                 {
@@ -197,12 +197,7 @@ namespace MelnoBex.Views.Notificaciones
             }
             catch (Exception ex)
             {
-                var diccionario = new Dictionary<string, string>
-                {
-                    {"Usuario",GlobalSettings.UserName }
-                };
-
-                Crashes.TrackError(ex, diccionario);
+                Crashes.TrackError(ex, new Dictionary<string, string> { { "Usuario", GlobalSettings.UserName } });
 
                 await PopupNavigation.Instance.PushAsync(new ErrorPopup("Solicitud fallida por favor intenta más tarde. Mensaje: " + ex.Message), true);
 
