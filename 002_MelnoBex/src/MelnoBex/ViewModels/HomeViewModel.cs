@@ -79,7 +79,7 @@ namespace MelnoBex.ViewModels
 
             try
             {
-                var transporte = await _transporteService.ObtenerTrasnporteActivoAsync(IsTercero);
+                var transporte = await _transporteService.ObtenerTransporteActivoAsync(IsTercero);
                 IsViajeActivo = transporte.NumeroTransporte != 0;
                 NumeroViaje = transporte.NumeroTransporte;
                 NombreRuta = transporte.NombreRuta;

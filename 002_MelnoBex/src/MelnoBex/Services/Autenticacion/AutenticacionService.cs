@@ -69,17 +69,15 @@ namespace MelnoBex.Services.Autenticacion
 
         public async Task<string> Registrar(UsuarioRegistrarse usuario)
         {
-            string uri = "Registrar";
-            return await _apiService.PostAsync<string>(uri, usuario);
+            return await _apiService.PostAsync<string>("Registrar", usuario);
         }
 
         public async Task<bool> RecuperarClave(string usuario)
         {
             bool respuesta = false;
-            HttpResponseMessage recupero = new HttpResponseMessage();
 
             string uri = "recuperarContrasenia/" + usuario;
-            recupero = await _apiService.GetAsync<HttpResponseMessage>(uri);
+            HttpResponseMessage recupero = await _apiService.GetAsync<HttpResponseMessage>(uri);
             if (recupero == null || recupero.StatusCode == HttpStatusCode.OK)
             {
                 respuesta = true;

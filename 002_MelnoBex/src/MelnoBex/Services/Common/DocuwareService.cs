@@ -86,16 +86,16 @@ namespace MelnoBex.Services.Common
 
         public bool BuscarDocumentoDescargado(string ruta, string nombreArchivo)
         {
-            var isTrue = false;
+            var descargado = false;
 
             DirectoryInfo dir = new DirectoryInfo(ruta);
 
             if (dir.GetFiles(nombreArchivo).Count() > 0)
             {
-                isTrue = true;
+                descargado = true;
             };
 
-            return isTrue;
+            return descargado;
         }
 
         public async Task AbrirDocumentoDocuware(string nombreArchivoSeleccionado)

@@ -18,7 +18,7 @@ namespace MelnoBex.Services.Dinamicos
         private readonly IApiService _apiService;
         private readonly ISecureStorageService _secureStorageService;
         private readonly IDatabaseLocalService _databaseLocalService;
-        private int n;
+        private int intentos;
         private readonly INavigationService _navigationService;
         public AppDinamicaService()
         {
@@ -162,20 +162,20 @@ namespace MelnoBex.Services.Dinamicos
                         string currentVersionNumber = CrossStoreInfo.Current.InstalledVersionNumber.Replace(".", "");
                         var appInfo = await CrossStoreInfo.Current.GetAppInfo();
                         HttpClient myClient = new HttpClient();
-                        var dado = await myClient.GetStringAsync(new Uri(appInfo.StoreUrl));
+                        var htmlTienda = await myClient.GetStringAsync(new Uri(appInfo.StoreUrl));
                         var document = new HtmlAgilityPack.HtmlDocument();
-                        document.LoadHtml(dado);
-                        var setLine = document.DocumentNode.Descendants().Where(n => n.Name == "script" && n.InnerText.Contains("AF_initDataCallback({key: 'ds:5'")).ToArray().First().InnerText;
-                        var vscEngine = new Jurassic.ScriptEngine();
-                        vscEngine.SetGlobalValue("datos", ExtraerArregloDatos(setLine));
-                        var newVersion = vscEngine.Evaluate("JSON.parse(datos)[1][2][140][0][0][0]");
+                        document.LoadHtml(htmlTienda);
+                        var scriptDatos = document.DocumentNode.Descendants().Where(n => n.Name == "script" && n.InnerText.Contains("AF_initDataCallback({key: 'ds:5'")).ToArray().First().InnerText;
+                        var motorJs = new Jurassic.ScriptEngine();
+                        motorJs.SetGlobalValue("datos", ExtraerArregloDatos(scriptDatos));
+                        var newVersion = motorJs.Evaluate("JSON.parse(datos)[1][2][140][0][0][0]");
                         var versionStore = string.Format("{0}", newVersion).Replace(".", "");
                         myClient.Dispose();
                         if (Convert.ToInt32(versionStore) > Convert.ToInt32(currentVersionNumber))
                         {
                             if (await App.Current.MainPage.DisplayAlert("Información", "Hay una nueva version disponible de la aplicación", "Actualizar", "Ver más tarde"))
                             {
-                                n = 0;
+                                intentos = 0;
                                 ((App)Xamarin.Forms.Application.Current).FirstOpenFlag = false;
                                 await CrossStoreInfo.Current.OpenAppInStore();
                             }
@@ -190,18 +190,18 @@ namespace MelnoBex.Services.Dinamicos
                                 { "Usuario", GlobalSettings.UserName }
                     };
                     Crashes.TrackError(ex, properties);
-                    n++;
-                    if (n < 3)
+                    intentos++;
+                    if (intentos < 3)
 
 
                     {
                         await Task.Delay(TimeSpan.FromSeconds(1));
                         await VerificarVersionAppDinamica();
                     }
-                    else if (n == 3)
+                    else if (intentos == 3)
                     {
                         ((App)Xamarin.Forms.Application.Current).FirstOpenFlag = false;
-                        n = 0;
+                        intentos = 0;
                     }
                 }
                 AppHistorialVersion versionAppDinamica = await _apiService.GetAsync<AppHistorialVersion>("AppV3/AppDinamica/ObtenerVersionesAppDinamica");

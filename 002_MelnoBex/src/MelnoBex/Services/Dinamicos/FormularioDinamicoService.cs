@@ -24,7 +24,7 @@ namespace MelnoBex.Services.Dinamicos
         private readonly IGeolocationService _geolocationService;
         private readonly IDatabaseLocalService _databaseLocalService;
         private readonly INetworkHelper _networkHelper;
-        private readonly INavigationService NavigationService;
+        private readonly INavigationService _navigationService;
 
         public FormularioDinamicoService()
         {
@@ -33,30 +33,30 @@ namespace MelnoBex.Services.Dinamicos
             _geolocationService = DependencyService.Get<IGeolocationService>();
             _databaseLocalService = DependencyService.Get<IDatabaseLocalService>();
             _networkHelper = DependencyService.Get<INetworkHelper>();
-            NavigationService = App.NavigationService;
+            _navigationService = App.NavigationService;
         }
 
         public async Task<RespuestaProcesoEventoLogistico> EnviarPeticionAsync(string path, string action, object data)
         {
-            RespuestaProcesoEventoLogistico formularioDinamico = new RespuestaProcesoEventoLogistico();
+            RespuestaProcesoEventoLogistico respuesta = new RespuestaProcesoEventoLogistico();
             try
             {
                 switch (action)
                 {
                     case "post":
-                        formularioDinamico = await _apiService.PostAsync<RespuestaProcesoEventoLogistico>(path, data);
+                        respuesta = await _apiService.PostAsync<RespuestaProcesoEventoLogistico>(path, data);
                         break;
 
                     case "put":
-                        formularioDinamico = await _apiService.PutAsync<RespuestaProcesoEventoLogistico>(path, data);
+                        respuesta = await _apiService.PutAsync<RespuestaProcesoEventoLogistico>(path, data);
                         break;
 
                     case "delete":
-                        formularioDinamico = await _apiService.DeleteAsync<RespuestaProcesoEventoLogistico>(path);
+                        respuesta = await _apiService.DeleteAsync<RespuestaProcesoEventoLogistico>(path);
                         break;
 
                     case "get":
-                        formularioDinamico = await _apiService.GetAsync<RespuestaProcesoEventoLogistico>(path);
+                        respuesta = await _apiService.GetAsync<RespuestaProcesoEventoLogistico>(path);
                         break;
                 }
             }
@@ -67,14 +67,14 @@ namespace MelnoBex.Services.Dinamicos
                     { "Usuario",GlobalSettings.UserName },
                 };
                 Crashes.TrackError(ex, parameters: parametros);
-                formularioDinamico = new RespuestaProcesoEventoLogistico
+                respuesta = new RespuestaProcesoEventoLogistico
                 {
                     ProcesadoCorrectamente = false,
                     Respuesta = "Ha ocurrido un error inesperado. Detalle del error: " + ex.Message
                 };
             }
 
-            return formularioDinamico;
+            return respuesta;
         }
 
         public async Task<AppFormularioDinamico> ObtenerAppFormularioDinamicoAsync(int idMenu)
@@ -89,8 +89,8 @@ AppFormularioDinamico.RequiereUltimoEvento FROM AppFormularioDinamico inner join
             formularioDinamico = formularioDinamicoConsulta.FirstOrDefault();
 
             // LISTA DE PARAMETROS ASOCIADOS AL FORMULARIO DINAMICO
-            var parefomul = $@"Select AppFormularioParametro.IdFormulario, AppFormularioParametro.IdParametro, AppFormularioParametro.Nombre from AppFormularioParametro where AppFormularioParametro.IdFormulario = {formularioDinamico.IdFormulario}";
-            var parametrosconsulta = await _databaseLocalService.EjecutarLecturaSQL<AppFormularioParametro>(parefomul);
+            var consultaParametros = $@"Select AppFormularioParametro.IdFormulario, AppFormularioParametro.IdParametro, AppFormularioParametro.Nombre from AppFormularioParametro where AppFormularioParametro.IdFormulario = {formularioDinamico.IdFormulario}";
+            var parametrosconsulta = await _databaseLocalService.EjecutarLecturaSQL<AppFormularioParametro>(consultaParametros);
             formularioDinamico.ParametrosFormulario = parametrosconsulta;
 
             // SE OBTIENEN LOS CAMPOS ASOCIADOS AL FORMULARIO DINAMICO
@@ -129,9 +129,9 @@ AppFormularioDinamico.RequiereUltimoEvento FROM AppFormularioDinamico inner join
             }
 
             // OBTENER BOTONES ASOCIADOS A FORMULARIO DINAMICO
-            string consultbtn = $"SELECT boton.* FROM AppBotonesFormulario boton inner join AppFormularioDinamico formulario ON boton.codigoformulario = formulario.idformulario WHERE formulario.IdMenu = {idMenu} and boton.Estado=1";
-            var botoresConsulta = await _databaseLocalService.EjecutarLecturaSQL<AppBotonesFormulario>(consultbtn);
-            formularioDinamico.BotonesFormulario = botoresConsulta;
+            string consultaBotones = $"SELECT boton.* FROM AppBotonesFormulario boton inner join AppFormularioDinamico formulario ON boton.codigoformulario = formulario.idformulario WHERE formulario.IdMenu = {idMenu} and boton.Estado=1";
+            var botonesConsulta = await _databaseLocalService.EjecutarLecturaSQL<AppBotonesFormulario>(consultaBotones);
+            formularioDinamico.BotonesFormulario = botonesConsulta;
 
             // SE RECORRE LA LISTA COMPLETA DE LOS CAMPOS, LOS CAMPOS CON TIPO DE DATO SIMILARES CONCLUIDO CON TEXTO SELECT, SE LES CARGAN VALORES 
             int index = 0;
@@ -568,8 +568,7 @@ AppFormularioDinamico.RequiereUltimoEvento FROM AppFormularioDinamico inner join
                     var adjuntosEnviadosCache = await _secureStorageService.GetAsync("adjuntosEnviadosListJson");
                     if (adjuntosEnviadosCache != null)
                     {
-                        var adjuntosEnviadosCacheJson = JsonConvert.DeserializeObject<List<AppCierreCumplido>>(adjuntosEnviadosCache);
-                        adjuntosEnviados = adjuntosEnviadosCacheJson;
+                        adjuntosEnviados = JsonConvert.DeserializeObject<List<AppCierreCumplido>>(adjuntosEnviadosCache);
                     }
                 }
             }
@@ -636,8 +635,7 @@ AppFormularioDinamico.RequiereUltimoEvento FROM AppFormularioDinamico inner join
                 {
                     // se reciben los peajes desde el cache
                     var peajesCache = await _secureStorageService.GetAsync("peajesListJson");
-                    var peajesJson = JsonConvert.DeserializeObject<List<PeajesManifiesto>>(peajesCache);
-                    peajes = peajesJson;
+                    peajes = JsonConvert.DeserializeObject<List<PeajesManifiesto>>(peajesCache);
                 }
             }
             catch (Exception ex)

@@ -68,24 +68,24 @@ namespace MelnoBex.Services.Dinamicos
 
         public async Task<Usuario> ObtenerUsuarioAsync()
         {
-            var home = new Usuario();
+            var usuario = new Usuario();
 
             var codigoUsuario = await SecureStorage.GetAsync("userName");
 
             try
             {
-                home = await _apiService.GetAsync<Usuario>($"AppV3/SeleccionarAppUsuario/{codigoUsuario}");
-                if (home == null)
+                usuario = await _apiService.GetAsync<Usuario>($"AppV3/SeleccionarAppUsuario/{codigoUsuario}");
+                if (usuario == null)
                 {
-                    home = new Usuario();
+                    usuario = new Usuario();
                 }
             }
             catch (Exception)
             {
-                home = new Usuario();
+                usuario = new Usuario();
             }
 
-            return home;
+            return usuario;
         }
 
         public async Task<AppEstado> ObtenerEstadoActualAppAsync()

@@ -28,8 +28,7 @@ namespace MelnoBex.Services.Dinamicos
 
         public Task<int> GuardarAppMenuLocalAsync(AppMenu appMenu)
         {
-            var query = _databaseLocalService.GuardarGenericoAsync<AppMenu>(appMenu);
-            return query;
+            return _databaseLocalService.GuardarGenericoAsync<AppMenu>(appMenu);
         }
 
         public async Task<List<AppMenu>> ObtenerAppMenuAsync()
@@ -48,9 +47,7 @@ namespace MelnoBex.Services.Dinamicos
                 sql = "SELECT IdMenu, Nombre, Descripcion, Icono, TipoTerminacion, Nivel, Estado, UrlNextPage FROM AppMenu WHERE Estado = 1 and Nivel = 1 and AplicaTerceros = 1";
             }
 
-            var menus = await _databaseLocalService.EjecutarLecturaSQL<AppMenu>(sql);
-
-            return menus;
+            return await _databaseLocalService.EjecutarLecturaSQL<AppMenu>(sql);
         }
 
         public Task<List<AppMenu>> ObtenerAppMenuLocalAsync()
@@ -91,7 +88,7 @@ namespace MelnoBex.Services.Dinamicos
             var user = await _usuarioService.ObtenerUsuarioLocal();
             var codigoUsuarioSql = user.CodigoUsuario?.Replace("'", "''");
 
-            var eventosLog = await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransiciones>("SELECT FSMEventosTransiciones.IdTransicionEvento, FSMEventosTransiciones.IdEventoActual, FSMEventosTransiciones.IdEventoProximoDisponible FROM FSMEventosTransiciones inner join FSMEventosTransicionesLog on FSMEventosTransicionesLog.IdEvento = FSMEventosTransiciones.IdEventoActual where FSMEventosTransicionesLog.IdUsuario = '" + codigoUsuarioSql + "' and (FSMEventosTransicionesLog.FechaHoraFin < 2000 or FSMEventosTransicionesLog.FechaHoraFin IS NULL)");
+            var transicionesDisponibles = await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransiciones>("SELECT FSMEventosTransiciones.IdTransicionEvento, FSMEventosTransiciones.IdEventoActual, FSMEventosTransiciones.IdEventoProximoDisponible FROM FSMEventosTransiciones inner join FSMEventosTransicionesLog on FSMEventosTransicionesLog.IdEvento = FSMEventosTransiciones.IdEventoActual where FSMEventosTransicionesLog.IdUsuario = '" + codigoUsuarioSql + "' and (FSMEventosTransicionesLog.FechaHoraFin < 2000 or FSMEventosTransicionesLog.FechaHoraFin IS NULL)");
             AppEstadoUsuario estadoUsuario = new AppEstadoUsuario();
 
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
@@ -190,70 +187,70 @@ namespace MelnoBex.Services.Dinamicos
                 }       
             }
 
-            var menusPadre = await ObtenerAppMenuPorIdPadreLocalAsync(CodigoIdMenu);
+            var menusHijos = await ObtenerAppMenuPorIdPadreLocalAsync(CodigoIdMenu);
 
             if (CodigoIdMenu == 48)
             {
-                foreach (var menuPadre in menusPadre)
+                foreach (var menuHijo in menusHijos)
                 {
-                    appMenus.Add(menuPadre);
+                    appMenus.Add(menuHijo);
                 }
             }
             if (CodigoIdMenu == 70)
             {
-                foreach (var menuPadre in menusPadre)
+                foreach (var menuHijo in menusHijos)
                 {
-                    appMenus.Add(menuPadre);
+                    appMenus.Add(menuHijo);
                 }
             }
             if (CodigoIdMenu == 49)
             {
-                foreach (var menuPadre in menusPadre)
+                foreach (var menuHijo in menusHijos)
                 {
-                    appMenus.Add(menuPadre);
+                    appMenus.Add(menuHijo);
                 }
             }
             if (CodigoIdMenu == 75)
             {
-                foreach (var menuPadre in menusPadre)
+                foreach (var menuHijo in menusHijos)
                 {
-                    appMenus.Add(menuPadre);
+                    appMenus.Add(menuHijo);
                 }
             }
             if (CodigoIdMenu == 78)
             {
-                foreach (var menuPadre in menusPadre)
+                foreach (var menuHijo in menusHijos)
                 {
-                    appMenus.Add(menuPadre);
+                    appMenus.Add(menuHijo);
                 }
             }
             if (CodigoIdMenu == 52)
             {
-                foreach (var menuPadre in menusPadre)
+                foreach (var menuHijo in menusHijos)
                 {
-                    appMenus.Add(menuPadre);
+                    appMenus.Add(menuHijo);
                 }
             }
             if (CodigoIdMenu == 54)
             {
-                foreach (var menuPadre in menusPadre)
+                foreach (var menuHijo in menusHijos)
                 {
-                    appMenus.Add(menuPadre);
+                    appMenus.Add(menuHijo);
                 }
             }
 
-            if (eventosLog.Count > 0)
+            if (transicionesDisponibles.Count > 0)
             {
-                foreach (var eventoLog in eventosLog)
+                foreach (var transicion in transicionesDisponibles)
                 {
-                    foreach (var menuPadre in menusPadre)
+                    foreach (var menuHijo in menusHijos)
                     {
-                        if (eventoLog.IdEventoProximoDisponible == menuPadre.IdMenu)
+                        if (transicion.IdEventoProximoDisponible == menuHijo.IdMenu)
                         {
-                            if (menuPadre.IdMenuPadre != 56 && menuPadre.IdMenuPadre != 55)
+                            if (menuHijo.IdMenuPadre != 56 && menuHijo.IdMenuPadre != 55)
                             {
-                                menuPadre.IdEstadoTransicionActual = idEventoActual;
-                                appMenus.Add(menuPadre);
+                                menuHijo.IdEstadoTransicionActual = idEventoActual;
+                                appMenus.Add(menuHijo);
                             }
                         }
                     }
@@ -264,14 +261,14 @@ namespace MelnoBex.Services.Dinamicos
 
             foreach (var menu in appMenus)
             {
-                var flag = false;
+                var agregado = false;
 
                 foreach (var rol in menu.RolesMenu)
                 {
-                    if (!flag && rol.Nombre.ToLower() == user.Cargo.ToLower())
+                    if (!agregado && rol.Nombre.ToLower() == user.Cargo.ToLower())
                     {
                         appMenusFilter.Add(menu);
-                        flag = true;
+                        agregado = true;
                     }
                 }
             }

@@ -28,33 +28,33 @@ namespace MelnoBex.Services.Folders
         //Creacion de los aboelos o el padre primer grado
         public void CrearFolderAbuelo()
         {
-            string filename = System.IO.Path.Combine(DEFAULTPATH, "AppJsonDocumentos");
+            string carpeta = System.IO.Path.Combine(DEFAULTPATH, "AppJsonDocumentos");
 
-            if (!File.Exists(filename)) //verificar si la carpeta existe
+            if (!File.Exists(carpeta)) //verificar si la carpeta existe
             {
-                System.IO.Directory.CreateDirectory(filename);
+                System.IO.Directory.CreateDirectory(carpeta);
             }
         }
 
         //Creacion de los padres segundo grado
         public void CrearFolderPadre(string modulo)
         {
-            string filename = System.IO.Path.Combine(DEFAULTPATH + "/AppJsonDocumentos", modulo);
+            string carpeta = System.IO.Path.Combine(DEFAULTPATH + "/AppJsonDocumentos", modulo);
 
-            if (!File.Exists(filename)) //verificar si la carpeta existe
+            if (!File.Exists(carpeta)) //verificar si la carpeta existe
             {
-                System.IO.Directory.CreateDirectory(filename);
+                System.IO.Directory.CreateDirectory(carpeta);
             }
         }
 
         //creacion de los hijos ultimo grado 
         public void CrearFolderHijo(string modulo, string evento)
         {
-            string filename = System.IO.Path.Combine(DEFAULTPATH + "/AppJsonDocumentos/" + modulo, evento);
+            string carpeta = System.IO.Path.Combine(DEFAULTPATH + "/AppJsonDocumentos/" + modulo, evento);
 
-            if (!File.Exists(filename)) //verificar si la carpeta existe
+            if (!File.Exists(carpeta)) //verificar si la carpeta existe
             {
-                System.IO.Directory.CreateDirectory(filename);
+                System.IO.Directory.CreateDirectory(carpeta);
             }
         }
 
@@ -78,10 +78,10 @@ namespace MelnoBex.Services.Folders
                             using (StreamReader jsonStream = File.OpenText(file.FullName))
                             {
                                 var contenido = jsonStream.ReadToEnd();
-                                string[] delimitador = file.Name.Split('_');
+                                string[] partesNombre = file.Name.Split('_');
 
 
-                                if (Convert.ToInt32(delimitador[0]) == 76 || Convert.ToInt32(delimitador[0]) == 77)
+                                if (Convert.ToInt32(partesNombre[0]) == 76 || Convert.ToInt32(partesNombre[0]) == 77)
                                 {
                                     retorno = await _apiService.PostAsync<RespuestaProcesoEventoLogistico>("AppV3/GuardarAdjuntosGDFormularioJson", contenido);
                                 }

@@ -9,7 +9,7 @@ namespace MelnoBex.Services.Network
     {
         public async Task<float> ValidarRed()
         {
-            DateTime dt1 = DateTime.Now;    //get the current time so that we can perform time difference calculations
+            DateTime inicio = DateTime.Now;    //get the current time so that we can perform time difference calculations
             byte[] data;        //variable to hold the downloaded data
             float NetworkSpeed = 0;     //variable to calculate network speed
 
@@ -18,9 +18,9 @@ namespace MelnoBex.Services.Network
                 System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
 
                 data = await httpClient.GetByteArrayAsync(Environment.GetEnvironmentVariable("MELNOBEX_SPEEDTEST_URL") ?? "https://www.google.com/");
-                DateTime dt2 = DateTime.Now;        //get the time when the download of content complete
+                DateTime fin = DateTime.Now;        //get the time when the download of content complete
 
-                NetworkSpeed = (float)Math.Round(((data.Length / 1024) / (dt2 - dt1).TotalSeconds), 2);        //network speed in kb/sec                                                  
+                NetworkSpeed = (float)Math.Round(((data.Length / 1024) / (fin - inicio).TotalSeconds), 2);        //network speed in kb/sec                                                  
             }
             catch (Exception)
             {
@@ -45,8 +45,8 @@ namespace MelnoBex.Services.Network
         public async Task GuardarEventosLocalesJson(string idTipoEvento, string json)
         {
             string filename = idTipoEvento + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") +".json";
-            string directory = System.IO.Path.Combine(DEFAULTPATH, filename);
-            System.IO.StreamWriter sw = new System.IO.StreamWriter(directory);
+            string rutaArchivo = System.IO.Path.Combine(DEFAULTPATH, filename);
+            System.IO.StreamWriter sw = new System.IO.StreamWriter(rutaArchivo);
             try
             {
                 await sw.WriteAsync(json);

@@ -23,56 +23,47 @@ namespace MelnoBex.Services.Operaciones
 
         public async Task<List<Vehiculo>> ObtenerCabezotesTurnosPorUsuarioActual()
         {
-            var solicitudTurnos = await _apiService.GetAsync<List<Vehiculo>>("Enturnamiento/ObtenerCabezotesTurnosPorUsuario");
-            return solicitudTurnos;
+            return await _apiService.GetAsync<List<Vehiculo>>("Enturnamiento/ObtenerCabezotesTurnosPorUsuario");
         }
 
         public async Task<List<Enturnamiento>> ObtenerTurnosPorUsuario()
         {
-            var solicitudTurnos = await _apiService.GetAsync<List<Enturnamiento>>("Enturnamiento/ObtenerTurnosPorUsuario");
-            return solicitudTurnos;
+            return await _apiService.GetAsync<List<Enturnamiento>>("Enturnamiento/ObtenerTurnosPorUsuario");
         }
 
         public async Task<List<Proveedor>> ObtenerConductoresPorNombre(string nombre)
         {
-            var solicitud = await _apiService.GetAsync<List<Proveedor>>("Enturnamiento/ObtenerConductoresPorNombre/" + nombre);
-            return solicitud;
+            return await _apiService.GetAsync<List<Proveedor>>("Enturnamiento/ObtenerConductoresPorNombre/" + nombre);
         }
 
         public async Task<List<Enturnamiento>> ObtenerTurnosPorPlaca(string placa)
         {
-            var solicitud = await _apiService.GetAsync<List<Enturnamiento>>("Enturnamiento/ObtenerTurnosPorPlaca/" + placa);
-            return solicitud;
+            return await _apiService.GetAsync<List<Enturnamiento>>("Enturnamiento/ObtenerTurnosPorPlaca/" + placa);
         }
 
         public async Task<List<Agencia>> ObtenerAgenciasEnturnamiento()
         {
-            var solicitud = await _apiService.GetAsync<List<Agencia>>("Enturnamiento/ObtenerAgenciasEnturnamiento");
-            return solicitud;
+            return await _apiService.GetAsync<List<Agencia>>("Enturnamiento/ObtenerAgenciasEnturnamiento");
         }
 
         public async Task<Vehiculo> ObtenerVehiculo(string placa)
         {
-            var solicitud = await _apiService.GetAsync<Vehiculo>("Enturnamiento/ObtenerVehiculo/" + placa);
-            return solicitud;
+            return await _apiService.GetAsync<Vehiculo>("Enturnamiento/ObtenerVehiculo/" + placa);
         }
 
         public async Task<List<RespuestaServicio>> GuardarTurnos(List<Enturnamiento> registrosTurnos)
         {
-            var solicitud = await _apiService.PostAsync<List<RespuestaServicio>>("Enturnamiento/GuardarTurnos", registrosTurnos);
-            return solicitud;
+            return await _apiService.PostAsync<List<RespuestaServicio>>("Enturnamiento/GuardarTurnos", registrosTurnos);
         }
 
         public async Task<List<RespuestaServicio>> EliminarTurno(long idTurno)
         {
-            var solicitud = await _apiService.DeleteAsync<List<RespuestaServicio>>($"Enturnamiento/BorrarTurnoSAP/{idTurno}");
-            return solicitud;
+            return await _apiService.DeleteAsync<List<RespuestaServicio>>($"Enturnamiento/BorrarTurnoSAP/{idTurno}");
         }
 
         public async Task<List<Proveedor>> ObtenerConductoresTurnosPorUsuario()
         {
-            var solicitud = await _apiService.GetAsync<List<Proveedor>>("Enturnamiento/ObtenerConductoresTurnosPorUsuario");
-            return solicitud;
+            return await _apiService.GetAsync<List<Proveedor>>("Enturnamiento/ObtenerConductoresTurnosPorUsuario");
         }
     }
 }

@@ -6,7 +6,7 @@ namespace MelnoBex.Services.Operaciones
 {
     public interface ITransporteService
     {
-        Task<Transporte> ObtenerTrasnporteActivoAsync(bool tercero = false);
+        Task<Transporte> ObtenerTransporteActivoAsync(bool tercero = false);
         Task<List<CalificacionEventoLogisticoManifiesto>> ObtenerCalificacionesEventosLogisticos(string fechaInicial, string fechaFinal);
         Task<List<ReporteExtractoConductor>> ObtenerExtractosPorFecha(string fechaInicial, string fechaFinal);
         Task<List<EventoLogistico>> SeleccionarEventosLogisticosporConductor();

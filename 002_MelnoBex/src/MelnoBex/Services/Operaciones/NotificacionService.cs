@@ -19,14 +19,12 @@ namespace MelnoBex.Services.Operaciones
 
         public async Task<List<NotificacionAplicacionMovil>> ObtenerNotificacionesUsuarioActual()
         {
-            var respuestaList = await _apiService.GetAsync<List<NotificacionAplicacionMovil>>("NotificacionApp/ObtenerNotificacionesPorUsuario");
-            return respuestaList;
+            return await _apiService.GetAsync<List<NotificacionAplicacionMovil>>("NotificacionApp/ObtenerNotificacionesPorUsuario");
         }
 
         public async Task<RespuestaProcesoEventoLogistico> GuardarPermisosApp(PermisosApp testPermisos)
         {
-            var respuesta = await _apiService.PostAsync<RespuestaProcesoEventoLogistico>("AppV3/GuardarPermisosApp", testPermisos);
-            return respuesta;
+            return await _apiService.PostAsync<RespuestaProcesoEventoLogistico>("AppV3/GuardarPermisosApp", testPermisos);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace MelnoBex.Services.Operaciones
             _homeDinamicoService = DependencyService.Get<IHomeDinamicoService>();
         }
 
-        public async Task<Transporte> ObtenerTrasnporteActivoAsync(bool tercero = false)
+        public async Task<Transporte> ObtenerTransporteActivoAsync(bool tercero = false)
         {
             Transporte transporteActivo = new Transporte();
             List<Transporte> transportes = new List<Transporte>();
@@ -80,7 +80,7 @@ namespace MelnoBex.Services.Operaciones
                     transporteActivo = transportes[0];
                 }
 
-                var setTransporteActivoTaks = new List<Task>
+                var tareasGuardarTransporte = new List<Task>
                 {
                     _secureStorageService.SetAsync("manifiesto", transporteActivo.NumeroTransporte.ToString()),
                     _secureStorageService.SetAsync("placa", transporteActivo.Placa),
@@ -94,7 +94,7 @@ namespace MelnoBex.Services.Operaciones
                     _secureStorageService.SetAsync("valorGirado", transporteActivo.ValorGirado.ToString()),
                     _secureStorageService.SetObjectAsync("transporteActivoListJson", transporteActivo)
                 };
-                await Task.WhenAll(setTransporteActivoTaks);
+                await Task.WhenAll(tareasGuardarTransporte);
             }
             else
             {
@@ -123,27 +123,23 @@ namespace MelnoBex.Services.Operaciones
         public async Task<List<CalificacionEventoLogisticoManifiesto>> ObtenerCalificacionesEventosLogisticos(string fechaInicial, string fechaFinal)
         {
             string usuario = await _secureStorageService.GetAsync("userName");
-            var ListCalificaciones = await _apiService.GetAsync<List<CalificacionEventoLogisticoManifiesto>>($"Evento/ObtenerCalificacionesEventosLogisticos?fechaInicial={fechaInicial}&fechaFinal={fechaFinal}&numeroDocConductor={usuario}");
-            return ListCalificaciones;
+            return await _apiService.GetAsync<List<CalificacionEventoLogisticoManifiesto>>($"Evento/ObtenerCalificacionesEventosLogisticos?fechaInicial={fechaInicial}&fechaFinal={fechaFinal}&numeroDocConductor={usuario}");
         }
 
         public async Task<List<ReporteExtractoConductor>> ObtenerExtractosPorFecha(string fechaInicial, string fechaFinal)
         {
             string usuario = await _secureStorageService.GetAsync("userName");
-            var extractoConductorList = await _apiService.GetAsync<List<ReporteExtractoConductor>>($"Conductor/ObtenerExtractosPorConductoryFecha?FechaInicial={fechaInicial}&FechaFinal={fechaFinal}&numeroDocConductor={usuario}");
-            return extractoConductorList;
+            return await _apiService.GetAsync<List<ReporteExtractoConductor>>($"Conductor/ObtenerExtractosPorConductoryFecha?FechaInicial={fechaInicial}&FechaFinal={fechaFinal}&numeroDocConductor={usuario}");
         }
 
         public async Task<List<EventoLogistico>> SeleccionarEventosLogisticosporConductor()
         {
-            var eventosReportados = await _apiService.GetAsync<List<EventoLogistico>>("Evento/SeleccionarEventosLogisticosporConductor");
-            return eventosReportados;
+            return await _apiService.GetAsync<List<EventoLogistico>>("Evento/SeleccionarEventosLogisticosporConductor");
         }
 
         public async Task<RespuestaProcesoEventoLogistico> AsignarEstadoManifiestoInactivoAppAsync(string usuario, int estadoActual)
         {
-            var dataset = await _apiService.GetAsync<RespuestaProcesoEventoLogistico>($"AppV3/AsignarEstadoManifiestoInactivoApp/{usuario}/{estadoActual}");
-            return dataset;
+            return await _apiService.GetAsync<RespuestaProcesoEventoLogistico>($"AppV3/AsignarEstadoManifiestoInactivoApp/{usuario}/{estadoActual}");
         }
 
         public async Task<EventoLogistico> SeleccionarEventosLogisticoporID(long? idEvento)
@@ -155,8 +151,7 @@ namespace MelnoBex.Services.Operaciones
                 url = url + "?IDEvento=" + idEvento.Value;
             }
 
-            var dataset = await _apiService.GetAsync<EventoLogistico>(url);
-            return dataset;
+            return await _apiService.GetAsync<EventoLogistico>(url);
         }
 
         public async Task<List<CampoEventoLogistico>> SeleccionarCamposPorEvento(int? codigoEvento)
@@ -166,21 +161,18 @@ namespace MelnoBex.Services.Operaciones
             {
                 url = url + "?TipoEvento=" + codigoEvento;
             }
-            var list = await _apiService.GetAsync<List<CampoEventoLogistico>>(url);
-            return list;
+            return await _apiService.GetAsync<List<CampoEventoLogistico>>(url);
         }
 
         public async Task<List<TipoEventoLogistico>> SeleccionarTiposEventoLogistico(bool? aplicaTerceros = null)
         {
             if(aplicaTerceros != null && aplicaTerceros == true)
             {
-                var list = await _apiService.GetAsync<List<TipoEventoLogistico>>("Evento/SeleccionarTiposEventosLogisticos?aplicaTerceros="+aplicaTerceros);
-                return list;
+                return await _apiService.GetAsync<List<TipoEventoLogistico>>("Evento/SeleccionarTiposEventosLogisticos?aplicaTerceros="+aplicaTerceros);
             }
             else
             {
-                var list = await _apiService.GetAsync<List<TipoEventoLogistico>>("Evento/SeleccionarTiposEventosLogisticos");
-                return list;
+                return await _apiService.GetAsync<List<TipoEventoLogistico>>("Evento/SeleccionarTiposEventosLogisticos");
             }
         }
     }

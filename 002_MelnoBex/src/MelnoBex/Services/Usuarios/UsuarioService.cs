@@ -145,12 +145,12 @@ namespace MelnoBex.Services.Usuarios
             try
             {
                 //Obtenemos las placas de trailer por conductor
-                var manifiestosPorFinalizarList = await _apiService.GetAsync<List<AppListaItem>>("AppV3/ObtenerPlacaTrailerPorConductor" + "?IdUsuario=" + idUsuario);
-                await _secureStorageService.SetObjectAsync("AppV3/ObtenerPlacaTrailerPorConductor", manifiestosPorFinalizarList);
+                var placasTrailer = await _apiService.GetAsync<List<AppListaItem>>("AppV3/ObtenerPlacaTrailerPorConductor" + "?IdUsuario=" + idUsuario);
+                await _secureStorageService.SetObjectAsync("AppV3/ObtenerPlacaTrailerPorConductor", placasTrailer);
 
                 //Se obtienen las placas para los Traslados Internos
-                var manifiestosTI = await _apiService.GetAsync<List<AppListaItem>>("AppV3/ObtenerPlacasTrasladosInternos");
-                await _secureStorageService.SetObjectAsync("AppV3/ObtenerPlacasTrasladosInternos", manifiestosTI);
+                var placasTrasladosInternos = await _apiService.GetAsync<List<AppListaItem>>("AppV3/ObtenerPlacasTrasladosInternos");
+                await _secureStorageService.SetObjectAsync("AppV3/ObtenerPlacasTrasladosInternos", placasTrasladosInternos);
 
                 var manifiestosFinalizadosList = await _apiService.GetAsync<List<AppListaItem>>("AppV3/SeleccionarManifiestosFinalizadosPorConductor/" + idUsuario);
                 await _secureStorageService.SetObjectAsync("manifiestosPorFinalizarListJson", manifiestosFinalizadosList);
