@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using MelnoBex.Resources.Fonts;
 using Xamarin.Forms;
 
 namespace MelnoBex.Converters
@@ -9,7 +10,7 @@ namespace MelnoBex.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // check-circle si el documento está finalizado, clock-outline si sigue pendiente
-            return value is bool finalizado && finalizado ? "\U000F0133" : "\U000F0150";
+            return value is bool finalizado && finalizado ? "\U000F0133" : MaterialDesignIcons.ClockOutline;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -68,10 +68,10 @@ namespace MelnoBex.ViewModels.Autenticacion
                         if (!string.IsNullOrEmpty(authResult.access_token))
                         {
                             await _usuarioService.VerificarUsuarioNuevoAsync(_nombreUsuario);
-                            var usuarioRequest = await _usuarioService.ObtenerUsuarioCoreAsync(_nombreUsuario);
+                            var usuario = await _usuarioService.ObtenerUsuarioCoreAsync(_nombreUsuario);
                             await _appDinamicaService.VerificarVersionAppDinamica();
                             await _usuarioService.ObtenerListasDinamicasOnlinePorIdUsuario(_nombreUsuario);
-                            await PopupNavigation.Instance.PushAsync(new SuccessPopup("Bienvenido " + usuarioRequest.NombreUsuario.ToUpper() + ", te has autenticado con éxito"));
+                            await PopupNavigation.Instance.PushAsync(new SuccessPopup("Bienvenido " + usuario.NombreUsuario.ToUpper() + ", te has autenticado con éxito"));
                             Application.Current.MainPage = ((NavigationService)NavigationService).SetRootPage("MasterView");
                         }
                         else

@@ -114,10 +114,10 @@ namespace MelnoBex.ViewModels.Dinamicos
 
             AppFormularioDinamico = Task.Run(async () => await _formularioDinamicoService.ObtenerAppFormularioDinamicoAsync(idMenu)).Result;
 
-            OnAppearing();
+            CargarEntregas();
         }
 
-        private async void OnAppearing()
+        private async void CargarEntregas()
         {
             IsBusy = true;
 
@@ -173,7 +173,7 @@ namespace MelnoBex.ViewModels.Dinamicos
                 adjunto["NumeroManifiesto"] = $"{manifiesto}";
                 adjunto["NumeroRemesa"] = $"{remesa}";
                 adjunto["NombreArchivo"] = $"{manifiesto}-{await _secureStorageService.GetAsync("userName")}{DateTime.Now.ToShortDateString()}";
-                adjunto["Extension"] = $"{Path.GetExtension(item).Remove(0,1)}";
+                adjunto["Extension"] = Path.GetExtension(item).Remove(0,1);
                 adjunto["Base64String"] = $"data:image/jpeg;base64,{await _camaraService.ImagenToBase64Async(item)}";
                 adjuntos.Add(adjunto);
             }
@@ -262,7 +262,7 @@ namespace MelnoBex.ViewModels.Dinamicos
                             {
                                 await _formularioDinamicoService.GuardarCamposEnLocalAsync(_formularioDinamico, data);
 
-                                var iduser = await _secureStorageService.GetAsync("userName") as string;
+                                var iduser = await _secureStorageService.GetAsync("userName");
                                 var fsmTransitionsApi = await _apiService.GetAsync<List<FSMEventosTransicionesLog>>($"AppV3/AppDinamica/ObtenerEventoTransicion?idUsuario={iduser}");
 
                                 if (fsmTransitionsApi != null)
@@ -295,7 +295,7 @@ namespace MelnoBex.ViewModels.Dinamicos
                                 }
                                 else
                                 {
-                                    await ((NavigableElement)Application.Current.MainPage).Navigation.PushAsync(new MenuDinamicoView((int)_formularioDinamico.MenuPerteneciente.IdMenuPadre, _formularioDinamico.MenuPerteneciente.Nombre));
+                                    await Application.Current.MainPage.Navigation.PushAsync(new MenuDinamicoView(_formularioDinamico.MenuPerteneciente.IdMenuPadre, _formularioDinamico.MenuPerteneciente.Nombre));
                                 }
                             }
                             else
@@ -309,14 +309,14 @@ namespace MelnoBex.ViewModels.Dinamicos
 
                             await _formularioDinamicoService.GuardarCamposEnLocalAsync(_formularioDinamico, data);
 
-                            var listFSMTranistionsLog = await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransicionesLog>($"SELECT * FROM FSMEventosTransicionesLog where IdUsuario = '{usuario.CodigoUsuario?.Replace("'", "''")}' order by IdEventoTransaccion desc LIMIT 1");
-                            await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransicionesLog>($"Update FSMEventosTransicionesLog Set FechaHoraFin = DATETIME('now') where IdEventoTransaccion = '{listFSMTranistionsLog[0].IdEventoTransaccion}'");
+                            var ultimasTransiciones = await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransicionesLog>($"SELECT * FROM FSMEventosTransicionesLog where IdUsuario = '{usuario.CodigoUsuario?.Replace("'", "''")}' order by IdEventoTransaccion desc LIMIT 1");
+                            await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransicionesLog>($"Update FSMEventosTransicionesLog Set FechaHoraFin = DATETIME('now') where IdEventoTransaccion = '{ultimasTransiciones[0].IdEventoTransaccion}'");
 
-                            var json = $"{_formularioDinamico.IdTipoEvento}_{DateTime.Now.ToString("yyyyMMddHHmmss")}.json";
-                            File.WriteAllText(Path.Combine(DEFAULTPATH, json), jsonRequest);
+                            var nombreArchivo = $"{_formularioDinamico.IdTipoEvento}_{DateTime.Now.ToString("yyyyMMddHHmmss")}.json";
+                            File.WriteAllText(Path.Combine(DEFAULTPATH, nombreArchivo), jsonRequest);
 
                             var nuevaTransicion = new FSMEventosTransicionesLog();
-                            nuevaTransicion.IdEventoTransaccion = listFSMTranistionsLog[0].IdEventoTransaccion + 1;
+                            nuevaTransicion.IdEventoTransaccion = ultimasTransiciones[0].IdEventoTransaccion + 1;
                             nuevaTransicion.IdEvento = _formularioDinamico.IdMenu;
                             nuevaTransicion.FechaHoraInicio = DateTime.Now;
                             nuevaTransicion.FechaHoraFin = null;
@@ -343,7 +343,7 @@ namespace MelnoBex.ViewModels.Dinamicos
 
                             await PopupNavigation.Instance.PushAsync(new SuccessPopup("En este momento no cuenta con una conexión a internet estable, Se guardaran los datos localmente"));
 
-                            await ((NavigableElement)Application.Current.MainPage).Navigation.PushAsync(new MenuDinamicoView((int)_formularioDinamico.MenuPerteneciente.IdMenuPadre, _formularioDinamico.MenuPerteneciente.Nombre));
+                            await Application.Current.MainPage.Navigation.PushAsync(new MenuDinamicoView(_formularioDinamico.MenuPerteneciente.IdMenuPadre, _formularioDinamico.MenuPerteneciente.Nombre));
                         }
                     }
                     else

@@ -285,9 +285,8 @@ namespace MelnoBex.ViewModels.GestionDocumental
                         campo2 = PickerTipoDocumento
                     };
 
-                    var json = string.Empty;
 
-                    json = JsonConvert.SerializeObject(eventoAdjunto);
+                    var json = JsonConvert.SerializeObject(eventoAdjunto);
 
                     var conectado = _networkHelper.ValidarEstadoConexion();
                     if (conectado)
@@ -324,8 +323,8 @@ namespace MelnoBex.ViewModels.GestionDocumental
                     }
                     else
                     {
-                        string file = eventoAdjunto.IdTipoEvento + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".json";
-                        File.WriteAllText(Path.Combine(DEFAULTPATH, file), json);
+                        string nombreArchivo = eventoAdjunto.IdTipoEvento + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".json";
+                        File.WriteAllText(Path.Combine(DEFAULTPATH, nombreArchivo), json);
                         EvidenciasPahtsList.Clear();
                         IsVisibleEvidenciasCarrusel = false;
                         PickerTipoDocumento = "";
@@ -384,15 +383,15 @@ namespace MelnoBex.ViewModels.GestionDocumental
                                 || (TiposDocumentosCargados.Count == 2 && PickerManifiestoFinalizado.TipoOperacion == "URB")
                                 || (TiposDocumentosCargados.Count == 1 && PickerManifiestoFinalizado.TipoOperacion == "VAC"))
                         {
-                            var respuestaPuertoFinalizarCumplido = await _apiService.GetAsync<string>($"AppV3/FinalizarCierreCumplido/{PickerManifiestoFinalizado.Valor}");
-                            if (respuestaPuertoFinalizarCumplido.Contains("Procesado con exito"))
+                            var respuestaFinalizarCumplido = await _apiService.GetAsync<string>($"AppV3/FinalizarCierreCumplido/{PickerManifiestoFinalizado.Valor}");
+                            if (respuestaFinalizarCumplido.Contains("Procesado con exito"))
                             {
-                                await PopupNavigation.Instance.PushAsync(new SuccessPopup(respuestaPuertoFinalizarCumplido));
+                                await PopupNavigation.Instance.PushAsync(new SuccessPopup(respuestaFinalizarCumplido));
                                 await Application.Current.MainPage.Navigation.PopAsync();
                             }
                             else
                             {
-                                await PopupNavigation.Instance.PushAsync(new WarningPopup(respuestaPuertoFinalizarCumplido));
+                                await PopupNavigation.Instance.PushAsync(new WarningPopup(respuestaFinalizarCumplido));
                                 await Application.Current.MainPage.Navigation.PopAsync();
                             }
                         }
@@ -451,15 +450,15 @@ namespace MelnoBex.ViewModels.GestionDocumental
                 {
                     if (ManifiestoPorFinalizar != null)
                     {
-                        var respuestaPuertoFinalizarCumplido = await _apiService.GetAsync<string>($"AppV3/FinalizarCierreCumplido/{ManifiestoPorFinalizar}");
-                        if (respuestaPuertoFinalizarCumplido.Contains("Procesado con exito"))
+                        var respuestaFinalizarCumplido = await _apiService.GetAsync<string>($"AppV3/FinalizarCierreCumplido/{ManifiestoPorFinalizar}");
+                        if (respuestaFinalizarCumplido.Contains("Procesado con exito"))
                         {
-                            await PopupNavigation.Instance.PushAsync(new SuccessPopup(respuestaPuertoFinalizarCumplido));
+                            await PopupNavigation.Instance.PushAsync(new SuccessPopup(respuestaFinalizarCumplido));
                             await Application.Current.MainPage.Navigation.PopAsync();
                         }
                         else
                         {
-                            await PopupNavigation.Instance.PushAsync(new WarningPopup(respuestaPuertoFinalizarCumplido));
+                            await PopupNavigation.Instance.PushAsync(new WarningPopup(respuestaFinalizarCumplido));
                             await Application.Current.MainPage.Navigation.PopAsync();
                         }
                     }

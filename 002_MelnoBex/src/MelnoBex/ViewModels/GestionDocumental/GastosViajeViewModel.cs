@@ -192,8 +192,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
             RespuestaProcesoEventoLogistico respuesta = null;
             try
             {
-                string managementString = this.EntryNumeroManifiesto;
-                string[] subcadenaPickerManifiesto = managementString.Split(' ');
+                string[] subcadenaPickerManifiesto = EntryNumeroManifiesto.Split(' ');
                 List<AdjuntoEventoLogistico> adjuntoGastosGestionDocumental = new List<AdjuntoEventoLogistico>();
 
                 foreach (string evidenciaPath in EvidenciasPahtsList)
@@ -228,8 +227,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
                     Observaciones = EntryDescripcion
                 };
 
-                string dataJsonSincronizacion = String.Empty;
-                dataJsonSincronizacion = JsonConvert.SerializeObject(eventoAdjunto);
+                string dataJsonSincronizacion = JsonConvert.SerializeObject(eventoAdjunto);
 
                 bool tieneConexion = _networkHelper.ValidarEstadoConexion();
 

@@ -161,10 +161,9 @@ namespace MelnoBex.ViewModels.Mantenimiento
        
 
 
-                string informacion = string.Empty;
 
 
-                informacion = JsonConvert.SerializeObject(eventoReporteFallo);
+                string informacion = JsonConvert.SerializeObject(eventoReporteFallo);
                 var conexionActiva = _networkHelper.ValidarEstadoConexion();
                 if (conexionActiva)
                 {
@@ -183,9 +182,9 @@ namespace MelnoBex.ViewModels.Mantenimiento
                 }
                 else
                 {
-                    string strNombreArchivo = eventoReporteFallo.IdTipoEvento.ToString() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".json";
+                    string nombreArchivo = eventoReporteFallo.IdTipoEvento.ToString() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".json";
 
-                    File.WriteAllText(Path.Combine(DEFAULTPATH, strNombreArchivo), informacion);
+                    File.WriteAllText(Path.Combine(DEFAULTPATH, nombreArchivo), informacion);
                     await PopupNavigation.Instance.PushAsync(new SuccessPopup("En este momento no cuenta con una conexión a internet estable, Se guardaran los datos localmente"));
                     await Application.Current.MainPage.Navigation.PopAsync();
                 }
