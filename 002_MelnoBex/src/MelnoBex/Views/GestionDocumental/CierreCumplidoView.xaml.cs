@@ -39,9 +39,9 @@ namespace MelnoBex.Views.GestionDocumental
             if (pickerManifiestoFinalizado.SelectedIndex == -1)
             {
                 UserDialogs.Instance.ShowLoading("Consultando");
-                var formulariobLL = new FormularioDinamicoService();
-                var listManifiestosNoFinalizados = await formulariobLL.SeleccionarManifiestosFinalizadosPorConductor();
-                this.pickerManifiestoFinalizado.ItemsSource = listManifiestosNoFinalizados;
+                var formularioBLL = new FormularioDinamicoService();
+                var listManifiestosFinalizados = await formularioBLL.SeleccionarManifiestosFinalizadosPorConductor();
+                this.pickerManifiestoFinalizado.ItemsSource = listManifiestosFinalizados;
                 this.pickerManifiestoFinalizado.ItemDisplayBinding = new Binding("Nombre");
                 UserDialogs.Instance.HideLoading();
             }
@@ -62,7 +62,7 @@ namespace MelnoBex.Views.GestionDocumental
             {
                 FormularioDinamicoService formularioBLL = new FormularioDinamicoService();
 
-                var tieneEntregaPendientes = new List<RemesasPorNumeroTransporte>();
+                var entregasPendientes = new List<RemesasPorNumeroTransporte>();
                 var tipoDocumento = await _databaseLocalService.EjecutarLecturaSQL<AppListaItem>("select IdItem, IdLista, Nombre, Valor, IdItemDependiente, Flag1 from AppListaItem where IdItemDependiente = 34");
 
 
@@ -95,23 +95,19 @@ namespace MelnoBex.Views.GestionDocumental
                     {
                         if (lista.Valor == item.Valor && lista.Entrega.Count > 1)
                         {
-                            var listaEntregas = lista.Entrega.Select(f => f).ToList();
+                            var listaEntregas = lista.Entrega.ToList();
 
                             var listaRemesas = tipoDocumentosEnviados.Where(t => t.TipoDocumento == "Entrega").Select(t => Convert.ToInt32(t.NumeroEntrega)).ToList();
 
                             if (listaRemesas.Count > 0)
                             {
-                                tieneEntregaPendientes = listaEntregas.Where(i => !listaRemesas.Contains(i.NumeroRemesa)).ToList();
+                                entregasPendientes = listaEntregas.Where(i => !listaRemesas.Contains(i.NumeroRemesa)).ToList();
                             }
 
 
-                            if (tieneEntregaPendientes.Count > 0)
+                            if (entregasPendientes.Count > 0)
                             {
-                                List<RemesasPorNumeroTransporte> listLlevaEntrega = new List<RemesasPorNumeroTransporte>();
-
-                                listLlevaEntrega = listaEntregas.Where(i => listaRemesas.Contains(i.NumeroRemesa)).ToList();
-
-                                removerEntrega = listLlevaEntrega;
+                                removerEntrega = listaEntregas.Where(i => listaRemesas.Contains(i.NumeroRemesa)).ToList();
 
 
                             }
@@ -124,7 +120,7 @@ namespace MelnoBex.Views.GestionDocumental
 
                 //Si aun tiene entregas pendientes, no deja enviar otro tipo de documento
                 //Si ya hay un tipo documento dependiendo el numero manifiesto y es distinto al seleccionado se bloquea el tipodocumento que no tenga que ver
-                if (tieneEntregaPendientes.Count == 0 && distinctTipoDocumentosEnviados.Count > 0 && distinctTipoDocumentosEnviados[0].NumeroManifiesto.ToString() == item.Valor)
+                if (entregasPendientes.Count == 0 && distinctTipoDocumentosEnviados.Count > 0 && distinctTipoDocumentosEnviados[0].NumeroManifiesto.ToString() == item.Valor)
                 {
                     this.pickerTipoDocumento.Items.Clear();
                     foreach (var tipo in tipoDocumento)
@@ -145,7 +141,7 @@ namespace MelnoBex.Views.GestionDocumental
                     }
 
                 }
-                else if (tieneEntregaPendientes.Count > 0 && distinctTipoDocumentosEnviados[0].TipoDocumento != "Entrega")
+                else if (entregasPendientes.Count > 0 && distinctTipoDocumentosEnviados[0].TipoDocumento != "Entrega")
                 {
                     this.pickerTipoDocumento.Items.Clear();
 
@@ -159,7 +155,7 @@ namespace MelnoBex.Views.GestionDocumental
                             {
                                 if (td.TipoDocumento == "Entrega" && td.NumeroEntrega != null)
                                 {
-                                    if (td.NumeroEntrega != tieneEntregaPendientes[0].NumeroRemesa.ToString())
+                                    if (td.NumeroEntrega != entregasPendientes[0].NumeroRemesa.ToString())
                                     {
                                         break;
                                     }
@@ -245,8 +241,7 @@ namespace MelnoBex.Views.GestionDocumental
                     {
                         if (item.Valor == l.Valor)
                         {
-                            List<RemesasPorNumeroTransporte> listaEntregas;
-                            listaEntregas = l.Entrega;
+                            List<RemesasPorNumeroTransporte> listaEntregas = l.Entrega;
 
                             foreach (var i in removerEntrega)
                             {

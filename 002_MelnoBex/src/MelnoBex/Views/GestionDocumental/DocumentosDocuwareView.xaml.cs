@@ -43,8 +43,7 @@ namespace MelnoBex.Views.GestionDocumental
         /// <param name="e"></param>
         private void BtnConsultarDocumento(object sender, EventArgs e)
         {
-            string _numeroManifiesto = numeroManifiesto.Text;
-            ConsultarDocumentosDocuware(_numeroManifiesto);
+            ConsultarDocumentosDocuware(numeroManifiesto.Text);
         }
 
         public async void ConsultarDocumentosDocuware(string valor)
@@ -54,12 +53,12 @@ namespace MelnoBex.Views.GestionDocumental
                 UserDialogs.Instance.ShowLoading("Consultando");
                 try
                 {
-                    var _guardarDocDocuware = await _docuwareService.ConsultarDocumentosDocuware(number.ToString());
+                    var _documentosDocuware = await _docuwareService.ConsultarDocumentosDocuware(number.ToString());
 
-                    if (_guardarDocDocuware != null && _guardarDocDocuware.Count > 0)
+                    if (_documentosDocuware != null && _documentosDocuware.Count > 0)
                     {
                         var _nombreDoc = "";
-                        foreach (Document _dataDocuware in _guardarDocDocuware)
+                        foreach (Document _dataDocuware in _documentosDocuware)
                         {
 
                             //CAMPO Tipo_Documento
@@ -76,7 +75,7 @@ namespace MelnoBex.Views.GestionDocumental
                             _dataDocuware.ExternalContentLocation = _splitName[0] + " " + _nombreDocConsultar;
                         }
                         lblLista.IsVisible = true;
-                        lvDocumentosDisponiblesDocuware.ItemsSource = _guardarDocDocuware;
+                        lvDocumentosDisponiblesDocuware.ItemsSource = _documentosDocuware;
                     }
                     else
                     {
@@ -108,8 +107,8 @@ namespace MelnoBex.Views.GestionDocumental
 
         private async void lvDocumentosDisponiblesDocuware_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var _txt = (sender as ListView).SelectedItem as Document;
-            await _docuwareService.AbrirDocumentoDocuware(_txt.Title);
+            var _documento = (sender as ListView).SelectedItem as Document;
+            await _docuwareService.AbrirDocumentoDocuware(_documento.Title);
         }
 
     }

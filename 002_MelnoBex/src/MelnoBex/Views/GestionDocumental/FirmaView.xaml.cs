@@ -53,7 +53,7 @@ namespace MelnoBex.Views.GestionDocumental
                 bool statusPermisos = await IsAvailStoragePermission();
                 if (statusPermisos)
                 {
-                    string fileName = string.Format($"Evidencia_{Guid.NewGuid()}.png");
+                    string fileName = $"Evidencia_{Guid.NewGuid()}.png";
                     File.WriteAllBytes(GetAbsolutePathToFile(fileName), image);
                     
                     signature.Clear();
@@ -87,9 +87,9 @@ namespace MelnoBex.Views.GestionDocumental
         /// <returns>True: Tiene el permiso        False: No tiene el permiso</returns>
         private async Task<bool> IsAvailStoragePermission()
         {
-            var availabilityStroageReadPermissions = await _permisosService.CheckAndRequestPermission<Permissions.StorageRead>();
-            var availabilityStroageWritePermissions = await _permisosService.CheckAndRequestPermission<Permissions.StorageWrite>();
-            if (availabilityStroageReadPermissions != PermissionStatus.Granted || availabilityStroageWritePermissions != PermissionStatus.Granted)
+            var availabilityStorageReadPermissions = await _permisosService.CheckAndRequestPermission<Permissions.StorageRead>();
+            var availabilityStorageWritePermissions = await _permisosService.CheckAndRequestPermission<Permissions.StorageWrite>();
+            if (availabilityStorageReadPermissions != PermissionStatus.Granted || availabilityStorageWritePermissions != PermissionStatus.Granted)
             {
                 return false;
             }
@@ -108,8 +108,8 @@ namespace MelnoBex.Views.GestionDocumental
         /// <returns>Ruta absoluta del archivo</returns>
         public string GetAbsolutePathToFile(string fileName)
         {
-            var directori = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
-            return Path.Combine(Path.Combine(directori), fileName);
+            var directorio = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
+            return Path.Combine(directorio, fileName);
         }
     }
 }

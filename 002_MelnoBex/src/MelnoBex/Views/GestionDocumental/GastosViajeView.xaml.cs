@@ -34,11 +34,11 @@ namespace MelnoBex.Views.GestionDocumental
                 UserDialogs.Instance.ShowLoading("Consultando");
                 var manifiestoCabecera = await _secureStorageService.GetAsync("manifiesto");
                 var ruta = await _secureStorageService.GetAsync("ruta");
-                var FormaPago = await _secureStorageService.GetAsync("valorGirado");
+                var valorGirado = await _secureStorageService.GetAsync("valorGirado");
                 if (manifiestoCabecera != null)
                 {
                     manifiesteActivo.Text = $"{manifiestoCabecera} - {ruta}";
-                    valorAnticipo.Text = FormaPago;
+                    valorAnticipo.Text = valorGirado;
 
                     var tiposGastos = await _databaseLocalService.EjecutarLecturaSQL<AppListaItem>(@"select IdItem, IdLista, Nombre, Valor, IdItemDependiente from AppListaItem where IdItemDependiente = 32");
                     foreach (var tipo in tiposGastos)
@@ -148,10 +148,10 @@ namespace MelnoBex.Views.GestionDocumental
         private void peajes_SelectedIndexChanged_Peajes_GV(object sender, EventArgs e)
         {
             Picker picker = sender as Picker;
-            PeajesManifiesto peajeSelecionado = picker.SelectedItem as PeajesManifiesto;
+            PeajesManifiesto peajeSeleccionado = picker.SelectedItem as PeajesManifiesto;
             if (picker != null && picker.SelectedIndex != -1)
             {
-                if (peajeSelecionado != null && peajeSelecionado.ValorPeaje == 0)
+                if (peajeSeleccionado != null && peajeSeleccionado.ValorPeaje == 0)
                 {
                     valor.Placeholder = "Valor";
                     valor.IsVisible = true;
@@ -163,7 +163,7 @@ namespace MelnoBex.Views.GestionDocumental
                     valor.Placeholder = "Valor Sugerido";
                     valor.IsVisible = true;
                     valor.IsEnabled = true;
-                    valor.Text = peajeSelecionado.ValorPeaje.ToString();
+                    valor.Text = peajeSeleccionado.ValorPeaje.ToString();
                 }
             }
         }

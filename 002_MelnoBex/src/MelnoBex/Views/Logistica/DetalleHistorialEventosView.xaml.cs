@@ -18,14 +18,14 @@ namespace MelnoBex.Views.Logistica
     public partial class DetalleHistorialEventosView : ContentPage
     {
 
-        EventoLogistico _idEventoseleccionado { get; set; } = null;
-        public DetalleHistorialEventosView(EventoLogistico idEventoseleccionado)
+        EventoLogistico _eventoSeleccionado { get; set; } = null;
+        public DetalleHistorialEventosView(EventoLogistico eventoSeleccionado)
         {
-            this._idEventoseleccionado = idEventoseleccionado;
+            this._eventoSeleccionado = eventoSeleccionado;
             InitializeComponent();
-            if (idEventoseleccionado != null)
+            if (eventoSeleccionado != null)
             {
-                BindingContext = idEventoseleccionado;
+                BindingContext = eventoSeleccionado;
             }
         }
 
@@ -39,7 +39,7 @@ namespace MelnoBex.Views.Logistica
             UserDialogs.Instance.ShowLoading("Consultando");
             try
             {
-                evento = await historialEventosBLL.SeleccionarEventosLogisticoporID(_idEventoseleccionado.Id);
+                evento = await historialEventosBLL.SeleccionarEventosLogisticoporID(_eventoSeleccionado.Id);
 
                 if (evento != null)
                 {
@@ -56,21 +56,21 @@ namespace MelnoBex.Views.Logistica
                             lblmanifiesto.Text = evento.NumeroManifiesto.ToString();
                         }
 
-                        foreach (var campoalEvento in camposTipoEvento)
+                        foreach (var campoEvento in camposTipoEvento)
                         {
                             var label = new Label();
                             var valorcampo = new Label();
-                            label.Text = campoalEvento.TituloCampoEventoLogistico;
+                            label.Text = campoEvento.TituloCampoEventoLogistico;
                             label.FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
                             label.TextColor = Color.FromHex("234572");
                             label.FontFamily = "ProximaNova_Bold";
 
 
-                            valorcampo.Text = ObtenerValorDinamicamente(evento, campoalEvento.NombreCampoEventoLogistico);
+                            valorcampo.Text = ObtenerValorDinamicamente(evento, campoEvento.NombreCampoEventoLogistico);
                             valorcampo.FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label));
                             valorcampo.FontFamily = "ProximaNova_Regular";
 
-                            if (campoalEvento.NombreCampoEventoLogistico != "NumeroManifiesto")
+                            if (campoEvento.NombreCampoEventoLogistico != "NumeroManifiesto")
                             {
                                 stackPanel.Children.Add(label);
                                 stackPanel.Children.Add(valorcampo);

@@ -40,7 +40,7 @@ namespace MelnoBex.Views.Logistica
             // Header
             var menuIcon = new FontImageSource
             {
-                Glyph = "\uDB80\uDC4D",
+                Glyph = "\U000F004D",
                 FontFamily = "MaterialDesignIcons",
                 Size = 38
             };
@@ -124,7 +124,7 @@ namespace MelnoBex.Views.Logistica
             var searchIcon = new FontImageSource
             {
                 FontFamily = "MaterialDesignIcons",
-                Glyph = "\uDB80\uDF49",
+                Glyph = "\U000F0349",
                 Size = 44,
                 Color = ResourceColor("FontColorSecondary")
             };
@@ -169,7 +169,7 @@ namespace MelnoBex.Views.Logistica
 
             var arrowLabel = new Label
             {
-                Text = "\uDB80\uDD42",
+                Text = "\U000F0142",
                 FontFamily = "MaterialDesignIcons",
                 TextColor = ResourceColor("BackgroundColorTertiary"),
                 FontSize = 45

@@ -26,9 +26,6 @@ namespace MelnoBex.Views.Logistica
                 {
                     TransporteService transporteService = new TransporteService();
 
-                    var fechaFin = dtFechaFinal.Date;
-                    var FechaI = dtFechaInicial.Date;
-
                     List<ReporteExtractoConductor> lstReporte = await transporteService.ObtenerExtractosPorFecha(dtFechaInicial.Date.ToString("dd/MM/yyyy"), dtFechaFinal.Date.ToString("dd/MM/yyyy"));
 
                     if (lstReporte.Count > 0)

@@ -9,7 +9,7 @@ namespace MelnoBex.Views.Logistica
     /// </summary>
     public partial class HistorialCalificacionesView : ContentPage
     {
-        private sealed partial class bw
+        private sealed partial class PlantillaCalificacion
         {
             internal object LoadDataTemplate()
             {

@@ -17,7 +17,7 @@ namespace MelnoBex.Views.Logistica
             InitializeComponent();
 
             NavigationPage.SetHasNavigationBar(this, false);
-            lvCalificaciones.ItemTemplate = new DataTemplate(new bw().LoadDataTemplate);
+            lvCalificaciones.ItemTemplate = new DataTemplate(new PlantillaCalificacion().LoadDataTemplate);
         }
 
         private async void ImageButton_Clicked_Menu_Form(object sender, EventArgs e)
@@ -33,12 +33,12 @@ namespace MelnoBex.Views.Logistica
                 
                 var transporteService = new TransporteService();
 
-                var calificacionesEevntoLogistico = await transporteService.ObtenerCalificacionesEventosLogisticos(
+                var calificacionesEventoLogistico = await transporteService.ObtenerCalificacionesEventosLogisticos(
                     dtFechaInicial.Date.ToString("O"), dtFechaFinal.Date.ToString("O"));
                 
-                if (calificacionesEevntoLogistico != null && calificacionesEevntoLogistico.Count > 0)
+                if (calificacionesEventoLogistico != null && calificacionesEventoLogistico.Count > 0)
                 {
-                    foreach (var calificacion in calificacionesEevntoLogistico)
+                    foreach (var calificacion in calificacionesEventoLogistico)
                     {
                         if (calificacion.CalificacionManual != 0)
                         {
@@ -47,9 +47,9 @@ namespace MelnoBex.Views.Logistica
                         }
                     }
                     
-                    lvCalificaciones.ItemsSource = calificacionesEevntoLogistico;
+                    lvCalificaciones.ItemsSource = calificacionesEventoLogistico;
                 }
-                else if(calificacionesEevntoLogistico.Count == 0)
+                else if(calificacionesEventoLogistico.Count == 0)
                 {
                     await PopupNavigation.Instance.PushAsync(new Views.Popups.NotificacionesApp.WarningPopup("No se encontraron registros con las fechas seleccionadas"), true);
                 }

@@ -34,9 +34,9 @@ namespace MelnoBex.Views.Logistica
 
                 //SEARCH= COMPONENTES
 
-                var result2 = await _databaseLocalService.EjecutarLecturaSQL<AppListaItem>($"select IdItem, IdLista, Nombre, Valor, IdItemDependiente from AppListaItem where IdLista = 29 order by Nombre asc");
+                var componentes = await _databaseLocalService.EjecutarLecturaSQL<AppListaItem>($"select IdItem, IdLista, Nombre, Valor, IdItemDependiente from AppListaItem where IdLista = 29 order by Nombre asc");
 
-                searchResults.ItemsSource = result2;
+                searchResults.ItemsSource = componentes;
 
                 searchResults.GroupDisplayBinding = new Binding("Nombre");
             }
@@ -47,12 +47,11 @@ namespace MelnoBex.Views.Logistica
         /// </summary>
         private void ArmarAdjunto()
         {
-            CollectionView collection = new CollectionView()
+            var collectionView = new CollectionView()
             {
                 ItemsLayout = LinearItemsLayout.Horizontal,
                 HeightRequest = 200,
             };
-            var collectionView = collection;
             collectionView.SetBinding(CollectionView.ItemsSourceProperty, new Binding("ImagenesPahtsList", source: BindingContext));
             collectionView.SetBinding(CollectionView.IsVisibleProperty, new Binding("IsVisibleAdjuntosCarrusel", source: BindingContext));
 

@@ -17,7 +17,7 @@ namespace MelnoBex.Views.Popups
         public CargueDocumentoPopup(List<RemesasPorNumeroEntrega> data)
         {
             InitializeComponent();
-            ConsultaDetalleGastosViaje(data);
+            MostrarDatosEntrega(data);
 
         }
 
@@ -26,23 +26,23 @@ namespace MelnoBex.Views.Popups
             await PopupNavigation.Instance.PopAsync();           
         }
 
-        private async void ConsultaDetalleGastosViaje(List<RemesasPorNumeroEntrega> datos)
+        private async void MostrarDatosEntrega(List<RemesasPorNumeroEntrega> datos)
         {
 
             UserDialogs.Instance.ShowLoading("Consultando");
             try
             {
-                foreach (var x in datos)
+                foreach (var remesa in datos)
                 {
-                    lblCliente.Text = x.NombreCliente;
-                    lblPedido.Text = x.DocumentoCliente;
-                    lblPlaca.Text = x.PlacaVehiculo;
+                    lblCliente.Text = remesa.NombreCliente;
+                    lblPedido.Text = remesa.DocumentoCliente;
+                    lblPlaca.Text = remesa.PlacaVehiculo;
                 }
             }
             catch (Exception c)
             {
-                var reporteAnexos = new Dictionary<string, string> { { "Usuario", GlobalSettings.UserName } };
-                Crashes.TrackError(c, reporteAnexos);
+                var properties = new Dictionary<string, string> { { "Usuario", GlobalSettings.UserName } };
+                Crashes.TrackError(c, properties);
 
                 await PopupNavigation.Instance.PushAsync(new NotificacionesApp.ErrorPopup("Solicitud fallida por favor intenta más tarde. Mensaje: " + c.Message));
                 await PopupNavigation.Instance.PopAsync();

@@ -11,7 +11,7 @@ namespace MelnoBex.Views.Popups
             ConsultaDetalle(manifiesto);
         }
 
-        private async void ConsultaDetalle(string NumeroManifiesto)
+        private async void ConsultaDetalle(string numeroManifiesto)
         {
             Acr.UserDialogs.UserDialogs.Instance.ShowLoading("Consultando");
 
@@ -19,7 +19,7 @@ namespace MelnoBex.Views.Popups
             {
                 var apiService = new Services.Dinamicos.FormularioDinamicoService();
 
-                var response = await apiService.SeleccionarCierreCumplidoAdjuntosGDPorNumeroManifiesto(NumeroManifiesto);
+                var response = await apiService.SeleccionarCierreCumplidoAdjuntosGDPorNumeroManifiesto(numeroManifiesto);
 
                 if (response != null && response.Count > 0)
                 {
@@ -33,12 +33,12 @@ namespace MelnoBex.Views.Popups
             }
             catch (System.Exception ex)
             {
-                var crasdHeaders = new System.Collections.Generic.Dictionary<string, string>
+                var properties = new System.Collections.Generic.Dictionary<string, string>
                 {
                     {"Usuario", GlobalSettings.UserName }
                 };
 
-                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, crasdHeaders);
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, properties);
                 //MODALERRORCATCH
                 await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new Popups.NotificacionesApp.ErrorPopup("Solicitud fallida por favor intenta más tarde. Detalle del error: " + ex.Message));
                 await Xamarin.Forms.Application.Current.MainPage.Navigation.PopAsync();

@@ -28,14 +28,14 @@ namespace MelnoBex.Views.Popups
                 var formularioBLL = new FormularioDinamicoService();
                 var valorGirado = await _secureStorageService.GetAsync("valorGirado");
 
-                var manifiesto = await formularioBLL.SeleccionarReanticiposPorManifiesto(numManifiesto);
+                var valorReanticipo = await formularioBLL.SeleccionarReanticiposPorManifiesto(numManifiesto);
 
                 lblAnticipos.Text = valorGirado;
-                lblReanticipos.Text = manifiesto.ValorReanticipo.ToString();
+                lblReanticipos.Text = valorReanticipo.ValorReanticipo.ToString();
 
-                var gastosManifiesto = new FormularioDinamicoService();
+                var gastosService = new FormularioDinamicoService();
 
-                var gastos = await gastosManifiesto.SeleccionarGastosViajesAdjuntosGDPorManifiesto(numManifiesto);
+                var gastos = await gastosService.SeleccionarGastosViajesAdjuntosGDPorManifiesto(numManifiesto);
 
                 if (gastos != null && gastos.Count > 0)
                 {

@@ -17,82 +17,82 @@ namespace MelnoBex.Views.Popups
                 };
                 frame.SetAppThemeColor(Frame.BorderColorProperty, ColorDeRecurso("LightPrimaryColor"), ColorDeRecurso("DarkPrimaryColor"));
 
-                var stackLayout4 = new StackLayout
+                var contenido = new StackLayout
                 {
                     Orientation = StackOrientation.Vertical,
                     VerticalOptions = LayoutOptions.FillAndExpand
                 };
 
-                var stackLayout1 = new StackLayout { Orientation = StackOrientation.Horizontal };
+                var filaTipoGasto = new StackLayout { Orientation = StackOrientation.Horizontal };
 
-                var label1 = new Label
+                var tipoGasto = new Label
                 {
                     FontSize = 20,
                     TextColor = ColorDeRecurso("FontColorSecondary"),
                     FontFamily = "ProximaNova_Bold"
                 };
-                label1.SetBinding(Label.TextProperty, "TipoGasto");
-                stackLayout1.Children.Add(label1);
+                tipoGasto.SetBinding(Label.TextProperty, "TipoGasto");
+                filaTipoGasto.Children.Add(tipoGasto);
 
-                var label2 = new Label
+                var campo1 = new Label
                 {
                     FontSize = 20,
                     FontFamily = "ProximaNova_Regular"
                 };
-                label2.SetBinding(Label.TextProperty, "Campo1");
-                stackLayout1.Children.Add(label2);
+                campo1.SetBinding(Label.TextProperty, "Campo1");
+                filaTipoGasto.Children.Add(campo1);
 
-                var label3 = new Label
+                var campo2 = new Label
                 {
                     FontSize = 20,
                     FontFamily = "ProximaNova_Regular"
                 };
-                label3.SetBinding(Label.TextProperty, "Campo2");
-                stackLayout1.Children.Add(label3);
+                campo2.SetBinding(Label.TextProperty, "Campo2");
+                filaTipoGasto.Children.Add(campo2);
 
-                var label4 = new Label
+                var iconoFinalizado = new Label
                 {
-                    Text = "\uDB80\uDD33",
+                    Text = "\U000F0133",
                     FontFamily = "MaterialDesignIcons",
                     TextColor = Color.Green,
                     FontSize = 22,
                     Margin = new Thickness(-5.0, 0.0, 0.0, 0.0)
                 };
-                stackLayout1.Children.Add(label4);
-                stackLayout4.Children.Add(stackLayout1);
+                filaTipoGasto.Children.Add(iconoFinalizado);
+                contenido.Children.Add(filaTipoGasto);
 
-                var stackLayout3 = new StackLayout { Orientation = StackOrientation.Horizontal };
+                var filaValor = new StackLayout { Orientation = StackOrientation.Horizontal };
 
-                var label5 = new Label
+                var signoPeso = new Label
                 {
                     Text = "$",
                     FontFamily = "ProximaNova_Bold",
                     FontSize = 20,
                     TextColor = ColorDeRecurso("FontColorSecondary")
                 };
-                stackLayout3.Children.Add(label5);
+                filaValor.Children.Add(signoPeso);
 
-                var label6 = new Label
+                var valor = new Label
                 {
                     FontSize = 20,
                     FontFamily = "ProximaNova_Regular"
                 };
-                label6.SetBinding(Label.TextProperty, "ValorTipoGasto");
-                stackLayout3.Children.Add(label6);
-                stackLayout4.Children.Add(stackLayout3);
+                valor.SetBinding(Label.TextProperty, "ValorTipoGasto");
+                filaValor.Children.Add(valor);
+                contenido.Children.Add(filaValor);
 
-                var stackLayout2 = new StackLayout { Orientation = StackOrientation.Horizontal };
+                var filaFecha = new StackLayout { Orientation = StackOrientation.Horizontal };
 
-                var label7 = new Label
+                var fecha = new Label
                 {
                     FontSize = 20,
                     FontFamily = "ProximaNova_Regular"
                 };
-                label7.SetBinding(Label.TextProperty, "FechaCreacionRegistro", stringFormat: "{0:dd/MM/yyyy hh:mm:ss tt}");
-                stackLayout2.Children.Add(label7);
-                stackLayout4.Children.Add(stackLayout2);
+                fecha.SetBinding(Label.TextProperty, "FechaCreacionRegistro", stringFormat: "{0:dd/MM/yyyy hh:mm:ss tt}");
+                filaFecha.Children.Add(fecha);
+                contenido.Children.Add(filaFecha);
 
-                frame.Content = stackLayout4;
+                frame.Content = contenido;
 
                 var viewCell = new ViewCell();
                 viewCell.View = frame;

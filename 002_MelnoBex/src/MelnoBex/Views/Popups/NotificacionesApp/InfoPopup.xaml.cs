@@ -11,7 +11,7 @@ namespace MelnoBex.Views.Popups.NotificacionesApp
         public InfoPopup(string mensaje = null)
         {
             InitializeComponent();
-            MensajeErrorPopup(mensaje);
+            MensajeInfoPopup(mensaje);
         }
 
         protected override void OnAppearing()
@@ -26,7 +26,7 @@ namespace MelnoBex.Views.Popups.NotificacionesApp
         }
 
         // Shows the given message in the popup
-        void MensajeErrorPopup(string mensajeInfo)
+        void MensajeInfoPopup(string mensajeInfo)
         {
             if (mensajeInfo != null)
             {

@@ -1,6 +1,7 @@
 using Rg.Plugins.Popup.Pages;
 using Plugin.StoreInfo;
 using MelnoBex.Models;
+using MelnoBex.Resources.Fonts;
 using MelnoBex.ViewModels;
 using System;
 using Acr.UserDialogs;
@@ -84,7 +85,7 @@ namespace MelnoBex.Views.Popups
                 VerticalOptions = LayoutOptions.Center,
                 Source = new FontImageSource
                 {
-                    Glyph = "\U000F0156",
+                    Glyph = MaterialDesignIcons.Close,
                     FontFamily = "MaterialDesignIcons",
                     Size = 38,
                     Color = RecursoColor("BackgroundColorPrimary")
