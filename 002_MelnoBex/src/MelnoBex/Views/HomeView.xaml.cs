@@ -222,9 +222,9 @@ namespace MelnoBex.Views
 
         private async void btnJornada_Clicked(object sender, EventArgs e)
         {
-            var validacion = await DisplayAlert("Advertencia", "Estas seguro de " + btnJornada.Text.ToLower(), "Si, " + btnJornada.Text.ToLower(), "Cancelar");
+            var confirmado = await DisplayAlert("Advertencia", "Estas seguro de " + btnJornada.Text.ToLower(), "Si, " + btnJornada.Text.ToLower(), "Cancelar");
 
-            if (validacion)
+            if (confirmado)
             {
                 UserDialogs.Instance.ShowLoading(message: "Guardando...");
                 Button button = (Button)sender;

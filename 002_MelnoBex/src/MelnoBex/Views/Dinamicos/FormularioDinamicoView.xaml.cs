@@ -308,11 +308,11 @@ namespace MelnoBex.Views.Dinamicos
                                 TextColor = Color.FromHex("234572")
                             });
 
-                        var timeMotivoDetencion = new TimePicker();
-                        timeMotivoDetencion.Time = new TimeSpan(DateTime.Now.Hour, DateTime.Now.Minute, 00);
-                        timeMotivoDetencion.SetAppThemeColor(Picker.BackgroundColorProperty, Color.FromHex("#f8f9f9"), Color.Black);
-                        timeMotivoDetencion.SetAppThemeColor(Editor.TextColorProperty, Color.Black, Color.Gray);
-                        timeMotivoDetencion.ClassId = campoFormulario.Nombre;
+                        var timePicker = new TimePicker();
+                        timePicker.Time = new TimeSpan(DateTime.Now.Hour, DateTime.Now.Minute, 00);
+                        timePicker.SetAppThemeColor(Picker.BackgroundColorProperty, Color.FromHex("#f8f9f9"), Color.Black);
+                        timePicker.SetAppThemeColor(Editor.TextColorProperty, Color.Black, Color.Gray);
+                        timePicker.ClassId = campoFormulario.Nombre;
 
                         dynamicDatas.Add(new DatoDinamico
                         {
@@ -321,8 +321,8 @@ namespace MelnoBex.Views.Dinamicos
                             Requerido = campoFormulario.Requerido
                         });
 
-                        previewTimePicker.Children.Add(timeMotivoDetencion);
-                        timeMotivoDetencion.Unfocused += TimePicker_Unfocused;
+                        previewTimePicker.Children.Add(timePicker);
+                        timePicker.Unfocused += TimePicker_Unfocused;
 
                         //Añadimos el campo al Flex
                         containerCampos.Children.Add(previewTimePicker);
@@ -999,9 +999,9 @@ namespace MelnoBex.Views.Dinamicos
             }
 
             //Partimos el string dependiendo del separador
-            string[] selectedItem = picker.SelectedItem.ToString().Split('-');
+            string[] partesSeleccion = picker.SelectedItem.ToString().Split('-');
 
-            dynamicDatas[i].Value = selectedItem[0].Trim();
+            dynamicDatas[i].Value = partesSeleccion[0].Trim();
         }
 
         private void CVRemesas_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -18,7 +18,7 @@ namespace MelnoBex.Views.Notificaciones
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TestSoporteView : ContentPage
     {
-        PermisosApp _permisoSeleccionado;
+        PermisosApp _permisosApp;
         readonly ISecureStorageService _secureStorageService;
         public TestSoporteView()
         {
@@ -167,26 +167,26 @@ namespace MelnoBex.Views.Notificaciones
             {
                 string userName = await _secureStorageService.GetAsync("userName");
 
-                _permisoSeleccionado = new PermisosApp();
+                _permisosApp = new PermisosApp();
 
-                _permisoSeleccionado.Location = lbllocate.Text;
-                _permisoSeleccionado.Camara = lblcam.Text;
-                _permisoSeleccionado.Storage = lblstorage.Text;
-                _permisoSeleccionado.User = userName.ToString();
-                _permisoSeleccionado.Model = lblmodel.Text;
-                _permisoSeleccionado.Manufacturer = lblmanufacturer.Text;
-                _permisoSeleccionado.DeviceName = lbldeviceName.Text;
-                _permisoSeleccionado.Platform = lblplatform.Text;
-                _permisoSeleccionado.Version = lblversion.Text;
-                _permisoSeleccionado.Idiom = lblidiom.Text;
-                _permisoSeleccionado.DeviceType = lbldeviceType.Text;
-                _permisoSeleccionado.Connected = lblconnected.Text;
-                _permisoSeleccionado.Current = lblcurrent.Text;
-                _permisoSeleccionado.Profiles = lblper.Text;
+                _permisosApp.Location = lbllocate.Text;
+                _permisosApp.Camara = lblcam.Text;
+                _permisosApp.Storage = lblstorage.Text;
+                _permisosApp.User = userName.ToString();
+                _permisosApp.Model = lblmodel.Text;
+                _permisosApp.Manufacturer = lblmanufacturer.Text;
+                _permisosApp.DeviceName = lbldeviceName.Text;
+                _permisosApp.Platform = lblplatform.Text;
+                _permisosApp.Version = lblversion.Text;
+                _permisosApp.Idiom = lblidiom.Text;
+                _permisosApp.DeviceType = lbldeviceType.Text;
+                _permisosApp.Connected = lblconnected.Text;
+                _permisosApp.Current = lblcurrent.Text;
+                _permisosApp.Profiles = lblper.Text;
 
                 var notificacionService = new NotificacionService();
 
-                var respuestaPermisos = await notificacionService.GuardarPermisosApp(_permisoSeleccionado);
+                var respuestaPermisos = await notificacionService.GuardarPermisosApp(_permisosApp);
 
                 if (respuestaPermisos != null)
                 {
