@@ -24,7 +24,7 @@ namespace MelnoBex.ViewModels.Autenticacion
         private string _password;
         private readonly IAutenticacionService _authService;
         private readonly IUsuarioService _usuarioService;
-        private readonly INavigationService NavigationService;
+        private readonly INavigationService _navigationService;
         private readonly IAppDinamicaService _appDinamicaService;
 
         public string NombreUsuario
@@ -51,7 +51,7 @@ namespace MelnoBex.ViewModels.Autenticacion
             _authService = DependencyService.Get<IAutenticacionService>();
             _usuarioService = DependencyService.Get<IUsuarioService>();
             _appDinamicaService = DependencyService.Get<IAppDinamicaService>();
-            NavigationService = App.NavigationService;
+            _navigationService = App.NavigationService;
             LoginCommand = new AsyncCommand(Login);
         }
 
@@ -72,7 +72,7 @@ namespace MelnoBex.ViewModels.Autenticacion
                             await _appDinamicaService.VerificarVersionAppDinamica();
                             await _usuarioService.ObtenerListasDinamicasOnlinePorIdUsuario(_nombreUsuario);
                             await PopupNavigation.Instance.PushAsync(new SuccessPopup("Bienvenido " + usuario.NombreUsuario.ToUpper() + ", te has autenticado con éxito"));
-                            Application.Current.MainPage = ((NavigationService)NavigationService).SetRootPage("MasterView");
+                            Application.Current.MainPage = ((NavigationService)_navigationService).SetRootPage("MasterView");
                         }
                         else
                         {

@@ -36,7 +36,7 @@ namespace MelnoBex.ViewModels.Dinamicos
         private readonly IFormularioDinamicoService _formularioDinamicoService;
         private readonly ISecureStorageService _secureStorageService;
         private readonly ICamaraService _camaraService;
-        private readonly INavigationService NavigationService;
+        private readonly INavigationService _navigationService;
         private readonly IApiService _apiService;
         private readonly IDatabaseLocalService _databaseLocalService;
         private readonly ITransporteService _transporteService;
@@ -94,7 +94,7 @@ namespace MelnoBex.ViewModels.Dinamicos
             _foldersCreation = DependencyService.Get<IFoldersCreation>();
             _usuarioService = DependencyService.Get<IUsuarioService>();
 
-            NavigationService = App.NavigationService;
+            _navigationService = App.NavigationService;
 
             Task.Run(async () => await _camaraService.Iniciar());
 
@@ -291,7 +291,7 @@ namespace MelnoBex.ViewModels.Dinamicos
 
                                 if (respuesta.Respuesta.Contains("El viaje ha sido activado"))
                                 {
-                                    Application.Current.MainPage = ((NavigationService)NavigationService).SetRootPage("MasterView");
+                                    Application.Current.MainPage = ((NavigationService)_navigationService).SetRootPage("MasterView");
                                 }
                                 else
                                 {
@@ -301,7 +301,7 @@ namespace MelnoBex.ViewModels.Dinamicos
                             else
                             {
                                 await PopupNavigation.Instance.PushAsync(new ErrorPopup(respuesta.Respuesta));
-                                Application.Current.MainPage = ((NavigationService)NavigationService).SetRootPage("MasterView");
+                                Application.Current.MainPage = ((NavigationService)_navigationService).SetRootPage("MasterView");
                             }
                         }
                         else
@@ -357,14 +357,14 @@ namespace MelnoBex.ViewModels.Dinamicos
                             await PopupNavigation.Instance.PushAsync(new WarningPopup($"Parece que has olvidado registrar un fin de jornada porque la última jornada laboral iniciada fue el {jornadaActivaJson[0].FechaInicioJornada.ToString("MM/dd/yyyy hh:mm tt")}. Debes finalizar la jornada anterior e iniciar una nueva para poder seguir registrando eventos."));
                         }
 
-                        Application.Current.MainPage = ((NavigationService)NavigationService).SetRootPage("MasterView");
+                        Application.Current.MainPage = ((NavigationService)_navigationService).SetRootPage("MasterView");
                     }
                 }
                 catch (Exception ex)
                 {
                     Crashes.TrackError(ex, new Dictionary<string,string>{ {"Usuario", GlobalSettings.UserName} });
                     await PopupNavigation.Instance.PushAsync(new ErrorPopup($"Solicitud fallida por favor intenta más tarde. Mensaje: {ex.Message}"));
-                    Application.Current.MainPage = ((NavigationService)NavigationService).SetRootPage("MasterView");
+                    Application.Current.MainPage = ((NavigationService)_navigationService).SetRootPage("MasterView");
                 }
             }
             finally

@@ -43,7 +43,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
         private readonly IApiService _apiService;
         private readonly ISecureStorageService _secureStorageService;
         private readonly IGeolocationService _geolocationService;
-        readonly MelnoBex.Services.Common.INavigationService NavigationService;
+        readonly MelnoBex.Services.Common.INavigationService _navigationService;
         private static string DEFAULTPATH = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
         private readonly INetworkHelper _networkHelper;
 
@@ -107,7 +107,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
                 _secureStorageService = DependencyService.Get<ISecureStorageService>();
                 _geolocationService = DependencyService.Get<IGeolocationService>();
                 _networkHelper = DependencyService.Get<INetworkHelper>();
-                NavigationService = App.NavigationService;
+                _navigationService = App.NavigationService;
 
                 Task.Run(async () =>
                {

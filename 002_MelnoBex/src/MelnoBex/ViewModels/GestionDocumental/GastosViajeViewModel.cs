@@ -28,7 +28,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
         private readonly ICamaraService _camaraService;
         private readonly ISecureStorageService _secureStorageService;
         private readonly IGeolocationService _geolocationService;
-        private readonly INavigationService NavigationService;
+        private readonly INavigationService _navigationService;
         private readonly INetworkHelper _networkHelper;
 
         #region variables
@@ -70,7 +70,7 @@ namespace MelnoBex.ViewModels.GestionDocumental
             _geolocationService = DependencyService.Get<IGeolocationService>();
             _networkHelper = DependencyService.Get<INetworkHelper>();
 
-            NavigationService = App.NavigationService;
+            _navigationService = App.NavigationService;
             Task.Run(async () =>
             {
                 await _camaraService.Iniciar();

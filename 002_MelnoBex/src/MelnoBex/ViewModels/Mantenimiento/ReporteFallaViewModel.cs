@@ -41,7 +41,7 @@ namespace MelnoBex.ViewModels.Mantenimiento
 
         readonly IApiService _apiService;
         private readonly ISecureStorageService _secureStorageService;
-        private readonly INavigationService NavigationService;
+        private readonly INavigationService _navigationService;
 
         #endregion
 
@@ -99,7 +99,7 @@ namespace MelnoBex.ViewModels.Mantenimiento
         {
             _apiService = DependencyService.Get<IApiService>();
             _secureStorageService = DependencyService.Get<ISecureStorageService>();
-            NavigationService = App.NavigationService;
+            _navigationService = App.NavigationService;
             BtnGuardar = new Command(async () => { await ReportarEventoMantenimientoAsync(); });
             _camaraService = DependencyService.Get<ICamaraService>();
             _networkHelper = DependencyService.Get<INetworkHelper>();
