@@ -153,6 +153,13 @@ namespace MelnoBex.Tests
             Assert.Equal("Remesa", (string)evento["campo2"]);
             Assert.Single(evento["Adjuntos"].AsArray());
             Assert.DoesNotContain(Lista("cierreCumplido"), x => N(x["NumeroManifiesto"]) == 991);
+
+            Xamarin.Essentials.SecureStorage.Remove("manifiestosPorFinalizarListJson"); // finished manifests never kept on the phone: none to choose
+            Tocar("U+F0156");
+            Tocar("U+F004D");
+            p = Tocar("Cierre de cumplido");
+            Assert.DoesNotContain("ErrorPopup", p);
+            Assert.Contains("picker \"Seleccione Opcion\":   ()", p);
         }
 
         [Fact]
@@ -245,10 +252,14 @@ namespace MelnoBex.Tests
         {
             var antes = Archivos("77_*.json");
             Abrir("Gastos de viaje");
+            Xamarin.Essentials.SecureStorage.Remove("peajesListJson");
+            Screen.Network(false);
+            var p = Elegir("Tipo de gasto", "Peaje"); // tolls never kept on the phone: none to choose
+            Assert.DoesNotContain("ErrorPopup", p);
+            Assert.Contains("picker \"Peaje\"", p);
             Elegir("Tipo de gasto", "Tanqueo");
             Screen.Check(Elemento("[ ]"));
             Foto("Tomar foto");
-            Screen.Network(false);
             Assert.Contains("Se guardaran los datos localmente", Tocar("Enviar"));
             var nuevo = Archivos("77_*.json").Except(antes).Single();
             var evento = JsonNode.Parse(File.ReadAllText(nuevo));

@@ -225,6 +225,8 @@ namespace MelnoBex.Tests
             {
                 Abrir("tercero1", "Formularios", "Novedad operativa");
                 Llenar();
+                lock (Datos) foreach (var l in Datos["transicionesLog"].AsArray().Where(l => (string)l["IdUsuario"] == "tercero1").ToList()) Datos["transicionesLog"].AsArray().Remove(l);
+                MelnoBexDatabase.Instance.Value.Result.EjecutarEscrituraSQL("DELETE FROM FSMEventosTransicionesLog WHERE IdUsuario = 'tercero1'").Wait(); // no transition of the user yet
                 Assert.Contains("Se guardaran los datos localmente", Telefono.Tocar("Enviar"));
             }
             finally { Environment.SetEnvironmentVariable("MELNOBEX_SPEEDTEST_URL", velocidad); }

@@ -44,7 +44,7 @@ namespace MelnoBex.Tests
             var soporte = Datos["appDinamica"]["AppMenus"].AsArray().First(m => (int)m["IdMenu"] == 70);
             try
             {
-                lock (Datos) { Datos["versionTienda"] = "3.1.9.9"; version["IdVersion"] = id + 1; soporte["Nombre"] = "Soporte técnico"; }
+                lock (Datos) { Datos["versionTienda"] = "3.1.10.0"; version["IdVersion"] = id + 1; soporte["Nombre"] = "Soporte técnico"; }
                 Assert.DoesNotContain("nueva version", Telefono.Entrar());
                 Assert.Contains("Soporte técnico", Telefono.Tocar(Hamburguesa));
 
@@ -75,6 +75,15 @@ namespace MelnoBex.Tests
             Assert.Contains("No tienes un viaje activo.", pantalla);
             Assert.DoesNotContain("Viaje Activo:", pantalla);
             Assert.DoesNotContain("jornada", pantalla);
+
+            var copia = Datos.DeepClone().AsObject();
+            try
+            {
+                lock (Datos) Datos["transportes"].AsArray().OfType<JsonObject>().Single(t => (int)t["NumeroTransporte"] == 2001)["Activo"] = true; // enabled, not the active trip
+                Assert.Contains("No tienes un viaje activo.", Telefono.Entrar("tercero1"));
+                Assert.NotEqual("0", SecureStorage.GetAsync("manifiesto").Result);
+            }
+            finally { lock (Datos) foreach (var p in copia.ToList()) Datos[p.Key] = p.Value?.DeepClone(); }
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace MelnoBex.Views
         private readonly IUsuarioService _usuarioService;
         private readonly IAppDinamicaService _appDinamicaService;
         private readonly IFoldersCreation _foldersCreation;
-        private int horas, minutos, segundos;
+        private int horas, minutos, segundos, turnoTemporizador;
         private bool isJornadaLaboral = false, isTimerStart = false;
         private Usuario usuario;
         private Binding TiempoJornadaBinding, UsuarioBinding;
@@ -104,14 +104,14 @@ namespace MelnoBex.Views
             SKSurface surface = e.Surface;
             SKCanvas canvas = surface.Canvas;
 
-            SKPaint paint = new SKPaint
+            using SKPaint paint = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Fill,
                 Color = Color.FromHex("#1f2639").ToSKColor()
             };
 
-            SKPaint lineasPaint = new SKPaint
+            using SKPaint lineasPaint = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Stroke,
@@ -136,8 +136,11 @@ namespace MelnoBex.Views
             {
                 if (isJornadaLaboral)
                 {
+                    int turno = ++turnoTemporizador;
                     Device.StartTimer(new TimeSpan(0, 0, 1), () =>
                     {
+                        if (turno != turnoTemporizador)
+                            return false;
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             segundos++;

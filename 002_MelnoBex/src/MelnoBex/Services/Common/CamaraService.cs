@@ -100,7 +100,7 @@ namespace MelnoBex.Services.Common
 
         public async Task<string> ImagenToBase64Async(string path)
         {
-            FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
+            using FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
             byte[] imagen = new byte[fileStream.Length];
             await fileStream.ReadAsync(imagen, 0, (int)fileStream.Length);
             return Convert.ToBase64String(imagen);

@@ -71,6 +71,7 @@ namespace MelnoBex.Services.Common
                 TargetFileType = FileDownloadType.Auto
             }).Result;
 
+            using Stream contenido = deserializedResponse.Content;
             var contentHeaders = deserializedResponse.ContentHeaders;
 
             var name = $"{documento.Title}.pdf"; // el mismo nombre con que AbrirDocumentoDocuware lo abre
@@ -79,7 +80,7 @@ namespace MelnoBex.Services.Common
             {
                 using (var newFileStream = new FileStream(Path.Combine(pathDocumentos, name),FileMode.Create))
                 {
-                    deserializedResponse.Content.CopyTo(newFileStream);
+                    contenido.CopyTo(newFileStream);
                 }
             }
         }

@@ -159,9 +159,9 @@ namespace MelnoBex.Services.Dinamicos
                 {
                     if (((App)Application.Current).FirstOpenFlag)
                     {
-                        string currentVersionNumber = CrossStoreInfo.Current.InstalledVersionNumber.Replace(".", "");
+                        string currentVersionNumber = CrossStoreInfo.Current.InstalledVersionNumber;
                         var appInfo = await CrossStoreInfo.Current.GetAppInfo();
-                        HttpClient myClient = new HttpClient();
+                        using HttpClient myClient = new HttpClient();
                         var htmlTienda = await myClient.GetStringAsync(new Uri(appInfo.StoreUrl));
                         var document = new HtmlAgilityPack.HtmlDocument();
                         document.LoadHtml(htmlTienda);
@@ -169,9 +169,8 @@ namespace MelnoBex.Services.Dinamicos
                         var motorJs = new Jurassic.ScriptEngine();
                         motorJs.SetGlobalValue("datos", ExtraerArregloDatos(scriptDatos));
                         var newVersion = motorJs.Evaluate("JSON.parse(datos)[1][2][140][0][0][0]");
-                        var versionStore = string.Format("{0}", newVersion).Replace(".", "");
-                        myClient.Dispose();
-                        if (Convert.ToInt32(versionStore) > Convert.ToInt32(currentVersionNumber))
+                        var versionStore = string.Format("{0}", newVersion);
+                        if (Version.Parse(versionStore) > Version.Parse(currentVersionNumber))
                         {
                             if (await App.Current.MainPage.DisplayAlert("Información", "Hay una nueva version disponible de la aplicación", "Actualizar", "Ver más tarde"))
                             {
@@ -207,7 +206,7 @@ namespace MelnoBex.Services.Dinamicos
                 AppHistorialVersion versionAppDinamica = await _apiService.GetAsync<AppHistorialVersion>("AppV3/AppDinamica/ObtenerVersionesAppDinamica");
                 List<AppHistorialVersion> appHistorialVersion = await _databaseLocalService.ObtenerListaGenericaAsync<AppHistorialVersion>();
 
-                if (!appHistorialVersion.Any(version => version.IdVersion == versionAppDinamica.IdVersion))
+                if (versionAppDinamica != null && !appHistorialVersion.Any(version => version.IdVersion == versionAppDinamica.IdVersion))
                 {
                     string userName = await _secureStorageService.GetAsync("userName");
 

@@ -161,6 +161,9 @@ AppFormularioDinamico.RequiereUltimoEvento FROM AppFormularioDinamico inner join
                             case "NumeroRemesa":
                                 valoresAAgregar = await _secureStorageService.GetAsync("remesa");
                                 break;
+                            default:
+                                valoresAAgregar = "";
+                                break;
                         }
 
                         urlPath = urlPath + parametro.NombreParametro + "=" + valoresAAgregar + "&";
@@ -421,7 +424,7 @@ AppFormularioDinamico.RequiereUltimoEvento FROM AppFormularioDinamico inner join
                 else
                 {
                     //se consume del cache
-                    itemManifiestoFinalizado = JsonConvert.DeserializeObject<List<AppListaItem>>(await _secureStorageService.GetAsync("manifiestosPorFinalizarListJson"));
+                    itemManifiestoFinalizado = JsonConvert.DeserializeObject<List<AppListaItem>>(await _secureStorageService.GetAsync("manifiestosPorFinalizarListJson") ?? "[]");
                 }
             }
             catch (Exception ex)
@@ -557,7 +560,7 @@ AppFormularioDinamico.RequiereUltimoEvento FROM AppFormularioDinamico inner join
                 if (network)    //se valida si hay conexión
                 {
                     // se reciben los documentos enviados por api
-                    adjuntosEnviados = await _apiService.GetAsync<List<AppCierreCumplido>>($"AppV3/SeleccionarCierreCumplidoAdjuntosGDPorNumeroManifiesto/{NumeroManifiesto}");
+                    adjuntosEnviados = await _apiService.GetAsync<List<AppCierreCumplido>>($"AppV3/SeleccionarCierreCumplidoAdjuntosGDPorNumeroManifiesto/{NumeroManifiesto}") ?? new List<AppCierreCumplido>();
 
                     //SE GUARDAN EL JSON CON LOS DOCUMENTOS ENVIADOS EN CACHE
                     await _secureStorageService.SetObjectAsync("adjuntosEnviadosListJson", adjuntosEnviados);
@@ -635,7 +638,7 @@ AppFormularioDinamico.RequiereUltimoEvento FROM AppFormularioDinamico inner join
                 {
                     // se reciben los peajes desde el cache
                     var peajesCache = await _secureStorageService.GetAsync("peajesListJson");
-                    peajes = JsonConvert.DeserializeObject<List<PeajesManifiesto>>(peajesCache);
+                    peajes = JsonConvert.DeserializeObject<List<PeajesManifiesto>>(peajesCache ?? "[]");
                 }
             }
             catch (Exception ex)

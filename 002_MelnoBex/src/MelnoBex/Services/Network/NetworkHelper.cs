@@ -15,7 +15,7 @@ namespace MelnoBex.Services.Network
 
             try
             {
-                System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
+                using System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
 
                 data = await httpClient.GetByteArrayAsync(Environment.GetEnvironmentVariable("MELNOBEX_SPEEDTEST_URL") ?? "https://www.google.com/");
                 DateTime fin = DateTime.Now;        //get the time when the download of content complete
@@ -44,7 +44,7 @@ namespace MelnoBex.Services.Network
         private static string DEFAULTPATH = System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
         public async Task GuardarEventosLocalesJson(string idTipoEvento, string json)
         {
-            string filename = idTipoEvento + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") +".json";
+            string filename = idTipoEvento + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") +".json";
             string rutaArchivo = System.IO.Path.Combine(DEFAULTPATH, filename);
             System.IO.StreamWriter sw = new System.IO.StreamWriter(rutaArchivo);
             try

@@ -56,7 +56,7 @@ namespace MelnoBex.Services.Operaciones
 
             if (transportes != null && transportes.Count > 0)
             {
-                if (tercero)
+                if (tercero && appEstadoUsuario != null)
                 {
                     bool transporteEncontrado = false;
                     foreach (var transporte in transportes)
@@ -74,6 +74,9 @@ namespace MelnoBex.Services.Operaciones
                         string usuario = await _secureStorageService.GetAsync("userName");
                         await AsignarEstadoManifiestoInactivoAppAsync(usuario, appEstadoUsuario.EstadoActual);
                     }
+
+                    if (!transporteEncontrado)
+                        return transporteActivo;
                 }
                 else
                 {

@@ -310,13 +310,13 @@ namespace MelnoBex.ViewModels.Dinamicos
                             await _formularioDinamicoService.GuardarCamposEnLocalAsync(_formularioDinamico, data);
 
                             var ultimasTransiciones = await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransicionesLog>($"SELECT * FROM FSMEventosTransicionesLog where IdUsuario = '{usuario.CodigoUsuario?.Replace("'", "''")}' order by IdEventoTransaccion desc LIMIT 1");
-                            await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransicionesLog>($"Update FSMEventosTransicionesLog Set FechaHoraFin = DATETIME('now') where IdEventoTransaccion = '{ultimasTransiciones[0].IdEventoTransaccion}'");
+                            await _databaseLocalService.EjecutarLecturaSQL<FSMEventosTransicionesLog>($"Update FSMEventosTransicionesLog Set FechaHoraFin = DATETIME('now') where IdEventoTransaccion = '{ultimasTransiciones.FirstOrDefault()?.IdEventoTransaccion}'");
 
                             var nombreArchivo = $"{_formularioDinamico.IdTipoEvento}_{DateTime.Now.ToString("yyyyMMddHHmmss")}.json";
                             File.WriteAllText(Path.Combine(DEFAULTPATH, nombreArchivo), jsonRequest);
 
                             var nuevaTransicion = new FSMEventosTransicionesLog();
-                            nuevaTransicion.IdEventoTransaccion = ultimasTransiciones[0].IdEventoTransaccion + 1;
+                            nuevaTransicion.IdEventoTransaccion = (ultimasTransiciones.FirstOrDefault()?.IdEventoTransaccion ?? 0) + 1;
                             nuevaTransicion.IdEvento = _formularioDinamico.IdMenu;
                             nuevaTransicion.FechaHoraInicio = DateTime.Now;
                             nuevaTransicion.FechaHoraFin = null;

@@ -50,13 +50,13 @@ namespace MelnoBex.Views.Autenticacion
             SKSurface surface = e.Surface;
             SKCanvas canvas = surface.Canvas;
 
-            SKPaint paint = new SKPaint
+            using SKPaint paint = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Fill,
                 Color = Color.FromHex("#e80080").ToSKColor()
             };
-            SKPaint lineasPaint = new SKPaint
+            using SKPaint lineasPaint = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Stroke,

@@ -382,6 +382,7 @@ namespace MelnoBex.Views.Dinamicos
                         FlexLayout.SetOrder(previewDynamicEntrega, orden);
 
                         //Logica para el conteo de los seleccionables que llegan desde el pedidos
+                        count = 0;
                         foreach (var entrega in campoFormulario.Lista.items)
                         {
                             count++;

@@ -57,9 +57,9 @@ namespace MelnoBex.Views.GestionDocumental
 
                     if (_documentosDocuware != null && _documentosDocuware.Count > 0)
                     {
-                        var _nombreDoc = "";
                         foreach (Document _dataDocuware in _documentosDocuware)
                         {
+                            var _nombreDoc = "";
 
                             //CAMPO Tipo_Documento
                             foreach (DocumentIndexField _camposIndexadosDocuware in _dataDocuware.Fields)

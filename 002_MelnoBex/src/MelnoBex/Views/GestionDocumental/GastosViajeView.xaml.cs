@@ -41,6 +41,7 @@ namespace MelnoBex.Views.GestionDocumental
                     valorAnticipo.Text = valorGirado;
 
                     var tiposGastos = await _databaseLocalService.EjecutarLecturaSQL<AppListaItem>(@"select IdItem, IdLista, Nombre, Valor, IdItemDependiente from AppListaItem where IdItemDependiente = 32");
+                    pickerTiposGastos.Items.Clear();
                     foreach (var tipo in tiposGastos)
                     {
                         pickerTiposGastos.Items.Add(tipo.Nombre);

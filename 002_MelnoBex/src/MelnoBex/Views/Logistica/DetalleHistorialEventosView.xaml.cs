@@ -83,6 +83,7 @@ namespace MelnoBex.Views.Logistica
                 }
 
 
+                slContent.Children.Clear();
                 slContent.Children.Add(stackPanel);
 
 

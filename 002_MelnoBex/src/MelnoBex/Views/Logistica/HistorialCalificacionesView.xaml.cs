@@ -49,7 +49,7 @@ namespace MelnoBex.Views.Logistica
                     
                     lvCalificaciones.ItemsSource = calificacionesEventoLogistico;
                 }
-                else if(calificacionesEventoLogistico.Count == 0)
+                else
                 {
                     await PopupNavigation.Instance.PushAsync(new Views.Popups.NotificacionesApp.WarningPopup("No se encontraron registros con las fechas seleccionadas"), true);
                 }
