@@ -1,8 +1,10 @@
 // Stand-in for Xamarin.AndroidX.Work, Xamarin.AndroidX.Concurrent.Futures and Guava's ListenableFuture as the app
 // uses them: WorkManager runs an enqueued worker's StartWork on a background thread and, while it answers Retry (or
 // gives no result within the 10-minute execution limit, when it is stopped), runs it again after a back-off
-// (MELNOBEX_WORK_BACKOFF_MS, default 10000 ms, doubled each time) for as long as the app runs.
+// (MELNOBEX_WORK_BACKOFF_MS, default 10000 ms, doubled each time) for as long as the app runs. Unique work of a name
+// still unfinished is kept and a new request of that name dropped.
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Android.Content;
 using AndroidX.Concurrent.Futures;
@@ -62,6 +64,8 @@ namespace AndroidX.Work
 
             public static Result InvokeRetry() => new Result("Retry");
 
+            public static Result InvokeSuccess() => new Result("Success");
+
             public override string ToString() => name;
         }
     }
@@ -83,9 +87,12 @@ namespace AndroidX.Work
         }
     }
 
+    public enum ExistingWorkPolicy { Keep }
+
     public class WorkManager : Java.Lang.Object
     {
         static readonly TimeSpan ExecutionLimit = TimeSpan.FromMinutes(10);
+        static readonly Dictionary<string, Task> unique = new Dictionary<string, Task>();
         static int generation;
 
         readonly Context context;
@@ -94,10 +101,13 @@ namespace AndroidX.Work
 
         public static WorkManager GetInstance(Context context) => new WorkManager(context);
 
-        public void Enqueue(WorkRequest workRequest)
+        // Keep: while work of that name is unfinished the new request is dropped.
+        public void EnqueueUniqueWork(string uniqueWorkName, ExistingWorkPolicy existingWorkPolicy, OneTimeWorkRequest work)
         {
             int started = generation;
-            Task.Run(() => Run(workRequest.Worker, started));
+            lock (unique)
+                if (!unique.TryGetValue(uniqueWorkName, out var running) || running.IsCompleted)
+                    unique[uniqueWorkName] = Task.Run(() => Run(work.Worker, started));
         }
 
         async Task Run(Type workerType, int started)
@@ -113,6 +123,10 @@ namespace AndroidX.Work
             }
         }
 
-        internal static void Reset() => generation++;
+        internal static void Reset()
+        {
+            generation++;
+            lock (unique) unique.Clear();
+        }
     }
 }

@@ -68,16 +68,21 @@ namespace MelnoBex.Tests
         }
 
         [Fact]
-        public void ElTrabajoDeReporteEnviaLaPosicionYPideReintentarse()
+        public void ElTrabajoDeReporteSeReintentaHastaEnviarUnaVezAunqueLaActividadSeRecree()
         {
             Telefono.Entrar(); // a session that expires below
+            var token = Xamarin.Essentials.SecureStorage.GetAsync("token").Result;
             Gps("3.3333,-73.3333");
             Environment.SetEnvironmentVariable("MELNOBEX_WORK_BACKOFF_MS", "100");
             try
             {
-                Xamarin.Essentials.SecureStorage.SetAsync("token", "vencido").Wait(); // the session has expired: the first report is refused
-                Telefono.Entrar(); // the app starts again (MainActivity enqueues the worker) and the driver logs in
-                Assert.True(Esperar(() => Reportes(3.3333) >= 2, 30000), "El trabajo no envió la posición o no pidió reintentarse");
+                Xamarin.Essentials.SecureStorage.SetAsync("token", "vencido").Wait(); // the session has expired: the report is refused
+                Telefono.Abrir(); // the app starts again: MainActivity enqueues the worker
+                Android.App.Activity.Launch(typeof(MainActivity)); // the activity is created again (a rotation) while the worker waits to retry
+                Xamarin.Essentials.SecureStorage.SetAsync("token", token).Wait();
+                Assert.True(Esperar(() => Reportes(3.3333) > 0, 30000), "El trabajo no se reintentó hasta enviar la posición");
+                Thread.Sleep(2000);
+                Assert.Equal(1, Reportes(3.3333));
             }
             finally
             {

@@ -14,7 +14,7 @@ namespace MelnoBex.Droid
             ActivityCurrent = this;
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
             LoadApplication(new App());
-            AndroidX.Work.WorkManager.GetInstance(this).Enqueue(AndroidX.Work.OneTimeWorkRequest.Builder.From<Services.ReporteUbicacionWorker>().Build());
+            AndroidX.Work.WorkManager.GetInstance(this).EnqueueUniqueWork(nameof(Services.ReporteUbicacionWorker), AndroidX.Work.ExistingWorkPolicy.Keep, AndroidX.Work.OneTimeWorkRequest.Builder.From<Services.ReporteUbicacionWorker>().Build());
         }
     }
 }

@@ -26,6 +26,7 @@ namespace MelnoBex.Droid.Services
                      await geolocationService.ReportarUbicacionAutomaticaAsync();
 
                      Android.Util.Log.Debug(nameof(AndroidLogMessage.Reporte), string.Format("Se envio reporte {0}", DateTime.Now));
+                     return completer.Set(Result.InvokeSuccess());
                  }
                  catch (Exception ex)
                  {
