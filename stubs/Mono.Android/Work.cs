@@ -101,7 +101,6 @@ namespace AndroidX.Work
 
         public static WorkManager GetInstance(Context context) => new WorkManager(context);
 
-        // Keep: while work of that name is unfinished the new request is dropped.
         public void EnqueueUniqueWork(string uniqueWorkName, ExistingWorkPolicy existingWorkPolicy, OneTimeWorkRequest work)
         {
             int started = generation;
